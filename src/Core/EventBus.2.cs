@@ -60,4 +60,10 @@ namespace LastRide.Core
     public struct RobotStep : IGameEvent { public SurfaceType Surface; public float Strength; }
     public struct PlayerDied : IGameEvent { public DeathCause Cause; }
     public struct TutorialHintRequested : IGameEvent { public string Text; public float Duration; }
+    public struct VanBrokeDown : IGameEvent { }
+    public struct PlayerFreezing : IGameEvent { }
+    public struct SparkDelivered : IGameEvent { }
+    public struct FinaleCompleted : IGameEvent { }
+    public struct FinaleLiftArrived : IGameEvent { }
+    public struct WindGustEnded : IGameEvent { }
 }

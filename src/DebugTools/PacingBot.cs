@@ -255,7 +255,7 @@ namespace LastRide.DebugTools
             float t0 = Time.time;
 
             // Пролог закрывается до прогона: банка взята, искра в печи.
-            if (gm.Tutorial.State == Narrative.PrologueState.Inactive) { gm.Tutorial.TakeJar(); }
+            if (gm.Tutorial.State == Narrative.PrologueState.FindJar) { gm.Tutorial.TakeJar(); }
             // These run in order: the first call can move the state to JarTaken, so a run starting
             // from Inactive finishes both steps.
             if (gm.Tutorial.State == Narrative.PrologueState.JarTaken) { gm.Tutorial.PlaceSparkInStove(); }
@@ -339,11 +339,11 @@ namespace LastRide.DebugTools
                 int invBefore = 0;
                 foreach (FuelStack f in snap.inventory) { invBefore += f.count; }
                 if (invAfter != invBefore) { sb.Append($" инвентарь {invAfter}≠{invBefore};"); }
-                // The fire source is checked only when the snapshot fire was not Cold.
-                if (gm.Spark.Source != snap.spark.source && snap.spark.state != FireState.Cold)
+                // The fire source is checked only when the snapshot fire was not Unlit.
+                if (gm.Spark.Source != snap.spark.source && snap.spark.state != SparkState.Unlit)
                     sb.Append(" источник огня;");
                 // Допуск 5 с к минимальному запасу огня после восстановления.
-                if (snap.spark.state != FireState.Cold && gm.Spark.Reserve < gm.Balance.fire.restoreMinBurnSeconds - 5f)
+                if (snap.spark.state != SparkState.Unlit && gm.Spark.Reserve < gm.Balance.fire.restoreMinBurnSeconds - 5f)
                     sb.Append($" запас {gm.Spark.Reserve:0}<{gm.Balance.fire.restoreMinBurnSeconds:0};");
                 if (gm.Warmth.Value < 95f)                          sb.Append($" тепло {gm.Warmth.Value:0};");
                 if (gm.Acts.Current != snap.act)                    sb.Append($" акт {gm.Acts.Current}≠{snap.act};");

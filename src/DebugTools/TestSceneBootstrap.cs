@@ -22,7 +22,7 @@ namespace LastRide.DebugTools
             if (gm == null) return;
             gm.SetPlayerMode(startMode);
             // Only a dark spark is lit; the burn time falls back to 120 s without Balance.
-            if (lightSparkOnStart && gm.Spark.State == Spark.SparkState.Dark)
+            if (lightSparkOnStart && gm.Spark.State == Fire.SparkState.Unlit)
                 gm.Spark.PlaceSpark(FireSourceKind.Stove,
                     gm.Balance != null ? gm.Balance.fire.startBurnSeconds : 120f);
             var cfg = GameConfig.Load();

@@ -54,7 +54,7 @@ namespace LastRide.Level
             var robot = Player.RobotController.Active;
             // On foot, the robot counts only while RobotController.Active is set. Otherwise the
             // van's position is used.
-            if (gm.PlayerMode != PlayerMode.Driving && robot != null)
+            if (gm.PlayerMode != PlayerMode.InVan && robot != null)
             {
                 pos = robot.transform.position;
                 return true;

@@ -105,8 +105,8 @@ namespace LastRide.Level
             switch (kind)
             {
                 case LevelTriggerKind.ActStart:
-                    // toCabin is false: the act starts where the player already is on the road.
-                    gm.Acts.StartAct(act, toCabin: false, silent: false);
+                    // Only forward (force: false); the weather blends in (instant: false).
+                    gm.Acts.StartAct(act);
                     Story();
                     break;
                 case LevelTriggerKind.Checkpoint:

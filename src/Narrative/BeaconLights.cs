@@ -1,5 +1,5 @@
 using LastRide.Core;
-using LastRide.Core.GameBalance;
+using static LastRide.Core.GameBalance;
 using LastRide.ProcGen.Models;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System.Collections;
 using LastRide.Core;
-using LastRide.Core.GameBalance;
+using static LastRide.Core.GameBalance;
 using LastRide.Level;
 using LastRide.Player;
 using LastRide.Save;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using LastRide.Core;
-using LastRide.Core.GameBalance;
+using static LastRide.Core.GameBalance;
 using LastRide.Fire;
 using LastRide.Level;
 
@@ -173,7 +173,7 @@ namespace LastRide.Narrative
             if (_controlsAt >= 0f && _clock >= _controlsAt) { _controlsAt = -1f; if (State == PrologueState.FindJar) Hint("controls", Cfg.controlsHintText, Cfg.hintSeconds + 4f); }
             if (_findJarAt >= 0f && _clock >= _findJarAt) { _findJarAt = -1f; if (State == PrologueState.FindJar) Hint("find_jar", Cfg.findJarHintText, Cfg.hintSeconds + 2f); }
             // Already driving at that moment means the sit hint is not needed.
-            if (_sitAt >= 0f && _clock >= _sitAt) { _sitAt = -1f; if (_gm.PlayerMode != PlayerMode.Driving) Hint("sit", "Подойдите к двери фургона и нажмите [E], чтобы сесть", 0f); }
+            if (_sitAt >= 0f && _clock >= _sitAt) { _sitAt = -1f; if (_gm.PlayerMode != PlayerMode.InVan) Hint("sit", "Подойдите к двери фургона и нажмите [E], чтобы сесть", 0f); }
             if (_lampHintAt >= 0f && _clock >= _lampHintAt)
             {
                 _lampHintAt = -1f;
@@ -195,7 +195,7 @@ namespace LastRide.Narrative
         {
             // Only entering Driving after the spark is placed matters here. It cancels the sit
             // hint and arms the driving hint.
-            if (e.Current != PlayerMode.Driving) return;
+            if (e.Current != PlayerMode.InVan) return;
             if (State != PrologueState.SparkPlaced) return;
             _sitAt = -1f;
             // A driving hint already shown, for example one restored from a save, is not scheduled

@@ -52,7 +52,7 @@ namespace LastRide.Player
             var gm = GameManager.Instance;
             // Without a GameManager, interaction is always on unless seated.
             bool active = !_robot.Seated &&
-                (gm == null || (gm.IsGameplayActive && gm.PlayerMode != PlayerMode.Van));
+                (gm == null || (gm.IsGameplayActive && gm.PlayerMode != PlayerMode.InVan));
 
             _target = active ? Aim() : null;
 

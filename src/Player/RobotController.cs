@@ -173,7 +173,7 @@ namespace LastRide.Player
         void OnModeChanged(PlayerModeChanged e) => ApplyCameraPriority();
 
         bool IsActiveMode =>
-            GameManager.Instance == null || GameManager.Instance.PlayerMode != PlayerMode.Van;
+            GameManager.Instance == null || GameManager.Instance.PlayerMode != PlayerMode.InVan;
 
         void ApplyCameraPriority()
         {

@@ -132,9 +132,9 @@ namespace LastRide.Player
             float rate = 0f;
             if (mode == PlayerMode.InVan)
             {
-                // In the cab only a burning lamp-source Spark warms. Otherwise the rate is 0, so
+                // In the cab only a burning stove-source Spark warms. Otherwise the rate is 0, so
                 // there is no cooling either.
-                if (spark != null && spark.State == SparkState.Burning && spark.Source == FireSourceKind.Lamp)
+                if (spark != null && spark.State == SparkState.Burning && spark.Source == FireSourceKind.Stove)
                 {
                     rate = cfg.max / Mathf.Max(0.1f, cfg.vanRecoverSeconds);
                 }

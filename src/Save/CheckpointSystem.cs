@@ -175,7 +175,7 @@ namespace LastRide.Save
             // Inactive jars are included, and every jar counts as taken once the prologue has left
             // Idle.
             foreach (var jar in Object.FindObjectsByType<SparkJarPickup>(FindObjectsInactive.Include))
-                jar.SetTaken(d.prologue != PrologueState.Idle);
+                jar.SetTaken(d.prologue != PrologueState.FindJar);
 
             // Snap the camera to the restored pose instead of blending towards it.
             if (VanCamera.Active != null) VanCamera.Active.Snap();

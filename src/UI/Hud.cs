@@ -65,7 +65,7 @@ namespace LastRide.UI
             _flameShown = Mathf.MoveTowards(_flameShown, flameTarget, speed);
             // Out is left out so a dead fire shows a dim icon instead of an alarm. Embers blink
             // twice as fast.
-            bool flameCritical = spark.State != SparkState.Out && flameTarget < P.hudCriticalFraction;
+            bool flameCritical = spark.State != SparkState.Extinguished && flameTarget < P.hudCriticalFraction;
             float blink = flameCritical ? Blink(P.hudBlinkHz * (embers ? 2f : 1f)) : 1f;
             // Color times a float scales alpha too, so at the blink trough the fill also drops to
             // half opacity. Above the threshold the tint runs from 85% to full Warm as the bar
@@ -77,10 +77,10 @@ namespace LastRide.UI
             // fraction; 0.5 fills 95 of the 190 units.
             _flameFill.rectTransform.anchorMax = new Vector2(Mathf.Clamp01(_flameShown), 1f);
             _flameFill.color = flameCol;
-            _flameIcon.color = spark.State == SparkState.Out ? new Color(1f, 1f, 1f, 0.25f) : flameCol;
+            _flameIcon.color = spark.State == SparkState.Extinguished ? new Color(1f, 1f, 1f, 0.25f) : flameCol;
             // SetAlpha overwrites the alpha of the colour set just above, so it must come after
             // it. An Out fire ends at 0.25 alpha.
-            SetAlpha(_flameIcon, flameCritical ? 0.4f + 0.6f * blink : 1f, spark.State == SparkState.Out ? 0.25f : 1f);
+            SetAlpha(_flameIcon, flameCritical ? 0.4f + 0.6f * blink : 1f, spark.State == SparkState.Extinguished ? 0.25f : 1f);
 
             // warmth
             float gearTarget = gm.Warmth.Fraction;

@@ -1,5 +1,4 @@
 using LastRide.Core;
-using LastRide.Story;
 using UnityEngine;
 
 namespace LastRide.UI

@@ -62,7 +62,7 @@ namespace LastRide.UI
 
             // Открыть можно только при горящей печке.
             if (gm != null && gm.IsGameplayActive
-                && gm.PlayerMode == PlayerSession.PlayerMode.Live
+                && gm.PlayerMode == PlayerMode.InVan
                 && gm.Spark.IsLit
                 && gm.Spark.Source == FireSourceKind.Stove)
             {

@@ -142,7 +142,7 @@ namespace LastRide.Vehicle
 
             // Колёсико — приблизить/отдалить (только в режиме фургона).
             var gmz = GameManager.Instance;
-            if (mouseLookEnabled && gmz != null && gmz.IsGameplayActive && gmz.PlayerMode == PlayerMode.Vehicle)
+            if (mouseLookEnabled && gmz != null && gmz.IsGameplayActive && gmz.PlayerMode == PlayerMode.InVan)
             {
                 var mz = Mouse.current;
                 float sc = mz != null ? mz.scroll.ReadValue().y : 0f;
@@ -194,12 +194,12 @@ namespace LastRide.Vehicle
             // Decay is applied after this frame's shake is computed.
             _trauma = Mathf.Max(0f, _trauma - s.traumaDecay * dt);
 
-            float t = Time.unscaledTime * s.shakeFrequency;
+            float u = Time.unscaledTime * s.shakeFrequency;
             // Roll uses 60% of the pitch and yaw amplitude.
             var shake = Quaternion.Euler(
-                (Mathf.PerlinNoise(t, 0.30f) - 0.5f) * 2f * trauma2,
-                (Mathf.PerlinNoise(0.70f, t) - 0.5f) * 2f * trauma2,
-                (Mathf.PerlinNoise(t, 5.10f) - 0.5f) * 1.2f * trauma2);
+                (Mathf.PerlinNoise(u, 0.30f) - 0.5f) * 2f * trauma2,
+                (Mathf.PerlinNoise(0.70f, u) - 0.5f) * 2f * trauma2,
+                (Mathf.PerlinNoise(u, 5.10f) - 0.5f) * 1.2f * trauma2);
 
             transform.SetPositionAndRotation(_pivot + rot * Vector3.back * _distanceCurrent, rot * shake);
 

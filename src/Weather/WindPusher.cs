@@ -68,7 +68,7 @@ namespace LastRide.Weather
 
             var gm = GameManager.Instance;
             bool wind = gm != null && gm.Weather != null && gm.Balance != null
-                        && gm.IsGameplayActive && gm.Weather.GustActive && gm.PlayerMode != PlayerMode.Vehicle
+                        && gm.IsGameplayActive && gm.Weather.GustActive && gm.PlayerMode != PlayerMode.InVan
                         && !robot.Seated;
             // The push drops to zero as soon as any condition fails, so it never lingers after a
             // gust or on boarding.

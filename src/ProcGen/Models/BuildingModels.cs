@@ -31,13 +31,13 @@ namespace LastRide.ProcGen.Models
 
             // walls: wide door on the front (+z), a door and a window on the right, one window at the back, two on the left
             shape.Append(BuildingKit.WallBetween(new Vector3(-hw, 0, hd), new Vector3(hw, 0, hd), h, WallThickness,
-                new[] { Opening.Door(w * 0.5f, 3.6f, 2.7f) }, wood));
+                new[] { Opening.Door(w * 0.5f, 3.6f, 2.7f) }, wood, s));
             shape.Append(BuildingKit.WallBetween(new Vector3(hw, 0, hd), new Vector3(hw, 0, -hd), h, WallThickness,
-                new[] { Opening.Door(2.2f, 1.0f, 2.1f), Opening.Window(5.5f, 1.4f, 1.1f, 2.1f) }, wood));
+                new[] { Opening.Door(2.2f, 1.0f, 2.1f), Opening.Window(5.5f, 1.4f, 1.1f, 2.1f) }, wood, s));
             shape.Append(BuildingKit.WallBetween(new Vector3(hw, 0, -hd), new Vector3(-hw, 0, -hd), h, WallThickness,
-                new[] { Opening.Window(w * 0.5f, 1.6f, 1.2f, 2.2f) }, wood));
+                new[] { Opening.Window(w * 0.5f, 1.6f, 1.2f, 2.2f) }, wood, s));
             shape.Append(BuildingKit.WallBetween(new Vector3(-hw, 0, -hd), new Vector3(-hw, 0, hd), h, WallThickness,
-                new[] { Opening.Window(3.0f, 1.4f, 1.1f, 2.1f), Opening.Window(6.0f, 1.4f, 1.1f, 2.1f) }, wood));
+                new[] { Opening.Window(3.0f, 1.4f, 1.1f, 2.1f), Opening.Window(6.0f, 1.4f, 1.1f, 2.1f) }, wood, s));
 
             // corner posts and a beam over the front door
             foreach (var x in new[] { -hw, hw })
@@ -117,7 +117,7 @@ namespace LastRide.ProcGen.Models
             var shape = new Shape();
 
             // Only the back gets a wall. The front is left open apart from its two posts.
-            shape.Append(BuildingKit.WallBetween(new Vector3(hw, 0, -hd), new Vector3(-hw, 0, -hd), eaves, 0.1f, null, wood));
+            shape.Append(BuildingKit.WallBetween(new Vector3(hw, 0, -hd), new Vector3(-hw, 0, -hd), eaves, 0.1f, null, wood, s));
             foreach (var x in new[] { -hw, hw })
             {
                 shape.Append(Primitives.Box(new Vector3(0.1f, eaves, d), wood, Surface.Default),

@@ -129,8 +129,7 @@ namespace LastRide.ProcGen.Models
 
             var tree = new Shape();
             // The extra 0.3 runs the trunk up into the lowest cone.
-            tree.Append(Primitives.Cylinder(0.2f, 0.15f, trunkH + 0.3f, 5, bark,
-                smoothNormals: true));
+            tree.Append(Primitives.Cylinder(0.2f, 0.15f, trunkH + 0.3f, 5, bark));
             for (int i = 0; i < tiers; i++)
             {
                 // Max(1, …) avoids dividing by zero when there is a single tier. With 4 tiers, t
@@ -182,7 +181,7 @@ namespace LastRide.ProcGen.Models
             var bark = PaletteAsset.Get(PaletteColor.WoodDark);
             var insulator = PaletteAsset.Get(PaletteColor.SnowShadow);
             var pole = new Shape();
-            pole.Append(Primitives.Cylinder(0.14f, 0.11f, 7f, 6, bark, smoothNormals: true));
+            pole.Append(Primitives.Cylinder(0.14f, 0.11f, 7f, 6, bark));
             pole.Append(Primitives.Box(new Vector3(1.8f, 0.14f, 0.14f), bark),
                 Matrix4x4.Translate(new Vector3(0, 6.4f, 0)));
             pole.Append(Primitives.Box(new Vector3(0.08f, 0.9f, 0.08f), bark),
@@ -206,7 +205,7 @@ namespace LastRide.ProcGen.Models
             var glow = PaletteAsset.Get(PaletteColor.BeaconLight);
             var m = new Shape();
             float height = rng.Range(1.5f, 1.8f);
-            m.Append(Primitives.Cylinder(0.035f, 0.03f, height, 5, wood, smoothNormals: true));
+            m.Append(Primitives.Cylinder(0.035f, 0.03f, height, 5, wood));
             var sign = Primitives.Grid(0.45f, 0.28f, 4, 2, plate, Surface.NoSnow);
             sign.Rotate(new Vector3(-90f, 0, 0)).Translate(new Vector3(0.24f, 0, 0));
             // Warped in the sign's own space, before it is placed on the pole.

@@ -1,0 +1,15 @@
+// Stand-in for Unity's UnityEngine.Debug (not the engine): log lines go to standard output.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static bool isDebugBuild => false;
+
+        public static void Log(object message) => Console.Out.WriteLine(message);
+        public static void LogWarning(object message) => Console.Out.WriteLine("[Warning] " + message);
+        public static void LogError(object message) => Console.Out.WriteLine("[Error] " + message);
+        public static void LogException(Exception exception) => LogError(exception);
+    }
+}

@@ -1,0 +1,308 @@
+// Stand-in for Unity's UnityEngine.Physics (not the engine): collider registry, queries, rigidbody steps and triggers, written from the game's calls and Unity's documented behaviour.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+
+        static readonly Vector3 s_DefaultGravity = new Vector3(0f, -9.81f, 0f);
+        public static Vector3 gravity { get; set; } = s_DefaultGravity;
+
+        static readonly uint[] s_Ignore = new uint[32];
+        static readonly List<Collider> s_Colliders = new List<Collider>(), s_Pending = new List<Collider>(), s_Now = new List<Collider>();
+        static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
+        static readonly List<CharacterController> s_Controllers = new List<CharacterController>();
+        static readonly List<PhysicsContact> s_Contacts = new List<PhysicsContact>();
+        static bool s_BodiesDirty, s_AttachAll, s_Full = true;
+        static int s_SyncedFrame = -1;
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { s_Ignore[layer1] |= 1u << layer2; s_Ignore[layer2] |= 1u << layer1; }
+            else { s_Ignore[layer1] &= ~(1u << layer2); s_Ignore[layer2] &= ~(1u << layer1); }
+        }
+
+        internal static bool LayersCollide(int a, int b) => (s_Ignore[a] & (1u << b)) == 0;
+
+        internal static void EngineReset()
+        {
+            gravity = s_DefaultGravity;
+            Array.Clear(s_Ignore);
+            s_Colliders.Clear(); s_Pending.Clear(); s_Bodies.Clear(); s_Controllers.Clear();
+            s_Full = true; s_SyncedFrame = -1;
+        }
+
+        // ---- registry
+
+        internal static void Register(Collider c)
+        {
+            c.m_Index = s_Colliders.Count;
+            s_Colliders.Add(c);
+            if (c is CharacterController cc) s_Controllers.Add(cc);
+            Changed(c);
+        }
+
+        internal static void Unregister(Collider c)
+        {
+            if (c.m_Index < 0) return;
+            Collider last = s_Colliders[s_Colliders.Count - 1];
+            s_Colliders[c.m_Index] = last;
+            last.m_Index = c.m_Index;
+            s_Colliders.RemoveAt(s_Colliders.Count - 1);
+            c.m_Index = -1;
+            if (c is CharacterController cc) s_Controllers.Remove(cc);
+            c.m_Inside?.Clear();
+            s_BodiesDirty = true;
+            if (c.m_Body != null) c.m_Body.m_PropsDirty = true;
+        }
+
+        internal static void Register(Rigidbody b) { s_Bodies.Add(b); s_AttachAll = s_BodiesDirty = true; }
+        internal static void Unregister(Rigidbody b) { s_Bodies.Remove(b); s_AttachAll = s_BodiesDirty = true; }
+
+        internal static void Changed(Collider c)
+        {
+            if (c.m_Index >= 0) s_Pending.Add(c);
+            s_BodiesDirty = true;
+        }
+
+        // A body's transform was set: its colliders follow (now when asked to, else at the next query).
+        internal static void Moved(Rigidbody b, bool now = false)
+        {
+            foreach (Collider c in b.m_Colliders)
+                if (c.m_Index >= 0) { if (now) c.Sync(); else s_Pending.Add(c); }
+        }
+
+        // Brings the colliders' world shapes up to date: all of them once per frame and per fixed step
+        // (transform changes made since are seen then, as with Unity's default autoSyncTransforms off), new or changed ones at once.
+        internal static void EngineSync()
+        {
+            if (s_Full || s_SyncedFrame != Time.frameCount)
+            {
+                s_Full = false; s_SyncedFrame = Time.frameCount;
+                foreach (Collider c in s_Colliders) c.Sync();
+                s_Pending.Clear();
+            }
+            else if (s_Pending.Count > 0)
+            {
+                for (int i = 0; i < s_Pending.Count; i++) if (s_Pending[i].m_Index >= 0) s_Pending[i].Sync();
+                s_Pending.Clear();
+            }
+            if (!s_BodiesDirty) return;
+            s_BodiesDirty = false;
+            foreach (Rigidbody b in s_Bodies) { b.m_Colliders.Clear(); b.m_PropsDirty = true; }
+            foreach (Collider c in s_Colliders)
+            {
+                if (s_AttachAll || c.m_Body is null) c.m_Body = c.GetComponentInParent<Rigidbody>(true);
+                if (c.m_Body != null) c.m_Body.m_Colliders.Add(c);
+            }
+            s_AttachAll = false;
+        }
+
+        // ---- queries
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            Cast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            Cast(origin, radius, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+
+        static bool Cast(Vector3 o, float r, Vector3 dir, out RaycastHit hit, float maxDistance, int mask, QueryTriggerInteraction q)
+        {
+            hit = default;
+            float len = dir.magnitude;
+            if (len < 1e-8f || maxDistance < 0f) return false;
+            EngineSync();
+            Vector3 d = dir / len;
+            float best = MathF.Min(maxDistance, 1e7f);
+            bool triggers = q != QueryTriggerInteraction.Ignore, found = false;
+            var tmp = default(RaycastHit);
+            foreach (Collider c in s_Colliders)
+            {
+                if ((mask & (1 << c.Layer)) == 0 || (c.isTrigger && !triggers) || !c.Live) continue;
+                if (!PhysicsGeometry.RayAabb(o, d, best, r, c.m_Min, c.m_Max)) continue;
+                if (!c.Cast(o, d, best, r, ref tmp)) continue;
+                best = tmp.distance;
+                hit = tmp;
+                hit.m_Collider = c;
+                found = true;
+            }
+            return found;
+        }
+
+        // Non-trigger colliders of colliding layers touching a character controller's capsule.
+        internal static void CapsuleContacts(CharacterController cc, Vector3 a, Vector3 b, float r, List<PhysicsContact> list)
+        {
+            Vector3 min = PhysicsGeometry.Min(a, b) - new Vector3(r, r, r), max = PhysicsGeometry.Max(a, b) + new Vector3(r, r, r);
+            int layer = cc.Layer;
+            foreach (Collider c in s_Colliders)
+            {
+                if (c == cc || c.isTrigger || !PhysicsGeometry.Overlap(min, max, c.m_Min, c.m_Max) || !c.Live || !LayersCollide(layer, c.Layer)) continue;
+                c.CapsuleContacts(a, b, r, list);
+            }
+        }
+
+        // ---- simulation
+
+        internal static void EngineSimulate(float dt)
+        {
+            s_Full = true;
+            EngineSync();
+            for (int i = 0; i < s_Bodies.Count; i++)
+                if (s_Bodies[i].Live) s_Bodies[i].Step(dt);
+            for (int i = 0; i < s_Bodies.Count; i++)
+            {
+                var cols = s_Bodies[i].m_Colliders;
+                for (int j = 0; j < cols.Count; j++) UpdateTriggers(cols[j]);
+            }
+            for (int i = 0; i < s_Controllers.Count; i++) UpdateTriggers(s_Controllers[i]);
+        }
+
+        // Contacts of a body's non-trigger boxes with static (no rigidbody, non-trigger) colliders: sample points of
+        // each box inside or within margin of the other shape, and a static box's corners inside the body's box.
+        internal static List<PhysicsContact> BodyContacts(Rigidbody body, float margin)
+        {
+            s_Contacts.Clear();
+            foreach (Collider bc in body.m_Colliders)
+            {
+                if (!(bc is BoxCollider box) || box.isTrigger || !box.Live) continue;
+                int layer = box.Layer;
+                foreach (Collider s in s_Colliders)
+                {
+                    if (s.m_Body != null || s.isTrigger || s is CharacterController || !PhysicsGeometry.Overlap(box.m_Min, box.m_Max, s.m_Min, s.m_Max, margin)
+                        || !s.Live || !LayersCollide(layer, s.Layer)) continue;
+                    for (int i = 0; i < 27; i++)
+                    {
+                        if (i == 13) continue; // the centre
+                        Vector3 l = new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1);
+                        Vector3 p = box.ToWorld(PhysicsGeometry.Mul(l, box.m_H));
+                        if (s.PointDepth(p, margin, out float sd, out Vector3 n)) Add(p, n, -sd, box, s);
+                    }
+                    if (s is BoxCollider sb)
+                        for (int i = 0; i < 8; i++)
+                        {
+                            Vector3 p = sb.Corner(i);
+                            if (box.PointDepth(p, margin, out float sd, out Vector3 n)) Add(p, -n, -sd, box, s);
+                        }
+                }
+            }
+            return s_Contacts;
+        }
+
+        static void Add(Vector3 p, Vector3 n, float depth, Collider own, Collider other)
+        {
+            PhysicsMaterial a = own.sharedMaterial, b = other.sharedMaterial;
+            float sa = a != null ? a.staticFriction : 0.6f, da = a != null ? a.dynamicFriction : 0.6f, ba = a != null ? a.bounciness : 0f;
+            float sb = b != null ? b.staticFriction : 0.6f, db = b != null ? b.dynamicFriction : 0.6f, bb = b != null ? b.bounciness : 0f;
+            var fa = a != null ? a.frictionCombine : PhysicsMaterialCombine.Average;
+            var fb = b != null ? b.frictionCombine : PhysicsMaterialCombine.Average;
+            s_Contacts.Add(new PhysicsContact
+            {
+                point = p, normal = n, depth = depth, other = other,
+                muS = PhysicsMaterial.Combine(sa, fa, sb, fb),
+                muD = PhysicsMaterial.Combine(da, fa, db, fb),
+                target = PhysicsMaterial.Combine(ba, a != null ? a.bounceCombine : 0, bb, b != null ? b.bounceCombine : 0),
+            });
+        }
+
+        // Sequential impulses on the body's velocity: no approach beyond a gap, bounce, static/dynamic friction.
+        internal static void SolveContacts(Rigidbody body, List<PhysicsContact> cs, Vector3 com, Quaternion q, ref Vector3 v, ref Vector3 w, float dt)
+        {
+            float invM = 1f / body.mass;
+            var span = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(cs);
+            for (int i = 0; i < span.Length; i++)
+            {
+                ref PhysicsContact c = ref span[i];
+                c.r = c.point - com;
+                Vector3 rn = Vector3.Cross(c.r, c.normal);
+                c.kn = invM + Vector3.Dot(rn, body.InvI(q, rn));
+                float vn = Vector3.Dot(v + Vector3.Cross(w, c.r), c.normal), bounce = c.target;
+                c.target = c.depth < 0f ? c.depth / dt : 0f; // a gap may close within this step
+                if (bounce > 0f && vn < -1f && vn * dt < c.depth) c.target = MathF.Max(c.target, -bounce * vn);
+            }
+            for (int it = 0; it < 10; it++)
+                for (int i = 0; i < span.Length; i++)
+                {
+                    ref PhysicsContact c = ref span[i];
+                    Vector3 vel = v + Vector3.Cross(w, c.r);
+                    float jn = MathF.Max(0f, c.jn + (c.target - Vector3.Dot(vel, c.normal)) / c.kn), dj = jn - c.jn;
+                    c.jn = jn;
+                    Apply(body, q, c.normal * dj, c.r, invM, ref v, ref w);
+                    vel = v + Vector3.Cross(w, c.r);
+                    Vector3 vt = vel - c.normal * Vector3.Dot(vel, c.normal);
+                    float vtl = vt.magnitude;
+                    if (vtl < 1e-7f) continue;
+                    Vector3 t = vt / vtl, rt = Vector3.Cross(c.r, t);
+                    float kt = invM + Vector3.Dot(rt, body.InvI(q, rt));
+                    Vector3 jt = c.jt - t * (vtl / kt);
+                    if (jt.magnitude > c.muS * c.jn) jt = jt.normalized * (c.muD * c.jn);
+                    Apply(body, q, jt - c.jt, c.r, invM, ref v, ref w);
+                    c.jt = jt;
+                }
+        }
+
+        static void Apply(Rigidbody body, Quaternion q, Vector3 j, Vector3 r, float invM, ref Vector3 v, ref Vector3 w)
+        {
+            v += j * invM;
+            w += body.InvI(q, Vector3.Cross(r, j));
+        }
+
+        // ---- triggers
+
+        // Sends OnTriggerEnter/OnTriggerExit for the trigger colliders a moving collider started or stopped overlapping.
+        internal static void UpdateTriggers(Collider m)
+        {
+            var inside = m.m_Inside ??= new List<Collider>();
+            s_Now.Clear();
+            if (m.Live)
+                foreach (Collider t in s_Colliders)
+                {
+                    if (!t.isTrigger || t == m || (t.m_Body != null && t.m_Body == m.m_Body) || !PhysicsGeometry.Overlap(m.m_Min, m.m_Max, t.m_Min, t.m_Max)
+                        || !t.Live || !LayersCollide(m.Layer, t.Layer) || !Overlaps(m, t)) continue;
+                    s_Now.Add(t);
+                }
+            if (inside.Count == 0 && s_Now.Count == 0) return;
+            for (int i = inside.Count - 1; i >= 0; i--)
+            {
+                Collider t = inside[i];
+                if (s_Now.Contains(t)) continue;
+                inside.RemoveAt(i);
+                // A collider disabled or destroyed inside a trigger sends no exit, as in Unity.
+                if (t.Live && m.Live) Send(t, m, "OnTriggerExit");
+            }
+            foreach (Collider t in s_Now.ToArray())
+                if (!inside.Contains(t)) { inside.Add(t); Send(t, m, "OnTriggerEnter"); }
+        }
+
+        static bool Overlaps(Collider m, Collider t)
+        {
+            if (!(t is BoxCollider tb)) return true; // other trigger shapes: by bounds
+            if (m is BoxCollider mb) return PhysicsGeometry.BoxesOverlap(mb, tb);
+            if (m is CharacterController cc)
+            {
+                var list = new List<PhysicsContact>(1);
+                tb.CapsuleContacts(cc.m_A, cc.m_B, cc.m_R, list);
+                return list.Count > 0;
+            }
+            return true;
+        }
+
+        static void Send(Collider trigger, Collider other, string message)
+        {
+            Dispatch(trigger, other, message);
+            Dispatch(other, trigger, message);
+        }
+
+        static void Dispatch(Collider to, Collider arg, string message)
+        {
+            if (to.m_Destroyed) return;
+            MonoBehaviour.EngineSendMessage(to.gameObject, message, arg);
+            if (to.m_Body != null && to.m_Body.gameObject != to.gameObject) MonoBehaviour.EngineSendMessage(to.m_Body.gameObject, message, arg);
+        }
+    }
+}

@@ -1,0 +1,78 @@
+// Stand-in for Unity's Texture, Texture2D, RenderTexture and Sprite (not the engine): pixels and settings are held, nothing is drawn.
+using System;
+
+namespace UnityEngine
+{
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        readonly Color[] _px;
+        public TextureFormat format { get; }
+        public bool isReadable { get; private set; } = true;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            format = textureFormat;
+            _px = new Color[Math.Max(0, width * height)];
+        }
+
+        void Readable() { if (!isReadable) throw new InvalidOperationException($"Texture '{name}' is not readable."); }
+        public void SetPixel(int x, int y, Color color) { Readable(); _px[Index(x, y)] = color; }
+        public Color GetPixel(int x, int y) { Readable(); return _px[Index(x, y)]; }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            Readable();
+            if (colors == null || colors.Length != _px.Length) throw new ArgumentException("SetPixels32 needs width*height colours");
+            for (int i = 0; i < _px.Length; i++) _px[i] = colors[i];
+        }
+
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
+
+        // Coordinates clamp or repeat by wrapMode, as Unity's GetPixel/SetPixel do.
+        int Index(int x, int y)
+        {
+            if (wrapMode == TextureWrapMode.Clamp) { x = Math.Clamp(x, 0, width - 1); y = Math.Clamp(y, 0, height - 1); }
+            else { x = ((x % width) + width) % width; y = ((y % height) + height) % height; }
+            return y * width + x;
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        public int depth { get; }
+        public RenderTextureFormat format { get; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
+        public void Release() { }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        Sprite() { }
+
+        // pivot is given normalised and kept in pixels, as Unity's Sprite.pivot reports it.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+    }
+}
