@@ -43,14 +43,14 @@ namespace LastRide.Level
                 {
                     Vector3 spot = PickupSpot(path, terrain, ts, seg.at + k * PickupSpacing);
                     spots.Add(spot);
-                    pads.Add(new TerrainPad { center = new Vector2(spot.x, spot.z), radius = 1.5f, blend = 3f, height = spot.y });
+                    pads.Add(new TerrainPad { center = new Vector2(spot.x, spot.z), radius = 2.5f, blend = 3f, height = spot.y, ignoreRoadFade = true });
                 }
             Vector3 summit = end.position + end.flatTangent * BeaconAhead + end.right * 6f;
             pads.Add(new TerrainPad { center = new Vector2(summit.x, summit.z), radius = 24f, blend = 12f, height = summitY, ignoreRoadFade = true });
             terrain.SetPads(pads);
 
             Transform ground = new GameObject("Ground").transform;
-            BuildRoad(ground, path, ts);
+            BuildRoad(ground, path, terrain, ts);
             BuildTerrain(ground, path, terrain, ts);
             BuildWalls(ground, path, ts);
 
@@ -101,8 +101,8 @@ namespace LastRide.Level
 
         // ------------------------------------------------------------------ ground
 
-        /// <summary>Road strips with their shoulders sloping down to the sunk terrain, one mesh collider per chunk.</summary>
-        static void BuildRoad(Transform parent, RoadPath path, TerrainSettings ts)
+        /// <summary>Road strips, flat over the shoulders, with a skirt down to the sunk terrain under the walls; one mesh collider per chunk.</summary>
+        static void BuildRoad(Transform parent, RoadPath path, TerrainModel terrain, TerrainSettings ts)
         {
             float step = Mathf.Max(0.25f, ts.roadStep), chunk = Mathf.Max(step, ts.roadChunkLength);
             for (float from = 0f; from < path.Length; from += chunk)
@@ -113,18 +113,20 @@ namespace LastRide.Level
                 for (float d = from; ; d = Mathf.Min(to, d + step))
                 {
                     RoadSample s = path.Evaluate(d);
-                    float half = s.width / 2f, outer = half + ts.shoulderWidth;
-                    Vector3 edge = Vector3.up * (0.02f - ts.roadSink), top = Vector3.up * ts.roadLift;
-                    verts.Add(s.position - s.right * outer + edge);
-                    verts.Add(s.position - s.right * half + top);
-                    verts.Add(s.position + s.right * half + top);
-                    verts.Add(s.position + s.right * outer + edge);
+                    float outer = s.width / 2f + ts.shoulderWidth;
+                    Vector3 top = s.position + Vector3.up * ts.roadLift;
+                    verts.Add(Skirt(terrain, s.position - s.right * (outer + ts.wallOffset)));
+                    verts.Add(top - s.right * outer);
+                    verts.Add(top + s.right * outer);
+                    verts.Add(Skirt(terrain, s.position + s.right * (outer + ts.wallOffset)));
                     if (verts.Count > 4) Strip(tris, verts.Count - 8, verts.Count - 4, 4);
                     if (d >= to) break;
                 }
                 Solid(parent, "Road", verts, tris);
             }
         }
+
+        static Vector3 Skirt(TerrainModel terrain, Vector3 p) => new Vector3(p.x, terrain.HeightAt(p.x, p.z) + 0.02f, p.z);
 
         /// <summary>Terrain chunks with colliders wherever a chunk comes within nearBand of the path.</summary>
         static void BuildTerrain(Transform parent, RoadPath path, TerrainModel model, TerrainSettings ts)

@@ -10,7 +10,7 @@ namespace LastRide.Level
     /// Test track for TestSceneBootstrap, RobotTestDriver and VanTestDriver, laid out at the
     /// coordinates their scenarios use: the flat lane x = 0 (settle, acceleration, braking, robot
     /// walks at z = -60) with bumps from z = 30; the turning and snow area around x = -60; ice
-    /// (x = -36..-5, z = -70..-22) and deep snow (x = -24, z = -6..34); from z = 22 the hills at
+    /// (x = -36..-6, z = -56..-22) and deep snow (x = -24, z = -6..34); from z = 22 the hills at
     /// x = 40 (gentle, 9°, 3.5 m), 62 (steep, 20°, 6 m) and 84 (14°, 16 m long).
     /// The drivers start nothing themselves: call RobotTestDriver.Run or VanTestDriver.Run/RunAll.
     /// </summary>
@@ -25,7 +25,8 @@ namespace LastRide.Level
             Transform track = new GameObject("Track").transform;
             Block(track, "Ground", new Vector3(10f, -0.5f, 0f), new Vector3(260f, 1f, 260f), Quaternion.identity);
 
-            Zone(track, SurfaceType.Ice, -36f, -5f, -70f, -22f);
+            // The van reaches 10 m/s on snow before the ice (SlipIce starts at z = -75).
+            Zone(track, SurfaceType.Ice, -36f, -6f, -56f, -22f);
             Zone(track, SurfaceType.DeepSnow, -36f, -12f, -6f, 34f);
             Zone(track, SurfaceType.Snow, -80f, -40f, -60f, 0f);
 
@@ -41,6 +42,10 @@ namespace LastRide.Level
             Hill(track, "HillGentle", 40f, 18f, 9f, 3.5f);
             Hill(track, "HillSteep", 62f, 22f, 20f, 6f);
             Hill(track, "HillMax14", 84f, 22f, 14f, 16f * Mathf.Tan(14f * Mathf.Deg2Rad));
+
+            // The track lies off the road: the road limit would take the robot back to RoadPath.
+            GameManager gm = GameManager.Instance;
+            if (gm != null && gm.Balance != null) gm.Balance.movement.maxRobotDistanceFromRoad = float.MaxValue;
 
             GameObject van = ActorFactory.BuildVan(new Vector3(0f, 0.5f, -80f), Quaternion.identity);
             GameObject robot = ActorFactory.BuildRobot(new Vector3(-3f, 0.05f, -78f), Quaternion.identity);

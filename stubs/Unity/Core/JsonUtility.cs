@@ -49,7 +49,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(ScriptableObject) && t != typeof(MonoBehaviour); t = t.BaseType) chain.Insert(0, t);
             foreach (Type t in chain)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly && Serializable(f.FieldType))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && Serializable(f.FieldType))
                         list.Add(f);
             return s_Fields[type] = list.ToArray();
         }
@@ -63,7 +63,7 @@ namespace UnityEngine
             Type e = ElementType(t);
             if (e != null) return ElementType(e) == null && Serializable(e);
             if (t.IsGenericType || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) return false;
-            return t.IsSerializable && t.Namespace != "System" || t.IsValueType && t.Namespace == "UnityEngine";
+            return t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace != "System" || t.IsValueType && t.Namespace == "UnityEngine";
         }
 
         static void Fill(object target, JsonElement e)

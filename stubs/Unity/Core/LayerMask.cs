@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(TagManager.Layers, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? TagManager.Layers[layer] : "";
 
         public static int GetMask(params string[] layerNames)
         {

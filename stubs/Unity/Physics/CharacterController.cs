@@ -22,11 +22,10 @@ namespace UnityEngine
 
         internal override void Sync()
         {
-            Matrix4x4 m = transform.localToWorldMatrix;
-            Vector3 c = PhysicsGeometry.Point(m, center);
-            float sx = new Vector3(m.m00, m.m10, m.m20).magnitude, sy = new Vector3(m.m01, m.m11, m.m21).magnitude, sz = new Vector3(m.m02, m.m12, m.m22).magnitude;
-            m_R = radius * MathF.Max(sx, sz);
-            float half = MathF.Max(height * sy * 0.5f - m_R, 0f);
+            PhysicsGeometry.WorldPose(transform, out Vector3 pos, out Quaternion rot, out Vector3 s);
+            Vector3 c = pos + rot * PhysicsGeometry.Mul(s, center);
+            m_R = radius * MathF.Max(MathF.Abs(s.x), MathF.Abs(s.z));
+            float half = MathF.Max(height * MathF.Abs(s.y) * 0.5f - m_R, 0f);
             m_A = c - Vector3.up * half; m_B = c + Vector3.up * half;
             Vector3 e = new Vector3(m_R, m_R, m_R);
             m_Min = m_A - e; m_Max = m_B + e;

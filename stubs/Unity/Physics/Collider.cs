@@ -8,7 +8,8 @@ namespace UnityEngine
     public class Collider : Component
     {
         bool m_Enabled = true, m_IsTrigger;
-        internal int m_Index = -1;
+        internal int m_Index = -1, m_Still, m_Stamp;
+        internal bool m_NeedAttach = true, m_Synced, m_InGrid, m_Moving;
         internal Rigidbody m_Body;                 // attached rigidbody (on this object or a parent)
         internal Vector3 m_Min, m_Max;             // world bounds of the last sync
         internal List<Collider> m_Inside;          // trigger colliders this one is inside
@@ -22,7 +23,7 @@ namespace UnityEngine
         public bool isTrigger { get => m_IsTrigger; set { m_IsTrigger = value; Physics.Changed(this); } }
         public PhysicsMaterial sharedMaterial { get; set; }
 
-        internal bool Live => m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.m_ActiveInHierarchy;
+        internal bool Live => m_Enabled && !m_Destroyed && m_GameObject is not null && m_GameObject.m_ActiveInHierarchy;
         internal int Layer => m_GameObject.layer;
 
         internal override void EngineAttach() => Physics.Register(this);
@@ -63,14 +64,11 @@ namespace UnityEngine
 
         internal override void Sync()
         {
-            Matrix4x4 m = transform.localToWorldMatrix;
-            m_C = Point(m, m_Center);
-            Vector3 c0 = new Vector3(m.m00, m.m10, m.m20), c1 = new Vector3(m.m01, m.m11, m.m21), c2 = new Vector3(m.m02, m.m12, m.m22);
-            float s0 = c0.magnitude, s1 = c1.magnitude, s2 = c2.magnitude;
-            m_A0 = s0 > 0f ? c0 / s0 : Vector3.right;
-            m_A1 = s1 > 0f ? c1 / s1 : Vector3.up;
-            m_A2 = s2 > 0f ? c2 / s2 : Vector3.forward;
-            m_H = new Vector3(MathF.Abs(m_Size.x) * s0, MathF.Abs(m_Size.y) * s1, MathF.Abs(m_Size.z) * s2) * 0.5f;
+            WorldPose(transform, out Vector3 pos, out Quaternion rot, out Vector3 scale);
+            m_C = pos + rot * Mul(scale, m_Center);
+            m_A0 = rot * Vector3.right; m_A1 = rot * Vector3.up; m_A2 = rot * Vector3.forward;
+            m_H = Mul(scale, m_Size) * 0.5f;
+            m_H = new Vector3(MathF.Abs(m_H.x), MathF.Abs(m_H.y), MathF.Abs(m_H.z));
             Vector3 e = new Vector3(Radius(Vector3.right), Radius(Vector3.up), Radius(Vector3.forward));
             m_Min = m_C - e; m_Max = m_C + e;
         }

@@ -7,7 +7,8 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         Mesh m_Mesh, m_Built;
-        Matrix4x4 m_Matrix;
+        Vector3 m_Pos, m_Scale;
+        Quaternion m_Rot;
         Vector3[] m_V, m_N; // world vertices, face normals
         int[] m_T, m_Start, m_Items, m_Stamp;
         int m_Nx, m_Nz, m_StampId;
@@ -26,15 +27,16 @@ namespace UnityEngine
         internal override void Sync()
         {
             if (m_Mesh == null) { m_V = null; base.Sync(); return; }
-            Matrix4x4 m = transform.localToWorldMatrix;
-            if (ReferenceEquals(m_Built, m_Mesh) && PhysicsGeometry.Same(m, m_Matrix)) return;
-            m_Built = m_Mesh; m_Matrix = m;
+            PhysicsGeometry.WorldPose(transform, out Vector3 pos, out Quaternion rot, out Vector3 scale);
+            if (ReferenceEquals(m_Built, m_Mesh) && pos.x == m_Pos.x && pos.y == m_Pos.y && pos.z == m_Pos.z && rot.x == m_Rot.x && rot.y == m_Rot.y && rot.z == m_Rot.z && rot.w == m_Rot.w
+                && scale.x == m_Scale.x && scale.y == m_Scale.y && scale.z == m_Scale.z) return;
+            m_Built = m_Mesh; m_Pos = pos; m_Rot = rot; m_Scale = scale;
             Vector3[] v = m_Mesh.vertices;
             m_T = m_Mesh.triangles;
             Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
-            for (int i = 0; i < v.Length; i++) { v[i] = PhysicsGeometry.Point(m, v[i]); min = PhysicsGeometry.Min(min, v[i]); max = PhysicsGeometry.Max(max, v[i]); }
+            for (int i = 0; i < v.Length; i++) { v[i] = pos + rot * PhysicsGeometry.Mul(scale, v[i]); min = PhysicsGeometry.Min(min, v[i]); max = PhysicsGeometry.Max(max, v[i]); }
             m_V = v;
-            if (v.Length == 0) min = max = PhysicsGeometry.Point(m, Vector3.zero);
+            if (v.Length == 0) min = max = pos;
             m_Min = min; m_Max = max;
             int tc = m_T.Length / 3;
             m_N = new Vector3[tc];
@@ -163,6 +165,8 @@ namespace UnityEngine
             foreach (int t in Gather(a, b, r))
             {
                 Vector3 v0 = m_V[m_T[3 * t]], v1 = m_V[m_T[3 * t + 1]], v2 = m_V[m_T[3 * t + 2]], fn = m_N[t];
+                float da = Vector3.Dot(a - v0, fn), db = Vector3.Dot(b - v0, fn);
+                if (MathF.Min(da, db) >= r || MathF.Max(da, db) < -2f * r - 0.5f) continue; // too far from the plane
                 Vector3 q = (a + b) * 0.5f, p = q;
                 for (int k = 0; k < 3; k++) { p = PhysicsGeometry.ClosestOnTriangle(q, v0, v1, v2); q = PhysicsGeometry.ClosestOnSegment(p, a, b); }
                 Vector3 diff = q - p;
@@ -193,7 +197,9 @@ namespace UnityEngine
             int bestT = -1;
             foreach (int t in Gather(p, p, 0.5f))
             {
-                Vector3 q = PhysicsGeometry.ClosestOnTriangle(p, m_V[m_T[3 * t]], m_V[m_T[3 * t + 1]], m_V[m_T[3 * t + 2]]);
+                Vector3 v0 = m_V[m_T[3 * t]];
+                if (MathF.Abs(Vector3.Dot(p - v0, m_N[t])) > 0.5f) continue;
+                Vector3 q = PhysicsGeometry.ClosestOnTriangle(p, v0, m_V[m_T[3 * t + 1]], m_V[m_T[3 * t + 2]]);
                 float d2 = (p - q).sqrMagnitude;
                 if (d2 < s) { s = d2; bestP = q; bestT = t; }
             }

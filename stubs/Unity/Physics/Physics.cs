@@ -17,8 +17,12 @@ namespace UnityEngine
         static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
         static readonly List<CharacterController> s_Controllers = new List<CharacterController>();
         static readonly List<PhysicsContact> s_Contacts = new List<PhysicsContact>();
-        static bool s_BodiesDirty, s_AttachAll, s_Full = true;
-        static int s_SyncedFrame = -1;
+        static bool s_BodiesDirty, s_AttachAll, s_Full = true, s_GridDirty = true;
+        static int s_Round, s_Stamp;
+        // Broad phase: static colliders in 16 m cells on x/z; bodies' colliders, controllers and huge ones in s_Loose.
+        const float Cell = 16f;
+        static readonly Dictionary<long, List<Collider>> s_Cells = new Dictionary<long, List<Collider>>();
+        static readonly List<Collider> s_Loose = new List<Collider>(), s_Found = new List<Collider>();
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -32,8 +36,8 @@ namespace UnityEngine
         {
             gravity = s_DefaultGravity;
             Array.Clear(s_Ignore);
-            s_Colliders.Clear(); s_Pending.Clear(); s_Bodies.Clear(); s_Controllers.Clear();
-            s_Full = true; s_SyncedFrame = -1;
+            s_Colliders.Clear(); s_Pending.Clear(); s_Bodies.Clear(); s_Controllers.Clear(); s_Cells.Clear(); s_Loose.Clear();
+            s_Full = s_GridDirty = true;
         }
 
         // ---- registry
@@ -44,6 +48,7 @@ namespace UnityEngine
             s_Colliders.Add(c);
             if (c is CharacterController cc) s_Controllers.Add(cc);
             Changed(c);
+            s_BodiesDirty = s_GridDirty = true;
         }
 
         internal static void Unregister(Collider c)
@@ -56,17 +61,20 @@ namespace UnityEngine
             c.m_Index = -1;
             if (c is CharacterController cc) s_Controllers.Remove(cc);
             c.m_Inside?.Clear();
-            s_BodiesDirty = true;
-            if (c.m_Body != null) c.m_Body.m_PropsDirty = true;
+            s_BodiesDirty = s_GridDirty = true;
+            if (c.m_Body is not null) c.m_Body.m_PropsDirty = true;
         }
 
-        internal static void Register(Rigidbody b) { s_Bodies.Add(b); s_AttachAll = s_BodiesDirty = true; }
-        internal static void Unregister(Rigidbody b) { s_Bodies.Remove(b); s_AttachAll = s_BodiesDirty = true; }
+        internal static void Register(Rigidbody b) { s_Bodies.Add(b); s_AttachAll = s_BodiesDirty = s_GridDirty = true; }
+        internal static void Unregister(Rigidbody b) { s_Bodies.Remove(b); s_AttachAll = s_BodiesDirty = s_GridDirty = true; }
 
         internal static void Changed(Collider c)
         {
             if (c.m_Index >= 0) s_Pending.Add(c);
-            s_BodiesDirty = true;
+            c.m_Still = 0;
+            c.m_Synced = false;
+            if (c.m_InGrid) s_GridDirty = true;
+            if (c.m_Body is not null) c.m_Body.m_PropsDirty = true;
         }
 
         // A body's transform was set: its colliders follow (now when asked to, else at the next query).
@@ -76,19 +84,26 @@ namespace UnityEngine
                 if (c.m_Index >= 0) { if (now) c.Sync(); else s_Pending.Add(c); }
         }
 
-        // Brings the colliders' world shapes up to date: all of them once per frame and per fixed step
-        // (transform changes made since are seen then, as with Unity's default autoSyncTransforms off), new or changed ones at once.
+        // Brings the colliders' world shapes up to date: all of them at each fixed step (other transform changes
+        // are seen then, as with Unity's default autoSyncTransforms off), new or changed colliders at once.
         internal static void EngineSync()
         {
-            if (s_Full || s_SyncedFrame != Time.frameCount)
+            if (s_Full)
             {
-                s_Full = false; s_SyncedFrame = Time.frameCount;
-                foreach (Collider c in s_Colliders) c.Sync();
+                s_Full = false;
+                s_Round++;
+                for (int i = 0; i < s_Colliders.Count; i++)
+                {
+                    // Static colliders that have not moved for a while are checked every 32nd step.
+                    Collider c = s_Colliders[i];
+                    if (c.m_Still > 25 && c.m_Body is null && ((s_Round + i) & 31) != 0 && !(c is CharacterController)) continue;
+                    SyncOne(c);
+                }
                 s_Pending.Clear();
             }
             else if (s_Pending.Count > 0)
             {
-                for (int i = 0; i < s_Pending.Count; i++) if (s_Pending[i].m_Index >= 0) s_Pending[i].Sync();
+                for (int i = 0; i < s_Pending.Count; i++) if (s_Pending[i].m_Index >= 0) SyncOne(s_Pending[i]);
                 s_Pending.Clear();
             }
             if (!s_BodiesDirty) return;
@@ -96,10 +111,60 @@ namespace UnityEngine
             foreach (Rigidbody b in s_Bodies) { b.m_Colliders.Clear(); b.m_PropsDirty = true; }
             foreach (Collider c in s_Colliders)
             {
-                if (s_AttachAll || c.m_Body is null) c.m_Body = c.GetComponentInParent<Rigidbody>(true);
-                if (c.m_Body != null) c.m_Body.m_Colliders.Add(c);
+                if (s_AttachAll || c.m_NeedAttach) { c.m_Body = c.GetComponentInParent<Rigidbody>(true); c.m_NeedAttach = false; }
+                if (c.m_Body is not null) c.m_Body.m_Colliders.Add(c);
             }
             s_AttachAll = false;
+        }
+
+        static void SyncOne(Collider c)
+        {
+            Vector3 min = c.m_Min, max = c.m_Max;
+            c.Sync();
+            bool same = min.x == c.m_Min.x && min.y == c.m_Min.y && min.z == c.m_Min.z && max.x == c.m_Max.x && max.y == c.m_Max.y && max.z == c.m_Max.z;
+            if (!c.m_Synced) { c.m_Synced = true; return; }
+            // A static collider that moves leaves the grid until it has stood still for a while.
+            if (!same) { c.m_Still = 0; if (c.m_InGrid) { c.m_Moving = true; s_GridDirty = true; } }
+            else if (++c.m_Still == 50 && c.m_Moving) { c.m_Moving = false; s_GridDirty = true; }
+        }
+
+        static int CellOf(float v) => (int)MathF.Floor(Math.Clamp(v / Cell, -1e6f, 1e6f));
+        static long Key(int x, int z) => ((long)x << 32) ^ (uint)z;
+
+        static void BuildGrid()
+        {
+            s_GridDirty = false;
+            foreach (var list in s_Cells.Values) list.Clear();
+            s_Loose.Clear();
+            foreach (Collider c in s_Colliders)
+            {
+                int x0 = CellOf(c.m_Min.x), x1 = CellOf(c.m_Max.x), z0 = CellOf(c.m_Min.z), z1 = CellOf(c.m_Max.z);
+                c.m_InGrid = !(c.m_Body is not null || c is CharacterController || c.m_Moving || (long)(x1 - x0 + 1) * (z1 - z0 + 1) > 64);
+                if (!c.m_InGrid) { s_Loose.Add(c); continue; }
+                for (int x = x0; x <= x1; x++)
+                    for (int z = z0; z <= z1; z++)
+                    {
+                        if (!s_Cells.TryGetValue(Key(x, z), out var list)) s_Cells[Key(x, z)] = list = new List<Collider>();
+                        list.Add(c);
+                    }
+            }
+        }
+
+        // Colliders whose bounds may overlap the box min-max (shared list: use before calling out).
+        static List<Collider> Near(Vector3 min, Vector3 max)
+        {
+            if (s_GridDirty) BuildGrid();
+            s_Found.Clear();
+            int x0 = CellOf(min.x), x1 = CellOf(max.x), z0 = CellOf(min.z), z1 = CellOf(max.z);
+            if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > 256) { s_Found.AddRange(s_Colliders); return s_Found; }
+            s_Stamp++;
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    if (s_Cells.TryGetValue(Key(x, z), out var list))
+                        foreach (Collider c in list)
+                            if (c.m_Stamp != s_Stamp) { c.m_Stamp = s_Stamp; s_Found.Add(c); }
+            s_Found.AddRange(s_Loose);
+            return s_Found;
         }
 
         // ---- queries
@@ -122,7 +187,8 @@ namespace UnityEngine
             float best = MathF.Min(maxDistance, 1e7f);
             bool triggers = q != QueryTriggerInteraction.Ignore, found = false;
             var tmp = default(RaycastHit);
-            foreach (Collider c in s_Colliders)
+            Vector3 end = o + d * MathF.Min(best, 1e5f), grow = new Vector3(r, r, r);
+            foreach (Collider c in Near(PhysicsGeometry.Min(o, end) - grow, PhysicsGeometry.Max(o, end) + grow))
             {
                 if ((mask & (1 << c.Layer)) == 0 || (c.isTrigger && !triggers) || !c.Live) continue;
                 if (!PhysicsGeometry.RayAabb(o, d, best, r, c.m_Min, c.m_Max)) continue;
@@ -140,9 +206,9 @@ namespace UnityEngine
         {
             Vector3 min = PhysicsGeometry.Min(a, b) - new Vector3(r, r, r), max = PhysicsGeometry.Max(a, b) + new Vector3(r, r, r);
             int layer = cc.Layer;
-            foreach (Collider c in s_Colliders)
+            foreach (Collider c in Near(min, max))
             {
-                if (c == cc || c.isTrigger || !PhysicsGeometry.Overlap(min, max, c.m_Min, c.m_Max) || !c.Live || !LayersCollide(layer, c.Layer)) continue;
+                if (ReferenceEquals(c, cc) || c.isTrigger || !PhysicsGeometry.Overlap(min, max, c.m_Min, c.m_Max) || !c.Live || !LayersCollide(layer, c.Layer)) continue;
                 c.CapsuleContacts(a, b, r, list);
             }
         }
@@ -172,9 +238,10 @@ namespace UnityEngine
             {
                 if (!(bc is BoxCollider box) || box.isTrigger || !box.Live) continue;
                 int layer = box.Layer;
-                foreach (Collider s in s_Colliders)
+                Vector3 grow = new Vector3(margin, margin, margin);
+                foreach (Collider s in Near(box.m_Min - grow, box.m_Max + grow))
                 {
-                    if (s.m_Body != null || s.isTrigger || s is CharacterController || !PhysicsGeometry.Overlap(box.m_Min, box.m_Max, s.m_Min, s.m_Max, margin)
+                    if (s.m_Body is not null || s.isTrigger || s is CharacterController || !PhysicsGeometry.Overlap(box.m_Min, box.m_Max, s.m_Min, s.m_Max, margin)
                         || !s.Live || !LayersCollide(layer, s.Layer)) continue;
                     for (int i = 0; i < 27; i++)
                     {
@@ -260,22 +327,23 @@ namespace UnityEngine
             var inside = m.m_Inside ??= new List<Collider>();
             s_Now.Clear();
             if (m.Live)
-                foreach (Collider t in s_Colliders)
+                foreach (Collider t in Near(m.m_Min, m.m_Max))
                 {
-                    if (!t.isTrigger || t == m || (t.m_Body != null && t.m_Body == m.m_Body) || !PhysicsGeometry.Overlap(m.m_Min, m.m_Max, t.m_Min, t.m_Max)
+                    if (!t.isTrigger || ReferenceEquals(t, m) || (t.m_Body is not null && ReferenceEquals(t.m_Body, m.m_Body)) || !PhysicsGeometry.Overlap(m.m_Min, m.m_Max, t.m_Min, t.m_Max)
                         || !t.Live || !LayersCollide(m.Layer, t.Layer) || !Overlaps(m, t)) continue;
                     s_Now.Add(t);
                 }
-            if (inside.Count == 0 && s_Now.Count == 0) return;
+            if (inside.Count == s_Now.Count && s_Now.TrueForAll(inside.Contains)) return;
+            var now = s_Now.ToArray(); // messages may run queries
             for (int i = inside.Count - 1; i >= 0; i--)
             {
                 Collider t = inside[i];
-                if (s_Now.Contains(t)) continue;
+                if (Array.IndexOf(now, t) >= 0) continue;
                 inside.RemoveAt(i);
                 // A collider disabled or destroyed inside a trigger sends no exit, as in Unity.
                 if (t.Live && m.Live) Send(t, m, "OnTriggerExit");
             }
-            foreach (Collider t in s_Now.ToArray())
+            foreach (Collider t in now)
                 if (!inside.Contains(t)) { inside.Add(t); Send(t, m, "OnTriggerEnter"); }
         }
 
@@ -302,7 +370,7 @@ namespace UnityEngine
         {
             if (to.m_Destroyed) return;
             MonoBehaviour.EngineSendMessage(to.gameObject, message, arg);
-            if (to.m_Body != null && to.m_Body.gameObject != to.gameObject) MonoBehaviour.EngineSendMessage(to.m_Body.gameObject, message, arg);
+            if (to.m_Body is not null && !ReferenceEquals(to.m_Body.gameObject, to.gameObject)) MonoBehaviour.EngineSendMessage(to.m_Body.gameObject, message, arg);
         }
     }
 }

@@ -21,11 +21,20 @@ namespace UnityEngine
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
         public static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Quaternion Conj(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-        public static Vector3 Point(in Matrix4x4 m, Vector3 p) =>
-            new Vector3(m.m00 * p.x + m.m01 * p.y + m.m02 * p.z + m.m03, m.m10 * p.x + m.m11 * p.y + m.m12 * p.z + m.m13, m.m20 * p.x + m.m21 * p.y + m.m22 * p.z + m.m23);
-        public static bool Same(in Matrix4x4 a, in Matrix4x4 b) =>
-            a.m00 == b.m00 && a.m01 == b.m01 && a.m02 == b.m02 && a.m03 == b.m03 && a.m10 == b.m10 && a.m11 == b.m11 &&
-            a.m12 == b.m12 && a.m13 == b.m13 && a.m20 == b.m20 && a.m21 == b.m21 && a.m22 == b.m22 && a.m23 == b.m23;
+
+        // World position, rotation and (lossy) scale composed from the local values up the hierarchy.
+        public static void WorldPose(Transform t, out Vector3 pos, out Quaternion rot, out Vector3 scale)
+        {
+            pos = t.localPosition; rot = t.localRotation; scale = t.localScale;
+            for (Transform p = t.m_Parent; p != null; p = p.m_Parent)
+            {
+                Quaternion pr = p.localRotation;
+                Vector3 ps = p.localScale;
+                pos = p.localPosition + pr * Mul(ps, pos);
+                rot = pr * rot;
+                scale = Mul(ps, scale);
+            }
+        }
 
         // q turned by the angular velocity w over dt, normalised.
         public static Quaternion Turn(Quaternion q, Vector3 w, float dt)

@@ -80,7 +80,7 @@ namespace UnityEngine
         public Vector3 GetPointVelocity(Vector3 worldPoint) =>
             linearVelocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
-        internal bool Live => !m_Destroyed && m_GameObject != null && m_GameObject.m_ActiveInHierarchy;
+        internal bool Live => !m_Destroyed && m_GameObject is not null && m_GameObject.m_ActiveInHierarchy;
 
         // Inverse inertia applied to a world vector for the body rotation q.
         internal Vector3 InvI(Quaternion q, Vector3 w)
