@@ -119,7 +119,6 @@ namespace LastRide.Level
             float blend = gm != null && gm.Balance != null ? gm.Balance.presentation.cameraBlendSeconds : 0.6f;
             go.AddComponent<CinemachineBrain>().DefaultBlend =
                 new CinemachineBlendDefinition(CinemachineBlendDefinition.Styles.EaseInOut, blend);
-            go.AddComponent<AudioListener>();
             return go;
         }
 

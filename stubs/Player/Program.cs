@@ -49,6 +49,8 @@ namespace LastRide.Host
                     }
                 }
                 Wait(seconds);
+                // The game's perf run (-lr-perf) ends the program itself, as a player runs until Quit.
+                while (Array.IndexOf(args, "-lr-perf") >= 0 && !EngineHost.QuitRequested) EngineHost.Frame();
             }
             finally
             {
@@ -86,7 +88,7 @@ namespace LastRide.Host
                     Frame();
                     break;
                 case "screen":
-                    foreach (string s in ScreenReader.Lines()) Console.WriteLine("screen> " + s);
+                    foreach (string s in ScreenReader.Lines()) Console.WriteLine("screen> " + s.Replace("\n", "\nscreen> "));
                     break;
                 default: Console.Error.WriteLine("script> unknown command: " + line); break;
             }

@@ -53,7 +53,7 @@ namespace UnityEngine
 
         internal static void Unregister(Collider c)
         {
-            if (c.m_Index < 0) return;
+            if (c.m_Index < 0 || c.m_Index >= s_Colliders.Count || !ReferenceEquals(s_Colliders[c.m_Index], c)) return;
             Collider last = s_Colliders[s_Colliders.Count - 1];
             s_Colliders[c.m_Index] = last;
             last.m_Index = c.m_Index;
