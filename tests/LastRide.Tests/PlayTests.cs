@@ -1,0 +1,329 @@
+using System.Collections.Generic;
+using System.Linq;
+using LastRide.Core;
+using LastRide.Fire;
+using LastRide.Level;
+using LastRide.Narrative;
+using LastRide.Player;
+using LastRide.UI;
+using LastRide.Vehicle;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace LastRide.Tests
+{
+    /// <summary>Jobs 5-9, 11 (JOBS.md): a new game from the main menu, then a player's keys and mouse.</summary>
+    public class PlayTests
+    {
+        static Transform _garage;
+        static GameManager Gm => GameManager.Instance;
+        static RobotController Robot => RobotController.Active;
+        static VanController Van => Object.FindAnyObjectByType<VanController>();
+        static FuelType Fuel(string id) => Gm.Config.GetFuel(id);
+        static bool Shows(GameHarness h, string text) => h.Screen().Any(l => l.Contains(text));
+
+        static GameHarness NewGame(string difficulty = "Обычная")
+        {
+            var h = GameHarness.Boot();
+            Assert.True(h.Click("Новая игра"));
+            Assert.True(h.Click(difficulty));
+            h.Seconds(3f);
+            _garage = Object.FindAnyObjectByType<SparkJarPickup>().transform.parent;
+            return h;
+        }
+
+        static float Sens => Gm.Balance.movement.mouseSensitivity * LastRide.Save.GameSettings.MouseSensitivity;
+
+        // Turns with the mouse toward p and walks while facing it.
+        static void WalkTo(GameHarness h, Vector3 p)
+        {
+            for (int i = 0; i < 900; i++)
+            {
+                Vector3 d = p - Robot.transform.position;
+                if (new Vector2(d.x, d.z).magnitude < 0.4f) break;
+                float err = Mathf.DeltaAngle(Robot.Yaw, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
+                InputHost.AddMouseDelta(new Vector2(err * 0.5f / Sens, 0f));
+                InputHost.SetKey(Key.W, Mathf.Abs(err) < 20f);
+                h.Frame();
+            }
+            InputHost.SetKey(Key.W, false);
+            h.Seconds(0.3f);
+        }
+
+        static void AimAt(GameHarness h, Vector3 p)
+        {
+            for (int i = 0; i < 90; i++)
+            {
+                Vector3 e = Quaternion.LookRotation(p - Robot.cameraPivot.position).eulerAngles;
+                InputHost.AddMouseDelta(new Vector2(Mathf.DeltaAngle(Robot.Yaw, e.y), Mathf.DeltaAngle(e.x, Robot.Pitch)) * 0.5f / Sens);
+                h.Frame();
+            }
+        }
+
+        static Vector3 At(Vector3 local) => Van.transform.TransformPoint(local);
+
+        // The robot starts in the garage facing the jar; out of its door to the stove door at the back of the van.
+        static void Prologue(GameHarness h, bool take = true)
+        {
+            if (take) h.Press(Key.E);
+            WalkTo(h, _garage.TransformPoint(new Vector3(0f, 0f, 6f)));
+            WalkTo(h, At(new Vector3(0f, 0f, -3.6f)));
+            AimAt(h, Van.transform.Find("StoveSocket").position);
+            if (take) h.Press(Key.E);
+        }
+
+        // Round the van's left side to the door by the cab.
+        static void Board(GameHarness h, bool sit = true)
+        {
+            WalkTo(h, At(new Vector3(-1.9f, 0f, -3.4f)));
+            WalkTo(h, At(new Vector3(-1.8f, 0f, 1.1f)));
+            if (sit) { h.Press(Key.E); h.Seconds(2f); }
+        }
+
+        static void Look(GameHarness h, float dx, float seconds)
+        {
+            InputHost.SetMouseDeltaPerFrame(new Vector2(dx, 0f));
+            h.Seconds(seconds);
+            InputHost.SetMouseDeltaPerFrame(Vector2.zero);
+        }
+
+        static Vector3 RoadAt(float d, float side = 0f)
+        {
+            RoadSample s = Gm.Progress.Path.Evaluate(d);
+            return s.position + s.right * side + Vector3.up * 0.5f;
+        }
+
+        [Fact]
+        public void NewGame_Prologue_JarToStove()
+        {
+            using var h = GameHarness.Boot();
+            h.Click("Новая игра");
+            h.Click("Обычная");
+            float darkest = 0f;
+            for (int i = 0; i < 180; i++) { h.Frame(); darkest = Mathf.Max(darkest, Gm.Fader.Alpha); }
+            _garage = Object.FindAnyObjectByType<SparkJarPickup>().transform.parent;
+            Assert.True(darkest > 0.9f);
+            Assert.True(Gm.Fader.Alpha < 0.05f);
+            Assert.Equal("Game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(Shows(h, "[E] Взять лампу с Искрой"));
+            Assert.True(Shows(h, "WASD"));
+            h.Press(Key.E);
+            Assert.Equal(PrologueState.JarTaken, Gm.Tutorial.State);
+            Assert.True(Shows(h, "Отнесите Искру к фургону"));
+            Prologue(h, false);
+            Assert.True(Shows(h, "[E] Поставить Искру в печку"));
+            h.Press(Key.E);
+            Assert.Equal(PrologueState.SparkPlaced, Gm.Tutorial.State);
+            Assert.Equal(Gm.Balance.tutorial.startKindling, Gm.Inventory.Count(Fuel("kindling")));
+            Assert.True(Gm.AudioLogs.HasPlayed("A1_01"));
+            h.Seconds(Gm.Balance.tutorial.sitHintDelaySeconds + 0.5f);
+            Assert.True(Shows(h, "Подойдите к двери фургона и нажмите [E]"));
+        }
+
+        [Fact]
+        public void NothingInReach_E_DoesNothing()
+        {
+            using var h = NewGame();
+            Look(h, 40f, 0.5f);
+            h.Frame();
+            Assert.False(Shows(h, "[E]"));
+            h.Press(Key.E);
+            Assert.Equal(PrologueState.FindJar, Gm.Tutorial.State);
+            Assert.Equal(PlayerMode.OnFoot, Gm.PlayerMode);
+            Assert.Equal(0, Gm.Inventory.Total);
+        }
+
+        [Fact]
+        public void Walking_MovesLooksSurfacesJamAndLimit()
+        {
+            using var h = NewGame();
+            var steps = new HashSet<SurfaceType>();
+            void OnStep(RobotStep e) => steps.Add(e.Surface);
+            EventBus<RobotStep>.Subscribe(OnStep);
+            try
+            {
+                float yaw = Robot.Yaw;
+                Look(h, 30f, 0.5f);
+                Assert.True(Mathf.DeltaAngle(yaw, Robot.Yaw) > 10f);
+                Vector3 p = Robot.transform.position;
+                h.Hold(Key.S, 1f);
+                Assert.True((Robot.transform.position - p).magnitude > 1.5f);
+                Assert.Contains(SurfaceType.Snow, steps);
+
+                // Ice: slow to start; deep snow: slower walk.
+                float Walk(float d, float seconds)
+                {
+                    Robot.Teleport(RoadAt(d), Quaternion.LookRotation(Gm.Progress.Path.Evaluate(d).flatTangent).eulerAngles.y);
+                    h.Seconds(0.3f);
+                    InputHost.SetKey(Key.W, true);
+                    h.Seconds(seconds);
+                    float v = Robot.Speed;
+                    InputHost.SetKey(Key.W, false);
+                    h.Seconds(1f);
+                    return v;
+                }
+                float snow = Walk(300f, 0.15f), ice = Walk(725f, 0.15f), deep = Walk(1180f, 1f);
+                Assert.Contains(SurfaceType.Ice, steps);
+                Assert.Contains(SurfaceType.DeepSnow, steps);
+                Assert.True(ice < snow * 0.6f, $"ice {ice} snow {snow}");
+                Assert.True(deep < Robot.WalkSpeed * 0.7f, $"deep {deep}");
+
+                // Cold: the mechanism jams.
+                int jams = Robot.JamCount;
+                Gm.Warmth.SetValue(Gm.Balance.warmth.jamThreshold / 3f);
+                // The first countdown may have been rolled while warm (up to 4 s x 1.3).
+                h.Hold(Key.W, 6f);
+                Assert.True(Robot.JamCount > jams);
+                Gm.Warmth.SetValue(100f);
+
+                // Stray past the road limit: back to the last safe place.
+                h.Seconds(1f);
+                Robot.Teleport(RoadAt(1180f, Gm.Balance.movement.maxRobotDistanceFromRoad + 15f), 0f);
+                h.Frame(3);
+                Assert.True(Gm.Progress.AxisDistance < Gm.Balance.movement.maxRobotDistanceFromRoad);
+            }
+            finally { EventBus<RobotStep>.Unsubscribe(OnStep); }
+        }
+
+        [Fact]
+        public void Boarding_SeatAndExit_NotWhileMoving()
+        {
+            using var h = NewGame();
+            Prologue(h);
+            Board(h, false);
+            Assert.True(Shows(h, "[E] Сесть"));
+            h.Press(Key.E);
+            h.Seconds(2f);
+            Assert.Equal(PlayerMode.InVan, Gm.PlayerMode);
+            var robot = Object.FindAnyObjectByType<RobotController>();
+            Assert.True(robot.Seated);
+            Assert.True(Shows(h, "[E] Выйти"));
+
+            h.Hold(Key.W, 3f);
+            h.Press(Key.E);
+            Assert.Equal(PlayerMode.InVan, Gm.PlayerMode);
+            Assert.True(Shows(h, "Остановите фургон, чтобы выйти"));
+
+            for (int i = 0; i < 600 && Van.Speed > 0.3f; i++) { InputHost.SetKey(Key.Space, true); h.Frame(); }
+            InputHost.SetKey(Key.Space, false);
+            h.Press(Key.E);
+            Assert.Equal(PlayerMode.OnFoot, Gm.PlayerMode);
+            Assert.False(robot.Seated);
+            Vector3 exit = Van.transform.Find("ExitPoint").position;
+            Assert.True(Vector3.Distance(robot.transform.position, exit) < 0.6f);
+        }
+
+        [Fact]
+        public void Driving_RoadSuspensionSurfacesCamera()
+        {
+            using var h = NewGame();
+            Prologue(h);
+            Board(h);
+            var van = Van;
+            var cam = VanCamera.Active;
+            float d0 = Gm.Progress.Distance;
+            h.Hold(Key.W, 4f);
+            Assert.True(Gm.Progress.Distance - d0 > 20f);
+            Assert.Equal(4, van.GroundedWheels);
+            Assert.True(van.SuspensionCompression01 > 0f);
+
+            float heading = van.transform.eulerAngles.y;
+            InputHost.SetKey(Key.D, true);
+            h.Seconds(0.8f);
+            Assert.True(van.SteerAngle > 5f);
+            InputHost.SetKey(Key.D, false);
+            h.Frame();
+            Assert.True(Mathf.DeltaAngle(heading, van.transform.eulerAngles.y) > 3f);
+            float v = van.Speed;
+            h.Hold(Key.Space, 1f);
+            Assert.True(van.Speed < v - 2f);
+
+            // Orbit: the look drags while the left button is held.
+            Look(h, 30f, 0.3f);
+            Assert.Equal(0f, cam.OrbitYaw);
+            InputHost.SetMouseButton(0, true);
+            Look(h, 30f, 0.3f);
+            InputHost.SetMouseButton(0, false);
+            Assert.True(cam.OrbitYaw > 5f);
+            h.Hold(Key.S, 3f);
+            float Far() => (cam.transform.position - van.transform.position).magnitude;
+            float far = Far();
+            for (int i = 0; i < 4; i++) { InputHost.Scroll(1f); h.Frame(); }
+            h.Seconds(1f);
+            Assert.True(Far() < far - 0.5f);
+
+            // Ice and deep snow under the wheels.
+            Vector3 Place(float d)
+            {
+                RoadSample s = Gm.Progress.Path.Evaluate(d);
+                van.ResetTo(s.position + Vector3.up * 0.6f, Quaternion.LookRotation(s.flatTangent));
+                h.Seconds(0.5f);
+                return van.transform.position;
+            }
+            Place(725f);
+            Assert.True(van.IceFraction > 0.9f);
+            float Pull(float d)
+            {
+                Vector3 p = Place(d);
+                h.Hold(Key.W, 2.5f);
+                return (van.transform.position - p).magnitude;
+            }
+            float snowRun = Pull(300f), deepRun = Pull(1155f);
+            Assert.True(van.DeepSnowFraction > 0.9f);
+            Assert.True(deepRun < snowRun * 0.9f, $"deep {deepRun} snow {snowRun}");
+        }
+
+        [Fact]
+        public void StovePanel_ThrowsFuel_RefusesEmptySlot()
+        {
+            using var h = NewGame();
+            Prologue(h);
+            Board(h);
+            var panel = Object.FindAnyObjectByType<StovePanel>();
+            h.Press(Key.Tab);
+            h.Seconds(0.5f);
+            Assert.True(panel.IsOpen);
+            Assert.True(Shows(h, "Запас огня"));
+            float r = Gm.Spark.Reserve;
+            int k = Gm.Inventory.Count(Fuel("kindling"));
+            h.Press(Key.Digit1);
+            Assert.True(Gm.Spark.Reserve > r + Fuel("kindling").burnSeconds * 0.5f);
+            Assert.Equal(k - 1, Gm.Inventory.Count(Fuel("kindling")));
+            Assert.True(Gm.AudioLogs.HasPlayed("A1_02"));
+
+            // Planks: none in the inventory, the throw is refused.
+            r = Gm.Spark.Reserve;
+            h.Press(Key.Digit2);
+            Assert.True(Gm.Spark.Reserve <= r);
+            Assert.Equal(0, Gm.Inventory.Count(Gm.Config.fuelTypes[1]));
+        }
+
+        [Fact]
+        public void FuelPickups_AimTakeRemember_DifficultyThins()
+        {
+            int Left() => Object.FindObjectsByType<FuelPickup>(FindObjectsSortMode.None).Count(p => !p.Suppressed);
+            int easy, hard;
+            using (NewGame("Лёгкая")) easy = Left();
+            using var h = NewGame("Суровая");
+            hard = Left();
+            Assert.True(hard < easy, $"hard {hard} easy {easy}");
+
+            FuelPickup target = Object.FindObjectsByType<FuelPickup>(FindObjectsSortMode.None)
+                .Where(p => !p.Suppressed).OrderBy(p => p.pickupId).First();
+            Vector3 at = target.transform.position;
+            Vector3 toRoad = Vector3.ProjectOnPlane(Gm.Progress.Path.Project(at).axisPoint - at, Vector3.up).normalized;
+            // The walk there is a Player run; here the robot is put beside the pickup and aims with the mouse.
+            Robot.Teleport(at + toRoad * 1.6f + Vector3.up * 0.3f, 0f);
+            h.Seconds(0.5f);
+            AimAt(h, target.transform.position);
+            Assert.True(Shows(h, "[E] Подобрать"));
+            int before = Gm.Inventory.Count(target.fuel);
+            h.Press(Key.E);
+            h.Seconds(1f);
+            Assert.Equal(before + 1, Gm.Inventory.Count(target.fuel));
+            Assert.False(target.gameObject.activeSelf);
+            Assert.Contains(target.pickupId, PickupRegistry.CollectedIds);
+        }
+    }
+}
