@@ -257,7 +257,7 @@ namespace LastRide.DebugTools
             // Пролог закрывается до прогона: банка взята, искра в печи.
             if (gm.Tutorial.State == Narrative.PrologueState.FindJar) { gm.Tutorial.TakeJar(); }
             // These run in order: the first call can move the state to JarTaken, so a run starting
-            // from Inactive finishes both steps.
+            // from FindJar finishes both steps.
             if (gm.Tutorial.State == Narrative.PrologueState.JarTaken) { gm.Tutorial.PlaceSparkInStove(); }
 
             gm.Warmth.Invulnerable = true;

@@ -131,7 +131,7 @@ namespace LastRide.Level
             return go;
         }
 
-        static Transform Child(Transform parent, string name, Vector3 localPosition)
+        internal static Transform Child(Transform parent, string name, Vector3 localPosition)
         {
             Transform t = new GameObject(name).transform;
             t.SetParent(parent, false);

@@ -9,8 +9,8 @@ namespace LastRide.Level
     /// </summary>
     public static class GameLayout
     {
-        // Start: the robot faces the spark jar on its stand, the van waits a few metres ahead.
-        public const float RobotAt = 4f, JarAt = 6.2f, StartSide = -2.4f, VanAt = 14f;
+        /// <summary>The van waits on the road in front of the garage, which stands behind the road's start.</summary>
+        public const float VanAt = 11f;
 
         public static readonly (LevelTriggerKind kind, string id, float at, string hint)[] Triggers =
         {
@@ -47,14 +47,16 @@ namespace LastRide.Level
             ("A3_P2", 3580f, "KBp"),
         };
 
-        /// <summary>Ice and deep-snow stretches; the road's grade stays under 3% on them.</summary>
+        /// <summary>Ice and deep-snow stretches; the road's grade stays under 3% on them. No ice in act 2:
+        /// its gusts take the van's grip, and on ice they pin it to the wall.</summary>
         public static readonly (SurfaceType type, float from, float to)[] Zones =
         {
             (SurfaceType.Ice, 690f, 760f),
             (SurfaceType.DeepSnow, 1150f, 1210f),
-            (SurfaceType.Ice, 1900f, 1970f),
+            (SurfaceType.Ice, 1290f, 1340f),
+            (SurfaceType.DeepSnow, 1900f, 1960f),
             (SurfaceType.DeepSnow, 2350f, 2410f),
-            (SurfaceType.Ice, 2640f, 2700f),
+            (SurfaceType.Ice, 3370f, 3400f),
             (SurfaceType.DeepSnow, 3470f, 3510f),
         };
     }

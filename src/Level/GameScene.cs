@@ -6,20 +6,21 @@ using LastRide.ProcGen;
 using LastRide.ProcGen.Models;
 using LastRide.UI;
 using UnityEngine;
+using static LastRide.Level.ActorFactory;
 
 namespace LastRide.Level
 {
     /// <summary>
     /// What the Game scene held, built from Resources/RoadPath, TerrainSettings and
     /// <see cref="GameLayout"/>: road, terrain near it and invisible walls; the van, the robot,
-    /// the cameras and the sun; the prologue and breakdown directors, the spark jar, the level
+    /// the cameras and the sun; the prologue and breakdown directors, the garage with the spark jar, the level
     /// triggers, fuel pickups and surface zones; the beacon and the credits stage past the end of
     /// the road; the HUD panels. Story objects are assembled under an inactive root and switched on
     /// at the end, so every Awake and OnEnable finds its fields set.
     /// </summary>
     public static class GameScene
     {
-        const float PickupSpacing = 12f, JarStandHeight = 1.1f, BeaconAhead = 9f;
+        const float PickupSpacing = 12f, BeaconAhead = 9f;
 
         public static void Build()
         {
@@ -34,7 +35,7 @@ namespace LastRide.Level
             RoadSample end = path.Evaluate(path.Length);
             float summitY = end.position.y - ts.roadSink;
 
-            // Pickups behind the walls and the summit stand on flat pads of terrain.
+            // Pickups behind the walls, the garage and the summit stand on flat pads of terrain.
             var terrain = new TerrainModel(path, ts);
             var spots = new List<Vector3>();
             var pads = new List<TerrainPad>();
@@ -45,6 +46,9 @@ namespace LastRide.Level
                     spots.Add(spot);
                     pads.Add(new TerrainPad { center = new Vector2(spot.x, spot.z), radius = 2.5f, blend = 3f, height = spot.y, ignoreRoadFade = true });
                 }
+            RoadSample start = path.Evaluate(0f);
+            Vector3 garage = start.position - start.flatTangent * (BuildingModels.WorkshopSize.z / 2f) + Vector3.up * ts.roadLift;
+            pads.Add(new TerrainPad { center = new Vector2(garage.x, garage.z), radius = 7f, blend = 6f, height = start.position.y - ts.roadSink, ignoreRoadFade = true });
             Vector3 summit = end.position + end.flatTangent * BeaconAhead + end.right * 6f;
             pads.Add(new TerrainPad { center = new Vector2(summit.x, summit.z), radius = 24f, blend = 12f, height = summitY, ignoreRoadFade = true });
             terrain.SetPads(pads);
@@ -56,18 +60,18 @@ namespace LastRide.Level
 
             RoadSample v = path.Evaluate(GameLayout.VanAt);
             ActorFactory.BuildVan(v.position + Vector3.up * 0.6f, Quaternion.LookRotation(v.flatTangent));
-            RoadSample r = path.Evaluate(GameLayout.RobotAt);
-            ActorFactory.BuildRobot(r.position + r.right * GameLayout.StartSide + Vector3.up * (ts.roadLift + 0.02f),
-                Quaternion.LookRotation(r.flatTangent));
-            ActorFactory.BuildMainCamera();
-            ActorFactory.BuildSun();
-
             var level = new GameObject("Level");
             level.SetActive(false);
             Transform lt = level.transform;
+            Transform gt = BuildGarage(lt, garage, Quaternion.LookRotation(start.flatTangent));
+            // The robot starts in the garage facing the jar on the bench.
+            ActorFactory.BuildRobot(gt.TransformPoint(new Vector3(BuildingModels.WorkshopBenchTop.x, 0.1f, 0f)),
+                gt.rotation * Quaternion.Euler(0f, 180f, 0f));
+            ActorFactory.BuildMainCamera();
+            ActorFactory.BuildSun();
+
             Child(lt, "PrologueStart", Vector3.zero).gameObject.AddComponent<PrologueStart>();
             Child(lt, "BreakdownDirector", Vector3.zero).gameObject.AddComponent<BreakdownDirector>();
-            BuildJar(lt, path, ts);
 
             int ignore = LayerMask.NameToLayer("Ignore Raycast");
             foreach (var t in GameLayout.Triggers)
@@ -163,7 +167,7 @@ namespace LastRide.Level
             }
         }
 
-        /// <summary>RoadWall boxes along both sides, one per path segment (farther out on the act 3 trail), and one across the start.</summary>
+        /// <summary>RoadWall boxes along both sides, one per path segment (farther out on the act 3 trail).</summary>
         static void BuildWalls(Transform parent, RoadPath path, TerrainSettings ts)
         {
             int layer = LayerMask.NameToLayer(Layers.RoadWall);
@@ -179,9 +183,6 @@ namespace LastRide.Level
                     Box(parent, "RoadWall", (a + b) / 2f + s.right * (side * off) + Vector3.up * rise,
                         Quaternion.LookRotation(b - a), size, layer, false);
             }
-            RoadSample s0 = path.Evaluate(0f);
-            Box(parent, "RoadWall", s0.position - s0.flatTangent * 4f + Vector3.up * rise, Quaternion.LookRotation(s0.flatTangent),
-                new Vector3(s0.width + 2f * (ts.shoulderWidth + ts.wallOffset + ts.wallThickness), ts.wallHeight + 2f, ts.wallThickness), layer, false);
         }
 
         /// <summary>A fuel spot just behind the wall, on the side where the ground lies nearer the road's level.</summary>
@@ -198,19 +199,33 @@ namespace LastRide.Level
 
         // ------------------------------------------------------------------ story objects
 
-        static void BuildJar(Transform parent, RoadPath path, TerrainSettings ts)
+        /// <summary>The garage (the workshop model) behind the start of the road, its wide door opening onto
+        /// the road, with the spark jar on its bench. Its side door stays shut.</summary>
+        static Transform BuildGarage(Transform parent, Vector3 position, Quaternion rotation)
         {
-            RoadSample s = path.Evaluate(GameLayout.JarAt);
-            Vector3 foot = s.position + s.right * GameLayout.StartSide + Vector3.up * ts.roadLift;
-            Quaternion rot = Quaternion.LookRotation(s.flatTangent);
-            Box(parent, "JarStand", foot + Vector3.up * (JarStandHeight / 2f), rot, new Vector3(0.5f, JarStandHeight, 0.5f), 0, false);
+            Vector3 size = BuildingModels.WorkshopSize, bench = BuildingModels.WorkshopBenchTop;
+            float hw = size.x / 2f, hd = size.z / 2f, h = size.y, wall = 0.16f, door = 1.8f;
+            var root = new GameObject("Garage");
+            Transform t = root.transform;
+            t.SetParent(parent, false);
+            t.SetPositionAndRotation(position, rotation);
+            Model(root, BuildingModels.BuildWorkshop(), "Garage");
+            Collide(root, new Vector3(0f, -0.17f, 0f), new Vector3(size.x, 0.5f, size.z));
+            Collide(root, new Vector3(0f, h / 2f, -hd), new Vector3(size.x, h, wall));
+            Collide(root, new Vector3(-hw, h / 2f, 0f), new Vector3(wall, h, size.z));
+            Collide(root, new Vector3(hw, h / 2f, 0f), new Vector3(wall, h, size.z));
+            foreach (float side in new[] { -1f, 1f })
+                Collide(root, new Vector3(side * (hw + door) / 2f, h / 2f, hd), new Vector3(hw - door, h, wall));
+            Collide(root, new Vector3(bench.x, 0.5f, bench.z), new Vector3(2.4f, 0.94f, 0.8f));
+
             // The box reaches up to the robot's eye line, so the jar is aimed at without looking down.
-            GameObject jar = Box(parent, "SparkJar", foot + Vector3.up * JarStandHeight, rot, new Vector3(0.5f, 0.5f, 0.5f),
+            GameObject jar = Box(t, "SparkJar", t.TransformPoint(bench), rotation, new Vector3(0.5f, 0.6f, 0.5f),
                 LayerMask.NameToLayer(Layers.Interactable), true);
-            jar.GetComponent<BoxCollider>().center = new Vector3(0f, 0.12f, 0f);
+            jar.GetComponent<BoxCollider>().center = new Vector3(0f, 0.15f, 0f);
             Model(jar, LampModel.BuildSparkJar(), "SparkJar");
             Lamp(Child(jar.transform, Anchors.JarLight, LampModel.FlamePoint), 3f, 1f);
             jar.AddComponent<SparkJarPickup>();
+            return t;
         }
 
         static void BuildPickups(Transform parent, List<Vector3> spots)
@@ -314,6 +329,13 @@ namespace LastRide.Level
                 new Vector3(width, 8f, length), layer, true);
         }
 
+        static void Collide(GameObject go, Vector3 center, Vector3 size)
+        {
+            var box = go.AddComponent<BoxCollider>();
+            box.center = center;
+            box.size = size;
+        }
+
         static GameObject Box(Transform parent, string name, Vector3 position, Quaternion rotation, Vector3 size, int layer, bool trigger)
         {
             var go = new GameObject(name) { layer = layer };
@@ -323,14 +345,6 @@ namespace LastRide.Level
             box.size = size;
             box.isTrigger = trigger;
             return go;
-        }
-
-        static Transform Child(Transform parent, string name, Vector3 localPosition)
-        {
-            Transform t = new GameObject(name).transform;
-            t.SetParent(parent, false);
-            t.localPosition = localPosition;
-            return t;
         }
 
         static Renderer Model(GameObject go, MeshBuilder model, string name)

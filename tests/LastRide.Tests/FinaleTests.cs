@@ -1,15 +1,3 @@
-using System.Linq;
-using LastRide.Core;
-using LastRide.Fire;
-using LastRide.Narrative;
-using LastRide.Player;
-using LastRide.Save;
-using LastRide.UI;
-using LastRide.Vehicle;
-using UnityEngine;
-using UnityEngine.InputSystem;
-using Xunit;
-
 namespace LastRide.Tests
 {
     /// <summary>Jobs 21, 10, 13 (lamp), 22, 23 (JOBS.md): New Game, the prologue, developer mode and F2 to the breakdown, then on foot.</summary>
@@ -26,39 +14,16 @@ namespace LastRide.Tests
             h.Press(Key.RightArrow);
             h.Press(Key.Escape);
             h.Seconds(1f);
-            h.Click("Новая игра");
-            h.Click("Обычная");
-            h.Seconds(5f);
-            h.Press(Key.E);
-            h.Seconds(1f);
-            h.Hold(Key.D, 0.8f);
-            h.Hold(Key.W, 2f);
-            h.Press(Key.E);
+            h.NewGame().Prologue();
             Assert.Equal(FireSourceKind.Stove, Gm.Spark.Source);
             Assert.True(Gm.Spark.IsLit);
             for (int i = 0; i < 7; i++) { h.Press(Key.F2); h.Seconds(2f); }
             Assert.Equal(PlayerMode.InVan, Gm.PlayerMode);
             // The story logs F2 passed play first, then A3_01 and the scene.
             var bd = Object.FindAnyObjectByType<BreakdownDirector>();
-            for (int i = 0; i < 60 && !bd.Done; i++) h.Seconds(1f);
-            Assert.True(bd.Done);
+            h.Until(() => bd.Done, 60f);
             h.Seconds(1f);
             return h;
-        }
-
-        /// <summary>Turns the robot's view onto a point by mouse deltas (the game's look: 0.12 deg per unit).</summary>
-        static void Aim(GameHarness h, Vector3 p)
-        {
-            var r = RobotController.Active;
-            for (int i = 0; i < 4; i++)
-            {
-                Vector3 d = p - r.cameraPivot.position;
-                float yaw = Mathf.DeltaAngle(r.Yaw, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
-                float pitch = -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg - r.Pitch;
-                float k = 1f / (0.12f * GameSettings.MouseSensitivity);
-                InputHost.AddMouseDelta(new Vector2(Mathf.Clamp(yaw * k, -240f, 240f), Mathf.Clamp(-pitch * k, -240f, 240f)));
-                h.Frame();
-            }
         }
 
         /// <summary>F2 to the last checkpoint, then W steered by the mouse to the beacon socket, aimed at it.</summary>
@@ -67,20 +32,9 @@ namespace LastRide.Tests
             h.Press(Key.F2); h.Seconds(1f);
             h.Press(Key.F2); h.Seconds(1f);
             var finale = Object.FindAnyObjectByType<BeaconFinale>();
-            var r = RobotController.Active;
             Vector3 target = finale.socket.position + Vector3.up * 0.2f;
-            for (int i = 0; i < 600; i++)
-            {
-                Vector3 d = target - r.transform.position;
-                if (new Vector2(d.x, d.z).magnitude < 1.4f) break;
-                Aim(h, target);
-                InputHost.SetKey(Key.W, true);
-                h.Seconds(0.25f);
-            }
-            InputHost.SetKey(Key.W, false);
-            h.Seconds(0.5f);
-            Aim(h, target);
-            h.Frame(2);
+            h.WalkTo(target, 1.4f);
+            h.AimAt(target);
             return finale;
         }
 
@@ -183,8 +137,7 @@ namespace LastRide.Tests
             Assert.Equal(lights.rows.Length, lights.RowsLit);
             h.Seconds(2f);
             Assert.Equal(BeaconFinale.FinalLogId, Gm.AudioLogs.Current?.id);
-            for (int i = 0; i < 90 * 4 && !finale.Completed; i++) h.Seconds(0.25f);
-            Assert.True(finale.Completed);
+            h.Until(() => finale.Completed, 90f);
             Assert.True(Gm.Credits.Running);
         }
 
@@ -194,8 +147,7 @@ namespace LastRide.Tests
             using var h = ToBreakdown();
             var finale = WalkToSocket(h);
             h.Press(Key.E);
-            for (int i = 0; i < 120 && Gm.State != GameState.Credits; i++) h.Seconds(1f);
-            Assert.Equal(GameState.Credits, Gm.State);
+            h.Until(() => Gm.State == GameState.Credits, 120f);
             Assert.True(SaveSystem.Exists);
             var flower = Object.FindAnyObjectByType<FlowerGrowth>();
             string[] lines = Gm.Balance.finale.creditsLines;
@@ -225,10 +177,7 @@ namespace LastRide.Tests
         [Fact]
         public void Job22_SocketRefusesWhileTheSparkIsNotInTheLamp()
         {
-            using var h = GameHarness.Boot();
-            h.Click("Новая игра");
-            h.Click("Обычная");
-            h.Seconds(5f);
+            using var h = GameHarness.Boot().NewGame();
             var socket = Object.FindAnyObjectByType<BeaconSocket>();
             Assert.False(socket.CanInteract); // on foot, the Spark not yet taken
             socket.Interact(null);

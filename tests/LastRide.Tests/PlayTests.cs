@@ -1,85 +1,15 @@
-using System.Collections.Generic;
-using System.Linq;
-using LastRide.Core;
-using LastRide.Fire;
 using LastRide.Level;
-using LastRide.Narrative;
-using LastRide.Player;
-using LastRide.UI;
-using LastRide.Vehicle;
-using UnityEngine;
-using UnityEngine.InputSystem;
-using Xunit;
 
 namespace LastRide.Tests
 {
     /// <summary>Jobs 5-9, 11 (JOBS.md): a new game from the main menu, then a player's keys and mouse.</summary>
     public class PlayTests
     {
-        static Transform _garage;
         static GameManager Gm => GameManager.Instance;
         static RobotController Robot => RobotController.Active;
         static VanController Van => Object.FindAnyObjectByType<VanController>();
         static FuelType Fuel(string id) => Gm.Config.GetFuel(id);
         static bool Shows(GameHarness h, string text) => h.Screen().Any(l => l.Contains(text));
-
-        static GameHarness NewGame(string difficulty = "Обычная")
-        {
-            var h = GameHarness.Boot();
-            Assert.True(h.Click("Новая игра"));
-            Assert.True(h.Click(difficulty));
-            h.Seconds(3f);
-            _garage = Object.FindAnyObjectByType<SparkJarPickup>().transform.parent;
-            return h;
-        }
-
-        static float Sens => Gm.Balance.movement.mouseSensitivity * LastRide.Save.GameSettings.MouseSensitivity;
-
-        // Turns with the mouse toward p and walks while facing it.
-        static void WalkTo(GameHarness h, Vector3 p)
-        {
-            for (int i = 0; i < 900; i++)
-            {
-                Vector3 d = p - Robot.transform.position;
-                if (new Vector2(d.x, d.z).magnitude < 0.4f) break;
-                float err = Mathf.DeltaAngle(Robot.Yaw, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
-                InputHost.AddMouseDelta(new Vector2(err * 0.5f / Sens, 0f));
-                InputHost.SetKey(Key.W, Mathf.Abs(err) < 20f);
-                h.Frame();
-            }
-            InputHost.SetKey(Key.W, false);
-            h.Seconds(0.3f);
-        }
-
-        static void AimAt(GameHarness h, Vector3 p)
-        {
-            for (int i = 0; i < 90; i++)
-            {
-                Vector3 e = Quaternion.LookRotation(p - Robot.cameraPivot.position).eulerAngles;
-                InputHost.AddMouseDelta(new Vector2(Mathf.DeltaAngle(Robot.Yaw, e.y), Mathf.DeltaAngle(e.x, Robot.Pitch)) * 0.5f / Sens);
-                h.Frame();
-            }
-        }
-
-        static Vector3 At(Vector3 local) => Van.transform.TransformPoint(local);
-
-        // The robot starts in the garage facing the jar; out of its door to the stove door at the back of the van.
-        static void Prologue(GameHarness h, bool take = true)
-        {
-            if (take) h.Press(Key.E);
-            WalkTo(h, _garage.TransformPoint(new Vector3(0f, 0f, 6f)));
-            WalkTo(h, At(new Vector3(0f, 0f, -3.6f)));
-            AimAt(h, Van.transform.Find("StoveSocket").position);
-            if (take) h.Press(Key.E);
-        }
-
-        // Round the van's left side to the door by the cab.
-        static void Board(GameHarness h, bool sit = true)
-        {
-            WalkTo(h, At(new Vector3(-1.9f, 0f, -3.4f)));
-            WalkTo(h, At(new Vector3(-1.8f, 0f, 1.1f)));
-            if (sit) { h.Press(Key.E); h.Seconds(2f); }
-        }
 
         static void Look(GameHarness h, float dx, float seconds)
         {
@@ -102,7 +32,6 @@ namespace LastRide.Tests
             h.Click("Обычная");
             float darkest = 0f;
             for (int i = 0; i < 180; i++) { h.Frame(); darkest = Mathf.Max(darkest, Gm.Fader.Alpha); }
-            _garage = Object.FindAnyObjectByType<SparkJarPickup>().transform.parent;
             Assert.True(darkest > 0.9f);
             Assert.True(Gm.Fader.Alpha < 0.05f);
             Assert.Equal("Game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -111,7 +40,7 @@ namespace LastRide.Tests
             h.Press(Key.E);
             Assert.Equal(PrologueState.JarTaken, Gm.Tutorial.State);
             Assert.True(Shows(h, "Отнесите Искру к фургону"));
-            Prologue(h, false);
+            h.Prologue(false);
             Assert.True(Shows(h, "[E] Поставить Искру в печку"));
             h.Press(Key.E);
             Assert.Equal(PrologueState.SparkPlaced, Gm.Tutorial.State);
@@ -124,7 +53,7 @@ namespace LastRide.Tests
         [Fact]
         public void NothingInReach_E_DoesNothing()
         {
-            using var h = NewGame();
+            using var h = GameHarness.Boot().NewGame();
             Look(h, 40f, 0.5f);
             h.Frame();
             Assert.False(Shows(h, "[E]"));
@@ -137,7 +66,7 @@ namespace LastRide.Tests
         [Fact]
         public void Walking_MovesLooksSurfacesJamAndLimit()
         {
-            using var h = NewGame();
+            using var h = GameHarness.Boot().NewGame();
             var steps = new HashSet<SurfaceType>();
             void OnStep(RobotStep e) => steps.Add(e.Surface);
             EventBus<RobotStep>.Subscribe(OnStep);
@@ -189,9 +118,9 @@ namespace LastRide.Tests
         [Fact]
         public void Boarding_SeatAndExit_NotWhileMoving()
         {
-            using var h = NewGame();
-            Prologue(h);
-            Board(h, false);
+            using var h = GameHarness.Boot().NewGame();
+            h.Prologue();
+            h.Board(false);
             Assert.True(Shows(h, "[E] Сесть"));
             h.Press(Key.E);
             h.Seconds(2f);
@@ -217,9 +146,9 @@ namespace LastRide.Tests
         [Fact]
         public void Driving_RoadSuspensionSurfacesCamera()
         {
-            using var h = NewGame();
-            Prologue(h);
-            Board(h);
+            using var h = GameHarness.Boot().NewGame();
+            h.Prologue();
+            h.Board();
             var van = Van;
             var cam = VanCamera.Active;
             float d0 = Gm.Progress.Distance;
@@ -277,9 +206,9 @@ namespace LastRide.Tests
         [Fact]
         public void StovePanel_ThrowsFuel_RefusesEmptySlot()
         {
-            using var h = NewGame();
-            Prologue(h);
-            Board(h);
+            using var h = GameHarness.Boot().NewGame();
+            h.Prologue();
+            h.Board();
             var panel = Object.FindAnyObjectByType<StovePanel>();
             h.Press(Key.Tab);
             h.Seconds(0.5f);
@@ -304,8 +233,8 @@ namespace LastRide.Tests
         {
             int Left() => Object.FindObjectsByType<FuelPickup>(FindObjectsSortMode.None).Count(p => !p.Suppressed);
             int easy, hard;
-            using (NewGame("Лёгкая")) easy = Left();
-            using var h = NewGame("Суровая");
+            using (GameHarness.Boot().NewGame("Лёгкая")) easy = Left();
+            using var h = GameHarness.Boot().NewGame("Суровая");
             hard = Left();
             Assert.True(hard < easy, $"hard {hard} easy {easy}");
 
@@ -316,7 +245,7 @@ namespace LastRide.Tests
             // The walk there is a Player run; here the robot is put beside the pickup and aims with the mouse.
             Robot.Teleport(at + toRoad * 1.6f + Vector3.up * 0.3f, 0f);
             h.Seconds(0.5f);
-            AimAt(h, target.transform.position);
+            h.AimAt(target.transform.position);
             Assert.True(Shows(h, "[E] Подобрать"));
             int before = Gm.Inventory.Count(target.fuel);
             h.Press(Key.E);

@@ -1,20 +1,8 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using LastRide.Audio;
-using LastRide.Core;
-using LastRide.Fire;
 using LastRide.Level;
-using LastRide.Narrative;
-using LastRide.Player;
-using LastRide.Save;
-using LastRide.UI;
-using LastRide.Vehicle;
 using LastRide.Weather;
-using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
-using Xunit;
 using O = UnityEngine.Object;
 
 namespace LastRide.Tests
@@ -28,66 +16,11 @@ namespace LastRide.Tests
         {
             var h = GameHarness.Boot(dataDir: dir);
             GameSettings.DeveloperMode = true;
-            h.Click("Новая игра");
-            h.Seconds(0.5f);
-            h.Click("Лёгкая");
-            h.Seconds(4f);
-            h.Press(Key.E); // the jar the robot faces
-            Transform socket = O.FindAnyObjectByType<StoveSocket>().transform;
-            Go(h, socket, new Vector3(0f, 0f, -1.6f));
-            for (int i = 0; i < 120; i++) // mouse look at the socket
-            {
-                var r = RobotController.Active;
-                Vector3 d = socket.position - r.cameraPivot.position;
-                var turn = new Vector2(Mathf.DeltaAngle(r.Yaw, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg),
-                    r.Pitch + Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg);
-                InputHost.AddMouseDelta(turn * 0.5f);
-                h.Frame();
-            }
-            h.Press(Key.E);
+            h.NewGame("Лёгкая").Prologue();
             h.Seconds(1f);
             Assert.Equal(SparkState.Burning, G.Spark.State);
-            if (!onFoot) Board(h);
+            if (!onFoot) h.Board();
             return h;
-        }
-
-        static void Board(GameHarness h) // round the van's back to its door
-        {
-            Transform van = O.FindAnyObjectByType<VanController>().transform;
-            Go(h, van, new Vector3(-2.2f, 0f, -3.6f));
-            Go(h, van, new Vector3(-2.2f, 0f, 1.1f));
-            h.Press(Key.E);
-            h.Seconds(1.5f);
-            Assert.Equal(PlayerMode.InVan, G.PlayerMode);
-        }
-
-        // W/A/S/D toward a point local to t until it is reached.
-        static void Go(GameHarness h, Transform t, Vector3 local)
-        {
-            var r = RobotController.Active;
-            for (int i = 0; i < 900; i++)
-            {
-                Vector3 d = Quaternion.Euler(0f, -r.Yaw, 0f) * (t.TransformPoint(local) - r.transform.position);
-                if (d.x * d.x + d.z * d.z < 0.09f) break;
-                Keys(d.z > 0.15f, d.z < -0.15f, d.x > 0.15f, d.x < -0.15f);
-                h.Frame();
-            }
-            Keys(false, false, false, false);
-            h.Frame(10);
-        }
-
-        static void Keys(bool w, bool s, bool d, bool a)
-        {
-            InputHost.SetKey(Key.W, w);
-            InputHost.SetKey(Key.S, s);
-            InputHost.SetKey(Key.D, d);
-            InputHost.SetKey(Key.A, a);
-        }
-
-        static void Until(GameHarness h, Func<bool> done, float s)
-        {
-            for (int i = 0; i < s * 60 && !done(); i++) h.Frame();
-            Assert.True(done());
         }
 
         static void Fast(float k) => G.DebugTimeMultiplier = k;
@@ -98,7 +31,7 @@ namespace LastRide.Tests
             h.Press(Key.F2);
             Assert.Equal("CP_A1_2", G.Checkpoints.LastId);
             InputHost.SetKey(Key.W, true);
-            Until(h, () => G.Acts.Current == ActId.Act2, 60f);
+            h.Until(() => G.Acts.Current == ActId.Act2, 60f);
             InputHost.SetKey(Key.W, false);
             Assert.InRange(G.Progress.Distance, 1395f, 1420f);
         }
@@ -116,7 +49,7 @@ namespace LastRide.Tests
             using var h = Start();
             var alarms = Record<FireEmbersStarted>();
             Fast(10f);
-            Until(h, () => G.Spark.State != SparkState.Burning, 15f);
+            h.Until(() => G.Spark.State != SparkState.Burning, 15f);
             Assert.Equal((SparkState.Embers, 1), (G.Spark.State, alarms.Count));
             Fast(1f);
             h.Press(Key.Tab);
@@ -127,7 +60,7 @@ namespace LastRide.Tests
             Assert.Equal((SparkState.Burning, n - 1), (G.Spark.State, G.Inventory.Count(kindling)));
             h.Press(Key.Tab);
             Fast(10f);
-            Until(h, () => G.State == GameState.Dying, 5f);
+            h.Until(() => G.State == GameState.Dying, 5f);
             Assert.Equal((SparkState.Extinguished, 2), (G.Spark.State, alarms.Count));
         }
 
@@ -137,10 +70,10 @@ namespace LastRide.Tests
             using var h = Start(onFoot: true);
             var crit = Record<WarmthCritical>();
             Fast(10f);
-            Until(h, () => G.Warmth.IsCritical, 10f);
+            h.Until(() => G.Warmth.IsCritical, 10f);
             Assert.True(crit.Count == 1 && crit[0].Entered);
             Fast(1f);
-            Board(h);
+            h.Board();
             float w = G.Warmth.Value;
             h.Seconds(1f);
             Assert.Equal(w + 12.5f, G.Warmth.Value, 0); // vanRecoverSeconds 8
@@ -152,7 +85,7 @@ namespace LastRide.Tests
             Assert.False(G.Warmth.IsCritical);
             h.Press(Key.E);
             Fast(10f);
-            Until(h, () => G.State == GameState.Dying, 15f);
+            h.Until(() => G.State == GameState.Dying, 15f);
             Assert.True(G.Warmth.IsFrozenDead && G.Spark.State == SparkState.Burning);
         }
 
@@ -178,11 +111,11 @@ namespace LastRide.Tests
             Assert.Equal((true, true, true), (storm, calm, grip));
             Assert.True(w.Current.fogDensity == RenderSettings.fogDensity && O.FindAnyObjectByType<FrostView>().Frost > 0.05f);
             Fast(1f);
-            Until(h, () => van.Speed < 0.5f, 5f);
+            h.Until(() => van.Speed < 0.5f, 5f);
             h.Press(Key.E); // out into the wind
             Fast(4f);
             var robot = RobotController.Active;
-            Until(h, () => w.GustActive && robot.ExternalVelocity.magnitude > 0.2f, 30f);
+            h.Until(() => w.GustActive && robot.ExternalVelocity.magnitude > 0.2f, 30f);
             Assert.True(Vector3.Dot(w.GustDirection, robot.ExternalVelocity.normalized) > 0.99f);
         }
 
@@ -212,7 +145,7 @@ namespace LastRide.Tests
         {
             using var h = Start();
             InputHost.SetKey(Key.W, true);
-            Until(h, () => G.Progress.Distance > 253f, 40f);
+            h.Until(() => G.Progress.Distance > 253f, 40f);
             InputHost.SetKey(Key.W, false);
             h.Seconds(1f);
             Assert.Contains(h.Screen(), l => l.StartsWith("Tab — открыть печку"));
@@ -231,14 +164,14 @@ namespace LastRide.Tests
         public void Job17_LogSubtitlesVoiceDuck()
         {
             using var h = Start();
-            Until(h, () => !G.AudioLogs.IsBusy, 40f);
+            h.Until(() => !G.AudioLogs.IsBusy, 40f);
             h.Seconds(2f);
             var mixer = AudioManager.Instance.Mixer;
             mixer.GetFloat("MusicVol", out float music);
             var lines = Record<AudioLogLineChanged>();
             h.Press(Key.F2);
             h.Press(Key.F2); // the story trigger A1_03 on the way
-            Until(h, () => G.AudioLogs.Current != null, 5f);
+            h.Until(() => G.AudioLogs.Current != null, 5f);
             var log = G.AudioLogs.Current;
             Assert.Equal("A1_03", log.id);
             h.Seconds(1.5f); // past the static glitch
@@ -247,10 +180,10 @@ namespace LastRide.Tests
             Assert.True(ducked < music - 3f);
             Assert.Contains(O.FindObjectsByType<AudioSource>(FindObjectsSortMode.None),
                 a => a.isPlaying && a.outputAudioMixerGroup == AudioManager.Instance.Group(AudioBus.Voice));
-            Until(h, () => lines.Count >= 2, 15f);
+            h.Until(() => lines.Count >= 2, 15f);
             h.Seconds(1.5f);
             Assert.Contains(log.lines[1].text, h.Screen());
-            Until(h, () => G.AudioLogs.Current == null, 20f);
+            h.Until(() => G.AudioLogs.Current == null, 20f);
             Assert.Equal(new[] { 0, 1, -1 }, lines.ConvertAll(e => e.LineIndex));
             h.Seconds(2f);
             mixer.GetFloat("MusicVol", out float back);
@@ -274,7 +207,7 @@ namespace LastRide.Tests
             {
                 Assert.Contains("Акт 1 · Лёгкая", h.Screen());
                 Assert.True(h.Click("Продолжить"));
-                Until(h, () => G.Checkpoints.LastId == "CP_A1_1", 5f);
+                h.Until(() => G.Checkpoints.LastId == "CP_A1_1", 5f);
                 h.Frame(2);
                 Assert.Equal((GameState.Playing, PlayerMode.InVan, 530f), (G.State, G.PlayerMode, Mathf.Round(G.Progress.Distance)));
                 Assert.True((O.FindAnyObjectByType<VanController>().transform.position - d.van.position).magnitude < 1f);
@@ -295,11 +228,11 @@ namespace LastRide.Tests
             Assert.True(G.Progress.Distance > 545f);
             var states = Record<GameStateChanged>();
             Fast(10f);
-            Until(h, () => G.State == GameState.Dying, 20f);
+            h.Until(() => G.State == GameState.Dying, 20f);
             Fast(1f);
             h.Seconds(1f);
             Assert.True(O.FindAnyObjectByType<FrostView>().Fill > 0.5f);
-            Until(h, () => G.State == GameState.Playing, 5f);
+            h.Until(() => G.State == GameState.Playing, 5f);
             h.Frame(2);
             Assert.Equal(new[] { GameState.Dying, GameState.Restoring, GameState.Playing }, states.ConvertAll(e => e.Current));
             Assert.Equal((530f, PlayerMode.InVan, "CP_A1_1", 100f), (Mathf.Round(G.Progress.Distance), G.PlayerMode, G.Checkpoints.LastId, G.Warmth.Value));
@@ -326,13 +259,13 @@ namespace LastRide.Tests
             h.Press(Key.Escape);
             Assert.Equal((false, GameState.Paused), (SettingsView.IsOpen, G.State));
             Assert.True(h.Click("Начать с чекпоинта"));
-            Until(h, () => G.State == GameState.Playing, 5f);
+            h.Until(() => G.State == GameState.Playing, 5f);
             h.Frame(2);
             // NEW_GAME: on foot at the start, the jar on its stand again
             Assert.Equal((PlayerMode.OnFoot, SparkState.Unlit, PrologueState.FindJar), (G.PlayerMode, G.Spark.State, G.Tutorial.State));
             h.Press(Key.Escape);
             Assert.True(h.Click("В главное меню"));
-            Until(h, () => G.State == GameState.MainMenu && !G.Flow.Busy, 8f);
+            h.Until(() => G.State == GameState.MainMenu && !G.Flow.Busy, 8f);
             Assert.True(SceneManager.GetActiveScene().name == "MainMenu" && h.Screen().Contains("Новая игра"));
         }
     }

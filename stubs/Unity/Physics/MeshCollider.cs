@@ -10,7 +10,7 @@ namespace UnityEngine
         Vector3 m_Pos, m_Scale;
         Quaternion m_Rot;
         Vector3[] m_V, m_N; // world vertices, face normals
-        int[] m_T, m_Start, m_Items, m_Stamp;
+        int[] m_T, m_Start, m_Items, m_TriStamp;
         int m_Nx, m_Nz, m_StampId;
         float m_X0, m_Z0, m_Cell;
         static readonly List<int> s_Cand = new List<int>();
@@ -40,7 +40,7 @@ namespace UnityEngine
             m_Min = min; m_Max = max;
             int tc = m_T.Length / 3;
             m_N = new Vector3[tc];
-            m_Stamp = new int[tc];
+            m_TriStamp = new int[tc];
             for (int t = 0; t < tc; t++)
             {
                 Vector3 a = v[m_T[3 * t]];
@@ -87,7 +87,7 @@ namespace UnityEngine
         {
             s_Cand.Clear();
             if (m_V == null || m_Items.Length == 0) return s_Cand;
-            if (++m_StampId == int.MaxValue) { Array.Clear(m_Stamp); m_StampId = 1; }
+            if (++m_StampId == int.MaxValue) { Array.Clear(m_TriStamp); m_StampId = 1; }
             float minX = MathF.Min(p0.x, p1.x) - r, maxX = MathF.Max(p0.x, p1.x) + r, dx = p1.x - p0.x;
             if (maxX < m_X0 || minX > m_X0 + m_Nx * m_Cell) return s_Cand;
             for (int x = CellX(minX), xe = CellX(maxX); x <= xe; x++)
@@ -106,8 +106,8 @@ namespace UnityEngine
                     for (int k = m_Start[cell], end = m_Start[cell + 1]; k < end; k++)
                     {
                         int t = m_Items[k];
-                        if (m_Stamp[t] == m_StampId) continue;
-                        m_Stamp[t] = m_StampId;
+                        if (m_TriStamp[t] == m_StampId) continue;
+                        m_TriStamp[t] = m_StampId;
                         s_Cand.Add(t);
                     }
                 }
