@@ -139,9 +139,11 @@ namespace LastRide.Level
             return t;
         }
 
-        static Renderer AddMesh(Transform parent, string name, MeshBuilder model, Vector3 localPosition)
+        static Renderer AddMesh(Transform parent, string name, MeshBuilder model, Vector3 localPosition) =>
+            Model(Child(parent, name, localPosition).gameObject, model, name);
+
+        internal static Renderer Model(GameObject go, MeshBuilder model, string name)
         {
-            GameObject go = Child(parent, name, localPosition).gameObject;
             go.AddComponent<MeshFilter>().sharedMesh = model.ToMesh(name);
             return go.AddComponent<MeshRenderer>();
         }
@@ -155,7 +157,7 @@ namespace LastRide.Level
             t.gameObject.AddComponent<MeshRenderer>();
         }
 
-        static void AddBox(GameObject go, Vector3 center, Vector3 size, bool trigger)
+        internal static void AddBox(GameObject go, Vector3 center, Vector3 size, bool trigger)
         {
             var box = go.AddComponent<BoxCollider>();
             box.center = center;
@@ -163,7 +165,16 @@ namespace LastRide.Level
             box.isTrigger = trigger;
         }
 
-        static Light AddLight(GameObject go, float range, float intensity)
+        internal static GameObject Box(Transform parent, string name, Vector3 position, Quaternion rotation, Vector3 size, int layer, bool trigger)
+        {
+            var go = new GameObject(name) { layer = layer };
+            go.transform.SetParent(parent, false);
+            go.transform.SetPositionAndRotation(position, rotation);
+            AddBox(go, Vector3.zero, size, trigger);
+            return go;
+        }
+
+        internal static Light AddLight(GameObject go, float range, float intensity)
         {
             var light = go.AddComponent<Light>();
             light.type = LightType.Point;

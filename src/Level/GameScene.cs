@@ -210,20 +210,20 @@ namespace LastRide.Level
             t.SetParent(parent, false);
             t.SetPositionAndRotation(position, rotation);
             Model(root, BuildingModels.BuildWorkshop(), "Garage");
-            Collide(root, new Vector3(0f, -0.17f, 0f), new Vector3(size.x, 0.5f, size.z));
-            Collide(root, new Vector3(0f, h / 2f, -hd), new Vector3(size.x, h, wall));
-            Collide(root, new Vector3(-hw, h / 2f, 0f), new Vector3(wall, h, size.z));
-            Collide(root, new Vector3(hw, h / 2f, 0f), new Vector3(wall, h, size.z));
+            AddBox(root, new Vector3(0f, -0.17f, 0f), new Vector3(size.x, 0.5f, size.z), false);
+            AddBox(root, new Vector3(0f, h / 2f, -hd), new Vector3(size.x, h, wall), false);
+            AddBox(root, new Vector3(-hw, h / 2f, 0f), new Vector3(wall, h, size.z), false);
+            AddBox(root, new Vector3(hw, h / 2f, 0f), new Vector3(wall, h, size.z), false);
             foreach (float side in new[] { -1f, 1f })
-                Collide(root, new Vector3(side * (hw + door) / 2f, h / 2f, hd), new Vector3(hw - door, h, wall));
-            Collide(root, new Vector3(bench.x, 0.5f, bench.z), new Vector3(2.4f, 0.94f, 0.8f));
+                AddBox(root, new Vector3(side * (hw + door) / 2f, h / 2f, hd), new Vector3(hw - door, h, wall), false);
+            AddBox(root, new Vector3(bench.x, 0.5f, bench.z), new Vector3(2.4f, 0.94f, 0.8f), false);
 
             // The box reaches up to the robot's eye line, so the jar is aimed at without looking down.
             GameObject jar = Box(t, "SparkJar", t.TransformPoint(bench), rotation, new Vector3(0.5f, 0.6f, 0.5f),
                 LayerMask.NameToLayer(Layers.Interactable), true);
             jar.GetComponent<BoxCollider>().center = new Vector3(0f, 0.15f, 0f);
             Model(jar, LampModel.BuildSparkJar(), "SparkJar");
-            Lamp(Child(jar.transform, Anchors.JarLight, LampModel.FlamePoint), 3f, 1f);
+            AddLight(Child(jar.transform, Anchors.JarLight, LampModel.FlamePoint).gameObject, 3f, 1f);
             jar.AddComponent<SparkJarPickup>();
             return t;
         }
@@ -271,7 +271,7 @@ namespace LastRide.Level
             for (int i = 0; i < lights.rows.Length; i++)
                 lights.rows[i] = Model(Child(t, Anchors.BeaconLightRowPrefix + i, Vector3.zero).gameObject, BeaconModel.BuildLightRow(i), "LightRow");
             lights.lantern = Model(Child(t, Anchors.BeaconLantern, Vector3.zero).gameObject, BeaconModel.BuildLantern(), Anchors.BeaconLantern);
-            lights.lanternLight = Lamp(Child(t, "LanternLight", BeaconModel.LanternCenter), 60f, 0f);
+            lights.lanternLight = AddLight(Child(t, "LanternLight", BeaconModel.LanternCenter).gameObject, 60f, 0f);
             GameObject station = Child(t, Anchors.BeaconStation, BeaconModel.StationOffset).gameObject;
             Model(station, BeaconModel.BuildStation(), Anchors.BeaconStation);
             var hall = station.AddComponent<BoxCollider>();
@@ -288,7 +288,7 @@ namespace LastRide.Level
             Model(finale.cage.gameObject, BeaconModel.BuildLiftCage(), Anchors.BeaconLiftCage);
             Transform lamp = Child(finale.cage, "CageLamp", new Vector3(0f, 0.08f, 0f));
             Model(lamp.gameObject, LampModel.BuildFrame(), "CageLamp");
-            Lamp(Child(lamp, Anchors.FlameLight, LampModel.FlamePoint), 6f, 2f);
+            AddLight(Child(lamp, Anchors.FlameLight, LampModel.FlamePoint).gameObject, 6f, 2f);
             finale.cageLamp = lamp.gameObject;
             finale.socket = Child(t, Anchors.BeaconSocket, BeaconModel.SocketPoint);
             finale.socket.gameObject.layer = LayerMask.NameToLayer(Layers.Interactable);
@@ -315,7 +315,7 @@ namespace LastRide.Level
             stage.cameraStart = Child(t, "CameraStart", new Vector3(0.5f, 0.35f, -1.3f));
             stage.cameraEnd = Child(t, "CameraEnd", new Vector3(0.15f, 0.22f, -0.55f));
             stage.lookTarget = Child(t, "LookTarget", new Vector3(0f, 0.15f, 0f));
-            Lamp(Child(t, "StageLight", new Vector3(0.4f, 1.2f, -0.6f)), 4f, 1f);
+            AddLight(Child(t, "StageLight", new Vector3(0.4f, 1.2f, -0.6f)).gameObject, 4f, 1f);
         }
 
         // ------------------------------------------------------------------ helpers
@@ -327,40 +327,6 @@ namespace LastRide.Level
             float width = s.width + 2f * (ts.shoulderWidth + Mathf.Max(ts.wallOffset, ts.trailWallOffset)) + 2f;
             return Box(parent, name, s.position + Vector3.up * 2f, Quaternion.LookRotation(s.flatTangent),
                 new Vector3(width, 8f, length), layer, true);
-        }
-
-        static void Collide(GameObject go, Vector3 center, Vector3 size)
-        {
-            var box = go.AddComponent<BoxCollider>();
-            box.center = center;
-            box.size = size;
-        }
-
-        static GameObject Box(Transform parent, string name, Vector3 position, Quaternion rotation, Vector3 size, int layer, bool trigger)
-        {
-            var go = new GameObject(name) { layer = layer };
-            go.transform.SetParent(parent, false);
-            go.transform.SetPositionAndRotation(position, rotation);
-            var box = go.AddComponent<BoxCollider>();
-            box.size = size;
-            box.isTrigger = trigger;
-            return go;
-        }
-
-        static Renderer Model(GameObject go, MeshBuilder model, string name)
-        {
-            go.AddComponent<MeshFilter>().sharedMesh = model.ToMesh(name);
-            return go.AddComponent<MeshRenderer>();
-        }
-
-        static Light Lamp(Transform at, float range, float intensity)
-        {
-            var light = at.gameObject.AddComponent<Light>();
-            light.type = LightType.Point;
-            light.color = PaletteAsset.Get(PaletteColor.WarmGlow);
-            light.range = range;
-            light.intensity = intensity;
-            return light;
         }
 
         static void Solid(Transform parent, string name, List<Vector3> verts, List<int> tris)

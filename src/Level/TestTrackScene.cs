@@ -74,13 +74,8 @@ namespace LastRide.Level
                 new Vector3(width, thickness, (b - a).magnitude), rotation);
         }
 
-        static void Block(Transform parent, string name, Vector3 center, Vector3 size, Quaternion rotation)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.SetPositionAndRotation(center, rotation);
-            go.AddComponent<BoxCollider>().size = size;
-        }
+        static void Block(Transform parent, string name, Vector3 center, Vector3 size, Quaternion rotation) =>
+            ActorFactory.Box(parent, name, center, rotation, size, 0, false);
 
         static void Zone(Transform parent, SurfaceType type, float x0, float x1, float z0, float z1)
         {
