@@ -28,13 +28,5 @@ namespace UnityEngine
             for (int i = 0; i < data.Length; i++) this.data[(start + i) % this.data.Length] = data[i];
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || this.data.Length == 0) return false;
-            int start = offsetSamples * channels;
-            for (int i = 0; i < data.Length; i++) data[i] = this.data[(start + i) % this.data.Length];
-            return true;
-        }
     }
 }

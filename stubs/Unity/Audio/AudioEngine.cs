@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using UnityEngine.Video;
 
 namespace UnityEngine
 {
@@ -12,7 +11,7 @@ namespace UnityEngine
         internal const int SampleRate = 48000;
         const int Channels = 2;
         internal static readonly List<AudioSource> sources = new List<AudioSource>();
-        internal static long mixedFrames;
+        internal static readonly List<AudioListener> listeners = new List<AudioListener>();
         static double _acc;
         static BinaryWriter _wav;
         static float[] _mix = new float[0], _buf = new float[0];
@@ -49,43 +48,41 @@ namespace UnityEngine
         internal static void EngineReset()
         {
             sources.Clear();
-            mixedFrames = 0;
+            listeners.Clear();
             _acc = 0;
             AudioListener.volume = 1f;
-            VideoPlayer.EngineReset();
-            RenderSettings.EngineReset();
         }
 
         internal static void EngineMixFrame(float unscaledDelta)
         {
-            VideoPlayer.EngineAdvance(unscaledDelta);
             _acc += unscaledDelta * (double)SampleRate;
             int n = (int)_acc;
             _acc -= n;
             if (n <= 0) return;
-            mixedFrames += n;
             bool write = _wav != null;
             if (write)
             {
                 if (_mix.Length != n * Channels) { _mix = new float[n * Channels]; _buf = new float[n * Channels]; }
                 Array.Clear(_mix);
             }
-            foreach (var s in sources.ToArray())
+            // Only the filters run game code that may add or remove sources, so only a written mix iterates a copy.
+            IReadOnlyList<AudioSource> list = write ? sources.ToArray() : sources;
+            for (int j = 0; j < list.Count; j++)
             {
+                var s = list[j];
                 if (!s.isPlaying) continue;
                 if (write) Array.Clear(_buf);
-                if (s.main != null && !Render(s.main, n, s.pitch, s.loop, write, 1f)) s.main = null;
-                s.shots.RemoveAll(v => !Render(v, n, s.pitch, false, write, v.scale));
+                if (!Render(s.main, n, s.pitch, s.loop, write)) s.main = null;
                 if (!write) continue;
-                Filter(s.gameObject);
+                Filter(s.gameObject, _buf);
                 var g = s.outputAudioMixerGroup;
                 float gain = s.volume * (g != null && g.audioMixer != null ? g.audioMixer.Gain(g) : 1f);
                 for (int i = 0; i < _mix.Length; i++) _mix[i] += _buf[i] * gain;
             }
             if (!write) return;
-            var listener = Array.Find(Object.FindObjectsByType<AudioListener>(FindObjectsSortMode.None), l => l.isActiveAndEnabled);
+            var listener = listeners.Find(l => l.isActiveAndEnabled);
             if (listener == null) Array.Clear(_mix);
-            else { Array.Copy(_mix, _buf, _mix.Length); Filter(listener.gameObject); Array.Copy(_buf, _mix, _mix.Length); }
+            else Filter(listener.gameObject, _mix);
             if (_pcm.Length != _mix.Length * 2) _pcm = new byte[_mix.Length * 2];
             for (int i = 0; i < _mix.Length; i++)
             {
@@ -96,8 +93,8 @@ namespace UnityEngine
             _wav.Write(_pcm);
         }
 
-        // Adds n frames of the voice (linear interpolation at its pitch) times gain to _buf; false once a non-looping clip has ended.
-        static bool Render(AudioSource.Voice v, int n, float pitch, bool loop, bool write, float gain)
+        // Adds n frames of the voice (linear interpolation at its pitch) to _buf; false once a non-looping clip has ended.
+        static bool Render(AudioSource.Voice v, int n, float pitch, bool loop, bool write)
         {
             var c = v.clip;
             if (c == null || c.samples == 0) return false;
@@ -113,7 +110,7 @@ namespace UnityEngine
                 {
                     int sc = Math.Min(k, ch - 1);
                     float s0 = c.data[a * ch + sc], s1 = c.data[b * ch + sc];
-                    _buf[i * Channels + k] += (s0 + (s1 - s0) * f) * gain;
+                    _buf[i * Channels + k] += s0 + (s1 - s0) * f;
                 }
                 v.pos += step;
             }
@@ -121,8 +118,8 @@ namespace UnityEngine
             return true;
         }
 
-        // Runs OnAudioFilterRead(float[], int) of the enabled MonoBehaviours on the object over _buf, in component order.
-        static void Filter(GameObject go)
+        // Runs OnAudioFilterRead(float[], int) of the enabled MonoBehaviours on the object over buf, in component order.
+        static void Filter(GameObject go, float[] buf)
         {
             foreach (var mb in go.GetComponents<MonoBehaviour>())
             {
@@ -136,7 +133,7 @@ namespace UnityEngine
                     _filters[t] = m;
                 }
                 if (m == null) continue;
-                _args[0] = _buf; _args[1] = Channels;
+                _args[0] = buf; _args[1] = Channels;
                 m.Invoke(mb, _args);
             }
         }

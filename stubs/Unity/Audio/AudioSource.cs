@@ -1,18 +1,16 @@
 // Stand-in for Unity's UnityEngine.AudioSource, AudioListener and AudioSettings (not the engine): played by AudioEngine.
-using System.Collections.Generic;
 using UnityEngine.Audio;
 
 namespace UnityEngine
 {
     public sealed class AudioSource : Behaviour
     {
-        // One playing clip: the source's own clip or a PlayOneShot voice.
-        internal sealed class Voice { public AudioClip clip; public double pos; public float scale = 1f; }
+        // The playing clip and its read position in sample frames.
+        internal sealed class Voice { public AudioClip clip; public double pos; }
 
         AudioClip _clip;
         float _volume = 1f;
         internal Voice main;
-        internal readonly List<Voice> shots = new List<Voice>();
 
         public AudioClip clip { get => _clip; set { if (_clip != value) { _clip = value; main = null; } } }
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
@@ -21,7 +19,7 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying => (main != null || shots.Count > 0) && isActiveAndEnabled;
+        public bool isPlaying => main != null && isActiveAndEnabled;
 
         public float time
         {
@@ -34,12 +32,7 @@ namespace UnityEngine
             main = _clip != null ? new Voice { clip = _clip } : null;
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip != null) shots.Add(new Voice { clip = clip, scale = volumeScale });
-        }
-
-        public void Stop() { main = null; shots.Clear(); }
+        public void Stop() { main = null; }
 
         internal override void EngineAttach() { base.EngineAttach(); AudioEngine.sources.Add(this); }
         internal override void EngineDetach() { AudioEngine.sources.Remove(this); base.EngineDetach(); }
@@ -48,11 +41,13 @@ namespace UnityEngine
     public sealed class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
+
+        internal override void EngineAttach() { base.EngineAttach(); AudioEngine.listeners.Add(this); }
+        internal override void EngineDetach() { AudioEngine.listeners.Remove(this); base.EngineDetach(); }
     }
 
     public static class AudioSettings
     {
         public static int outputSampleRate => AudioEngine.SampleRate;
-        public static double dspTime => AudioEngine.mixedFrames / (double)AudioEngine.SampleRate;
     }
 }

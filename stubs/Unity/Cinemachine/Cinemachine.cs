@@ -4,11 +4,6 @@ using UnityEngine;
 
 namespace Unity.Cinemachine
 {
-    public interface ICinemachineCamera
-    {
-        string Name { get; }
-    }
-
     public struct PrioritySettings
     {
         public bool Enabled;
@@ -32,7 +27,7 @@ namespace Unity.Cinemachine
         public CinemachineBlendDefinition(Styles style, float time) { Style = style; Time = time; }
     }
 
-    public class CinemachineCamera : MonoBehaviour, ICinemachineCamera
+    public class CinemachineCamera : MonoBehaviour
     {
         internal static readonly List<CinemachineCamera> all = new List<CinemachineCamera>();
         static int _seq;
@@ -41,7 +36,6 @@ namespace Unity.Cinemachine
         public PrioritySettings Priority;
         public LensSettings Lens = LensSettings.Default;
         public Transform Follow, LookAt;
-        public string Name => name;
 
         void OnEnable() => activated = ++_seq;
 
@@ -71,7 +65,6 @@ namespace Unity.Cinemachine
         Quaternion _fromRot;
         float _fromFov, _blendTime, _blendElapsed;
 
-        public ICinemachineCamera ActiveVirtualCamera => _live;
         public bool IsBlending => _live != null && _blendElapsed < _blendTime;
 
         void LateUpdate()

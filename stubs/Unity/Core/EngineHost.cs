@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public static string ContentRoot { get; set; } = AppContext.BaseDirectory;
         public static bool QuitRequested { get; set; }
-        public static int FrameCount => Time.s_Frame;
 
         internal static void Register(MonoBehaviour mb)
         {
@@ -76,23 +75,26 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in Snapshot()) if (mb.m_FixedUpdate != null && Live(mb)) MonoBehaviour.Run(mb.m_FixedUpdate);
                 Physics.EngineSimulate(Time.s_FixedDelta);
                 s_FixedStep++;
-                foreach (Coroutine c in s_Coroutines.ToArray()) if (c.ReadyForFixed(s_FixedStep)) c.StepFixed(s_FixedStep);
+                // Coroutines started meanwhile are appended, so the first n are those there at the start.
+                for (int i = 0, n = s_Coroutines.Count; i < n && i < s_Coroutines.Count; i++)
+                    if (s_Coroutines[i].ReadyForFixed(s_FixedStep)) s_Coroutines[i].StepFixed(s_FixedStep);
                 Time.s_InFixed = false;
             }
 
             foreach (MonoBehaviour mb in Snapshot()) if (mb.m_Update != null && Live(mb)) MonoBehaviour.Run(mb.m_Update);
-            foreach (Coroutine c in s_Coroutines.ToArray()) if (c.ReadyForUpdate()) c.Step();
+            for (int i = 0, n = s_Coroutines.Count; i < n && i < s_Coroutines.Count; i++)
+                if (s_Coroutines[i].ReadyForUpdate()) s_Coroutines[i].Step();
             s_Coroutines.RemoveAll(c => c.m_Done);
             foreach (MonoBehaviour mb in Snapshot()) if (mb.m_LateUpdate != null && Live(mb)) MonoBehaviour.Run(mb.m_LateUpdate);
 
             GUI.EngineBeginFrame();
             foreach (MonoBehaviour mb in Snapshot()) if (mb.m_OnGUI != null && Live(mb)) MonoBehaviour.Run(mb.m_OnGUI);
 
+            Video.VideoPlayer.EngineAdvance(Time.s_UnscaledDelta);
             AudioEngine.EngineMixFrame(Time.s_UnscaledDelta);
             RunDestroyQueue();
             SceneManager.EngineFrameEnd();
             Compact();
-            InputSystem.InputSystem.EngineEndFrame();
         }
 
         static bool Live(MonoBehaviour mb) => mb.m_Started && mb.isActiveAndEnabled;
@@ -138,7 +140,7 @@ namespace UnityEngine
 
         static void DestroyAll()
         {
-            foreach (GameObject go in GameObject.s_All.ToArray()) if (!go.m_Destroyed && go.transform.parent == null) go.EngineDestroy();
+            GameObject.EngineDestroyRoots(false);
             Resources.DestroyAll();
             PlayerPrefs.Save();
         }
@@ -156,6 +158,8 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             Physics.EngineReset();
             AudioEngine.EngineReset();
+            Video.VideoPlayer.EngineReset();
+            RenderSettings.EngineReset();
             InputSystem.InputSystem.EngineReset();
             GUI.EngineReset();
         }

@@ -9,6 +9,13 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> s_All = new List<GameObject>();
 
+        // Destroys every live root object; with keepDontDestroyOnLoad, not those moved to the DontDestroyOnLoad scene.
+        internal static void EngineDestroyRoots(bool keepDontDestroyOnLoad)
+        {
+            foreach (GameObject go in s_All.ToArray())
+                if (!go.m_Destroyed && go.transform.parent == null && !(keepDontDestroyOnLoad && go.m_Scene == SceneManager.DontDestroyScene)) go.EngineDestroy();
+        }
+
         internal readonly List<Component> m_Components = new List<Component>();
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true, m_ActiveInHierarchy = true;

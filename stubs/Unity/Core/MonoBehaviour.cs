@@ -17,12 +17,10 @@ namespace UnityEngine
 
         static readonly Dictionary<Type, Messages> s_Messages = new Dictionary<Type, Messages>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
-        static int s_Seq;
 
         internal Messages m_Msg;
         internal Action m_FixedUpdate, m_Update, m_LateUpdate, m_OnGUI;
         internal bool m_Awoken, m_EnableCalled, m_Started;
-        internal int m_Seq;
 
         // Finds an instance method by name on the type or its bases up to MonoBehaviour (cached).
         internal static MethodInfo EngineFindMethod(Type type, string name)
@@ -92,7 +90,6 @@ namespace UnityEngine
         internal void EngineCreated(bool active)
         {
             m_Msg = GetMessages(GetType());
-            m_Seq = ++s_Seq;
             m_FixedUpdate = Bind(m_Msg.FixedUpdate);
             m_Update = Bind(m_Msg.Update);
             m_LateUpdate = Bind(m_Msg.LateUpdate);

@@ -14,8 +14,6 @@ namespace UnityEngine
         internal bool m_Destroyed;
         string m_Name;
 
-        internal bool IsAlive => !m_Destroyed;
-
         public virtual string name { get => m_Name ?? ""; set => m_Name = value; }
 
         public int GetInstanceID() => m_InstanceID;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.ScriptableObject (not the engine): written from the game's calls and Unity's documented behaviour.
 using System;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -12,22 +13,23 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             fill?.Invoke(so);
-            so.Send("Awake");
-            so.Send("OnEnable");
+            var msg = MonoBehaviour.GetMessages(type);
+            so.Send(msg.Awake);
+            so.Send(msg.OnEnable);
             return so;
         }
 
-        void Send(string message)
+        void Send(MethodInfo m)
         {
-            var m = MonoBehaviour.EngineFindMethod(GetType(), message);
-            if (m != null && m.GetParameters().Length == 0) MonoBehaviour.Run(() => m.Invoke(this, null));
+            if (m != null) MonoBehaviour.Run(() => m.Invoke(this, null));
         }
 
         internal override void EngineDestroy()
         {
             if (m_Destroyed) return;
-            Send("OnDisable");
-            Send("OnDestroy");
+            var msg = MonoBehaviour.GetMessages(GetType());
+            Send(msg.OnDisable);
+            Send(msg.OnDestroy);
             base.EngineDestroy();
         }
     }

@@ -109,8 +109,9 @@ namespace UnityEngine
         {
             if (parent == m_Parent || m_Destroyed) return;
             if (parent != null && parent.IsChildOf(this)) { Debug.LogError("Cannot make a transform a child of itself or of its own child."); return; }
-            Vector3 wp = position, ls = lossyScale;
-            Quaternion wr = rotation;
+            Vector3 wp = default, ls = default;
+            Quaternion wr = default;
+            if (worldPositionStays) { wp = position; ls = lossyScale; wr = rotation; }
             SceneManagement.Scene oldScene = m_GameObject.scene;
             m_Parent?.m_Children.Remove(this);
             m_Parent = parent;

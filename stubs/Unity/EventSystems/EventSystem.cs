@@ -13,8 +13,7 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-        public bool used { get; private set; }
-        public void Use() => used = true;
+        public void Use() { }
     }
 
     public class PointerEventData : BaseEventData
@@ -75,7 +74,6 @@ namespace UnityEngine.EventSystems
         {
             get
             {
-                s_Systems.RemoveAll(s => s.m_Destroyed);
                 for (int i = s_Systems.Count - 1; i >= 0; i--) if (s_Systems[i].isActiveAndEnabled) return s_Systems[i];
                 return null;
             }

@@ -42,11 +42,18 @@ namespace UnityEngine
         // No font here: about 0.55 of the font size per character and 1.25 per line, plus padding.
         public Vector2 CalcSize(GUIContent content)
         {
-            string[] lines = (content?.text ?? "").Split('\n');
+            var (longest, lines) = MeasureText(content?.text);
+            float size = fontSize > 0 ? fontSize : 13f;
+            return new Vector2(longest * size * 0.55f + padding.left + padding.right, lines * size * 1.25f + padding.top + padding.bottom);
+        }
+
+        // The longest line's length and the line count (also used by TMP_Text's preferred sizes).
+        internal static (int longest, int lines) MeasureText(string text)
+        {
+            string[] lines = (text ?? "").Split('\n');
             int longest = 0;
             foreach (string l in lines) longest = Math.Max(longest, l.Length);
-            float size = fontSize > 0 ? fontSize : 13f;
-            return new Vector2(longest * size * 0.55f + padding.left + padding.right, lines.Length * size * 1.25f + padding.top + padding.bottom);
+            return (longest, lines.Length);
         }
     }
 

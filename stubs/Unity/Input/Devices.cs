@@ -27,7 +27,7 @@ namespace UnityEngine.InputSystem
     {
         internal bool raw, cur, prev;
         internal virtual void Latch() { prev = cur; cur = raw; }
-        public bool isPressed => cur;
+        internal void Clear() => raw = cur = prev = false;
         public bool wasPressedThisFrame => cur && !prev;
         public float ReadValue() => cur ? 1f : 0f;
         internal override bool Actuated => cur;
@@ -79,8 +79,8 @@ namespace UnityEngine.InputSystem
 
         internal override void Clear()
         {
-            for (int i = 1; i < _keys.Length; i++) _keys[i].raw = _keys[i].cur = _keys[i].prev = false;
-            _any.raw = _any.cur = _any.prev = false;
+            for (int i = 1; i < _keys.Length; i++) _keys[i].Clear();
+            _any.Clear();
         }
 
         // Control names as in binding paths: "w", "1" (Digit1), "space", "leftShift", "f1", "anyKey".
@@ -122,7 +122,7 @@ namespace UnityEngine.InputSystem
 
         internal override void Clear()
         {
-            foreach (ButtonControl b in new[] { leftButton, rightButton, middleButton }) b.raw = b.cur = b.prev = false;
+            leftButton.Clear(); rightButton.Clear(); middleButton.Clear();
             delta.value = scroll.value = position.value = pendingDelta = heldDelta = pendingScroll = Vector2.zero;
         }
 

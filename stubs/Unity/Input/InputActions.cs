@@ -18,7 +18,6 @@ namespace UnityEngine.InputSystem
             return null;
         }
 
-        public void Enable() { foreach (InputActionMap m in _maps) m.Enable(); }
         public void Disable() { foreach (InputActionMap m in _maps) m.Disable(); }
 
         // Reads Unity's .inputactions JSON: maps with actions and bindings (composites followed by their parts).
@@ -172,7 +171,6 @@ namespace UnityEngine.InputSystem
         {
             Vector2 v = enabled ? Raw() : Vector2.zero;
             if (typeof(TValue) == typeof(Vector2)) return (TValue)(object)v;
-            if (typeof(TValue) == typeof(float)) return (TValue)(object)(v.x != 0f ? v.x : v.y);
             throw new InvalidOperationException("Cannot read value of type " + typeof(TValue).Name + " from action " + name);
         }
     }

@@ -54,10 +54,8 @@ namespace UnityEngine.InputSystem
             _queue.Clear();
             Keyboard.current.Latch();
             m.Latch();
-            foreach (InputAction a in s_Enabled.ToArray()) a.Update(s_Frame);
+            foreach (InputAction a in s_Enabled) a.Update(s_Frame);
         }
-
-        internal static void EngineEndFrame() { }
 
         internal static void EngineReset()
         {

@@ -28,7 +28,7 @@ namespace UnityEngine
             get => (Vector3[])_vertices.Clone();
             set
             {
-                _vertices = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone();
+                _vertices = Copy(value);
                 RecalculateBounds();
             }
         }
@@ -53,7 +53,11 @@ namespace UnityEngine
             bounds = default;
         }
 
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+        public void SetVertices(List<Vector3> inVertices)
+        {
+            _vertices = inVertices.ToArray();
+            RecalculateBounds();
+        }
         public void SetNormals(List<Vector3> inNormals) => _normals = inNormals.ToArray();
         public void SetColors(List<Color> inColors) => _colors = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs)

@@ -15,15 +15,12 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float slopeLimit { get; set; } = 45f;
         public float stepOffset { get; set; } = 0.3f;
-        public float skinWidth { get; set; } = 0.08f;
         public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         internal override void Sync()
         {
             PhysicsGeometry.WorldPose(transform, out Vector3 pos, out Quaternion rot, out Vector3 s);
-            Vector3 c = pos + rot * PhysicsGeometry.Mul(s, center);
+            Vector3 c = pos + rot * Vector3.Scale(s, center);
             m_R = radius * MathF.Max(MathF.Abs(s.x), MathF.Abs(s.z));
             float half = MathF.Max(height * MathF.Abs(s.y) * 0.5f - m_R, 0f);
             m_A = c - Vector3.up * half; m_B = c + Vector3.up * half;
@@ -65,9 +62,7 @@ namespace UnityEngine
             }
             transform.position += offset;
             Sync();
-            collisionFlags = flags;
             isGrounded = (flags & CollisionFlags.Below) != 0;
-            velocity = Time.deltaTime > 0f ? offset / Time.deltaTime : Vector3.zero;
             Physics.UpdateTriggers(this);
             return flags;
         }

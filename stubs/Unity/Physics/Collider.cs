@@ -65,9 +65,9 @@ namespace UnityEngine
         internal override void Sync()
         {
             WorldPose(transform, out Vector3 pos, out Quaternion rot, out Vector3 scale);
-            m_C = pos + rot * Mul(scale, m_Center);
+            m_C = pos + rot * Vector3.Scale(scale, m_Center);
             m_A0 = rot * Vector3.right; m_A1 = rot * Vector3.up; m_A2 = rot * Vector3.forward;
-            m_H = Mul(scale, m_Size) * 0.5f;
+            m_H = Vector3.Scale(scale, m_Size) * 0.5f;
             m_H = new Vector3(MathF.Abs(m_H.x), MathF.Abs(m_H.y), MathF.Abs(m_H.z));
             Vector3 e = new Vector3(Radius(Vector3.right), Radius(Vector3.up), Radius(Vector3.forward));
             m_Min = m_C - e; m_Max = m_C + e;
@@ -105,7 +105,7 @@ namespace UnityEngine
             Vector3 diff = q - p;
             float dist = diff.magnitude;
             if (dist >= r) return;
-            var c = new PhysicsContact { other = this };
+            var c = new PhysicsContact();
             if (dist > 1e-6f)
             {
                 c.normal = ToWorld(diff / dist) - m_C;

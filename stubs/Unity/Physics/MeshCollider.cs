@@ -34,7 +34,7 @@ namespace UnityEngine
             Vector3[] v = m_Mesh.vertices;
             m_T = m_Mesh.triangles;
             Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
-            for (int i = 0; i < v.Length; i++) { v[i] = pos + rot * PhysicsGeometry.Mul(scale, v[i]); min = PhysicsGeometry.Min(min, v[i]); max = PhysicsGeometry.Max(max, v[i]); }
+            for (int i = 0; i < v.Length; i++) { v[i] = pos + rot * Vector3.Scale(scale, v[i]); min = Vector3.Min(min, v[i]); max = Vector3.Max(max, v[i]); }
             m_V = v;
             if (v.Length == 0) min = max = pos;
             m_Min = min; m_Max = max;
@@ -172,7 +172,7 @@ namespace UnityEngine
                 Vector3 diff = q - p;
                 float dist = diff.magnitude;
                 if (dist >= r) continue;
-                var c = new PhysicsContact { other = this, point = p };
+                var c = new PhysicsContact { point = p };
                 if (dist < 1e-5f || Vector3.Dot(diff, fn) < 0f)
                 {
                     // Crossing or behind the face: out through the front, past the deeper end.

@@ -16,7 +16,8 @@ namespace UnityEngine
         static readonly List<Collider> s_Colliders = new List<Collider>(), s_Pending = new List<Collider>(), s_Now = new List<Collider>();
         static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
         static readonly List<CharacterController> s_Controllers = new List<CharacterController>();
-        static readonly List<PhysicsContact> s_Contacts = new List<PhysicsContact>();
+        static readonly List<PhysicsContact> s_Contacts = new List<PhysicsContact>(), s_Probe = new List<PhysicsContact>(1);
+        static readonly Vector3[] s_Samples = new Vector3[26];
         static bool s_BodiesDirty, s_AttachAll, s_Full = true, s_GridDirty = true;
         static int s_Round, s_Stamp;
         // Broad phase: static colliders in 16 m cells on x/z; bodies' colliders, controllers and huge ones in s_Loose.
@@ -188,7 +189,7 @@ namespace UnityEngine
             bool triggers = q != QueryTriggerInteraction.Ignore, found = false;
             var tmp = default(RaycastHit);
             Vector3 end = o + d * MathF.Min(best, 1e5f), grow = new Vector3(r, r, r);
-            foreach (Collider c in Near(PhysicsGeometry.Min(o, end) - grow, PhysicsGeometry.Max(o, end) + grow))
+            foreach (Collider c in Near(Vector3.Min(o, end) - grow, Vector3.Max(o, end) + grow))
             {
                 if ((mask & (1 << c.Layer)) == 0 || (c.isTrigger && !triggers) || !c.Live) continue;
                 if (!PhysicsGeometry.RayAabb(o, d, best, r, c.m_Min, c.m_Max)) continue;
@@ -204,7 +205,7 @@ namespace UnityEngine
         // Non-trigger colliders of colliding layers touching a character controller's capsule.
         internal static void CapsuleContacts(CharacterController cc, Vector3 a, Vector3 b, float r, List<PhysicsContact> list)
         {
-            Vector3 min = PhysicsGeometry.Min(a, b) - new Vector3(r, r, r), max = PhysicsGeometry.Max(a, b) + new Vector3(r, r, r);
+            Vector3 min = Vector3.Min(a, b) - new Vector3(r, r, r), max = Vector3.Max(a, b) + new Vector3(r, r, r);
             int layer = cc.Layer;
             foreach (Collider c in Near(min, max))
             {
@@ -234,22 +235,25 @@ namespace UnityEngine
         internal static List<PhysicsContact> BodyContacts(Rigidbody body, float margin)
         {
             s_Contacts.Clear();
+            Vector3 grow = new Vector3(margin, margin, margin);
             foreach (Collider bc in body.m_Colliders)
             {
                 if (!(bc is BoxCollider box) || box.isTrigger || !box.Live) continue;
                 int layer = box.Layer;
-                Vector3 grow = new Vector3(margin, margin, margin);
+                bool sampled = false;
                 foreach (Collider s in Near(box.m_Min - grow, box.m_Max + grow))
                 {
                     if (s.m_Body is not null || s.isTrigger || s is CharacterController || !PhysicsGeometry.Overlap(box.m_Min, box.m_Max, s.m_Min, s.m_Max, margin)
                         || !s.Live || !LayersCollide(layer, s.Layer)) continue;
-                    for (int i = 0; i < 27; i++)
+                    if (!sampled)
                     {
-                        if (i == 13) continue; // the centre
-                        Vector3 l = new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1);
-                        Vector3 p = box.ToWorld(PhysicsGeometry.Mul(l, box.m_H));
-                        if (s.PointDepth(p, margin, out float sd, out Vector3 n)) Add(p, n, -sd, box, s);
+                        // The box's 26 sample points (corners, edge middles, face centres; not the centre), once per box.
+                        sampled = true;
+                        for (int i = 0, k = 0; i < 27; i++)
+                            if (i != 13) s_Samples[k++] = box.ToWorld(Vector3.Scale(new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1), box.m_H));
                     }
+                    foreach (Vector3 p in s_Samples)
+                        if (s.PointDepth(p, margin, out float sd, out Vector3 n)) Add(p, n, -sd, box, s);
                     if (s is BoxCollider sb)
                         for (int i = 0; i < 8; i++)
                         {
@@ -270,7 +274,7 @@ namespace UnityEngine
             var fb = b != null ? b.frictionCombine : PhysicsMaterialCombine.Average;
             s_Contacts.Add(new PhysicsContact
             {
-                point = p, normal = n, depth = depth, other = other,
+                point = p, normal = n, depth = depth,
                 muS = PhysicsMaterial.Combine(sa, fa, sb, fb),
                 muD = PhysicsMaterial.Combine(da, fa, db, fb),
                 target = PhysicsMaterial.Combine(ba, a != null ? a.bounceCombine : 0, bb, b != null ? b.bounceCombine : 0),
@@ -333,7 +337,9 @@ namespace UnityEngine
                         || !t.Live || !LayersCollide(m.Layer, t.Layer) || !Overlaps(m, t)) continue;
                     s_Now.Add(t);
                 }
-            if (inside.Count == s_Now.Count && s_Now.TrueForAll(inside.Contains)) return;
+            bool same = inside.Count == s_Now.Count;
+            for (int i = 0; same && i < s_Now.Count; i++) same = inside.Contains(s_Now[i]);
+            if (same) return;
             var now = s_Now.ToArray(); // messages may run queries
             for (int i = inside.Count - 1; i >= 0; i--)
             {
@@ -353,9 +359,9 @@ namespace UnityEngine
             if (m is BoxCollider mb) return PhysicsGeometry.BoxesOverlap(mb, tb);
             if (m is CharacterController cc)
             {
-                var list = new List<PhysicsContact>(1);
-                tb.CapsuleContacts(cc.m_A, cc.m_B, cc.m_R, list);
-                return list.Count > 0;
+                s_Probe.Clear();
+                tb.CapsuleContacts(cc.m_A, cc.m_B, cc.m_R, s_Probe);
+                return s_Probe.Count > 0;
             }
             return true;
         }

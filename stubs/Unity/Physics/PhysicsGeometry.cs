@@ -8,7 +8,6 @@ namespace UnityEngine
         public Vector3 point, normal; // normal points from the other shape towards the moving one
         public float depth;           // > 0 penetrating; for bodies a negative depth is a gap (speculative)
         public bool edge;             // touching an edge or corner rather than a face
-        public Collider other;
         // solver state
         public Vector3 r, jt;
         public float kn, jn, target, muS, muD;
@@ -17,9 +16,6 @@ namespace UnityEngine
     internal static class PhysicsGeometry
     {
         public static float C(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
-        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
-        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
-        public static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Quaternion Conj(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
         // World position, rotation and (lossy) scale composed from the local values up the hierarchy.
@@ -30,9 +26,9 @@ namespace UnityEngine
             {
                 Quaternion pr = p.localRotation;
                 Vector3 ps = p.localScale;
-                pos = p.localPosition + pr * Mul(ps, pos);
+                pos = p.localPosition + pr * Vector3.Scale(ps, pos);
                 rot = pr * rot;
-                scale = Mul(ps, scale);
+                scale = Vector3.Scale(ps, scale);
             }
         }
 
@@ -42,9 +38,7 @@ namespace UnityEngine
             float l = w.magnitude, half = l * dt * 0.5f;
             if (half < 1e-9f) return q;
             Vector3 a = w * (MathF.Sin(half) / l);
-            Quaternion r = new Quaternion(a.x, a.y, a.z, MathF.Cos(half)) * q;
-            float n = MathF.Sqrt(r.x * r.x + r.y * r.y + r.z * r.z + r.w * r.w);
-            return new Quaternion(r.x / n, r.y / n, r.z / n, r.w / n);
+            return Quaternion.Normalize(new Quaternion(a.x, a.y, a.z, MathF.Cos(half)) * q);
         }
 
         public static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)

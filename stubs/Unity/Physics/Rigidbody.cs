@@ -109,7 +109,7 @@ namespace UnityEngine
             {
                 if (!(c is BoxCollider b) || b.isTrigger || !b.Live) continue;
                 float mi = m_Mass * Volume(b) / total;
-                Vector3 h2 = Mul(b.m_H, b.m_H), d = qi * (b.m_C - pos) - m_Com;
+                Vector3 h2 = Vector3.Scale(b.m_H, b.m_H), d = qi * (b.m_C - pos) - m_Com;
                 Vector3 diag = new Vector3(h2.y + h2.z, h2.x + h2.z, h2.x + h2.y) * (mi / 3f);
                 Vector3 r0 = qi * b.m_A0, r1 = qi * b.m_A1, r2 = qi * b.m_A2;
                 for (int i = 0; i < 3; i++)

@@ -16,7 +16,6 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 
-        public Material[] sharedMaterials { get => (Material[])_shared.Clone(); set { _shared = value != null ? (Material[])value.Clone() : new Material[0]; _instanced = false; } }
         public Material sharedMaterial
         {
             get => _shared.Length > 0 ? _shared[0] : null;
@@ -56,9 +55,10 @@ namespace UnityEngine
         public Mesh mesh { get => _mesh ??= new Mesh(); set => _mesh = value; }
     }
 
+    // Also holds a Material's properties (its textures too, through _v).
     public sealed class MaterialPropertyBlock
     {
-        readonly Dictionary<int, object> _v = new Dictionary<int, object>();
+        internal readonly Dictionary<int, object> _v = new Dictionary<int, object>();
         public bool isEmpty => _v.Count == 0;
         public void Clear() => _v.Clear();
         public void SetFloat(int nameID, float value) => _v[nameID] = value;
@@ -70,7 +70,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<int, object> _v = new Dictionary<int, object>();
+        readonly MaterialPropertyBlock _props = new MaterialPropertyBlock();
         readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Shader shader { get; set; }
@@ -83,7 +83,7 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             renderQueue = source.renderQueue;
-            foreach (var kv in source._v) _v[kv.Key] = kv.Value;
+            _props.CopyFrom(source._props);
             _keywords.UnionWith(source._keywords);
         }
 
@@ -92,27 +92,25 @@ namespace UnityEngine
         public Color color { get => GetColor(Urp ? "_BaseColor" : "_Color"); set => SetColor(Urp ? "_BaseColor" : "_Color", value); }
         public Texture mainTexture
         {
-            get => _v.TryGetValue(Shader.PropertyToID(Urp ? "_BaseMap" : "_MainTex"), out var o) ? o as Texture : null;
-            set => _v[Shader.PropertyToID(Urp ? "_BaseMap" : "_MainTex")] = value;
+            get => _props._v.TryGetValue(Shader.PropertyToID(Urp ? "_BaseMap" : "_MainTex"), out var o) ? o as Texture : null;
+            set => _props._v[Shader.PropertyToID(Urp ? "_BaseMap" : "_MainTex")] = value;
         }
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => _v[nameID] = value;
+        public void SetFloat(int nameID, float value) => _props.SetFloat(nameID, value);
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => _v.TryGetValue(nameID, out var o) && o is float f ? f : 0f;
+        public float GetFloat(int nameID) => _props.GetFloat(nameID);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => _v[nameID] = value;
+        public void SetColor(int nameID, Color value) => _props.SetColor(nameID, value);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => _v.TryGetValue(nameID, out var o) && o is Color c ? c : default;
+        public Color GetColor(int nameID) => _props.GetColor(nameID);
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, Shader> _found = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
-        internal static readonly Dictionary<int, float> globals = new Dictionary<int, float>();
 
         Shader() { }
 
@@ -130,8 +128,8 @@ namespace UnityEngine
             return id;
         }
 
-        public static void SetGlobalFloat(int nameID, float value) => globals[nameID] = value;
-        public static float GetGlobalFloat(int nameID) => globals.TryGetValue(nameID, out float v) ? v : 0f;
+        // Nothing reads shader globals here, so setting one has no effect.
+        public static void SetGlobalFloat(int nameID, float value) { }
     }
 }
 

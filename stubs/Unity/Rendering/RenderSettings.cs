@@ -20,16 +20,15 @@ namespace UnityEngine
         public static Material skybox { get; set; }
         public static Light sun { get; set; }
 
-        // Called from AudioEngine.EngineReset: every rendering static back to a new project's values.
+        // Called from EngineHost.ResetStatics: every rendering static back to a new project's values.
         internal static void EngineReset()
         {
             fog = false; fogMode = FogMode.ExponentialSquared; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); fogDensity = 0.01f;
             ambientMode = AmbientMode.Skybox; ambientSkyColor = new Color(0.212f, 0.227f, 0.259f, 1f);
             ambientEquatorColor = new Color(0.114f, 0.125f, 0.133f, 1f); ambientGroundColor = new Color(0.047f, 0.043f, 0.035f, 1f);
             skybox = null; sun = null;
-            Shader.globals.Clear();
-            QualitySettings.level = QualitySettings.names.Length - 1; QualitySettings.vSyncCount = 1;
-            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+            QualitySettings.Reset();
+            Screen.Reset();
         }
 
         static RenderSettings() => EngineReset();
@@ -42,7 +41,8 @@ namespace UnityEngine
         public static int vSyncCount { get; set; }
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Math.Clamp(index, 0, names.Length - 1);
-        static QualitySettings() => level = names.Length - 1;
+        internal static void Reset() { level = names.Length - 1; vSyncCount = 1; }
+        static QualitySettings() => Reset();
     }
 
     public struct Resolution
@@ -53,9 +53,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static int width { get; private set; }
+        public static int height { get; private set; }
+        public static FullScreenMode fullScreenMode { get; set; }
         public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
 
         // The sizes the stand-in display offers (a 1920x1080 monitor).
@@ -70,6 +70,9 @@ namespace UnityEngine
         {
             Screen.width = width; Screen.height = height; fullScreenMode = fullscreenMode;
         }
+
+        internal static void Reset() => SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+        static Screen() => Reset();
     }
 
     // A headless player has no graphics device, so it reports the Null device, as Unity does under -nographics.

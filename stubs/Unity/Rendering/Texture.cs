@@ -34,7 +34,6 @@ namespace UnityEngine
 
         void Readable() { if (!isReadable) throw new InvalidOperationException($"Texture '{name}' is not readable."); }
         public void SetPixel(int x, int y, Color color) { Readable(); _px[Index(x, y)] = color; }
-        public Color GetPixel(int x, int y) { Readable(); return _px[Index(x, y)]; }
 
         public void SetPixels32(Color32[] colors)
         {
@@ -45,7 +44,7 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
 
-        // Coordinates clamp or repeat by wrapMode, as Unity's GetPixel/SetPixel do.
+        // Coordinates clamp or repeat by wrapMode, as Unity's SetPixel does.
         int Index(int x, int y)
         {
             if (wrapMode == TextureWrapMode.Clamp) { x = Math.Clamp(x, 0, width - 1); y = Math.Clamp(y, 0, height - 1); }
@@ -67,12 +66,11 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         Sprite() { }
 
         // pivot is given normalised and kept in pixels, as Unity's Sprite.pivot reports it.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture != null ? texture.name : "" };
     }
 }

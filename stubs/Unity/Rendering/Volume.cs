@@ -9,7 +9,6 @@ namespace UnityEngine.Rendering
     {
         public bool isGlobal = true;
         public float priority;
-        public float weight = 1f;
         public VolumeProfile sharedProfile;
     }
 
@@ -25,12 +24,6 @@ namespace UnityEngine.Rendering
             foreach (var p in c.parameters) p.overrideState = overrides;
             components.Add(c);
             return c;
-        }
-
-        public bool TryGet<T>(out T component) where T : VolumeComponent
-        {
-            component = (T)components.Find(c => c is T);
-            return component != null;
         }
     }
 

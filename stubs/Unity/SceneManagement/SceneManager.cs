@@ -71,8 +71,7 @@ namespace UnityEngine.SceneManagement
             string sceneName = s_PendingName;
             s_PendingOp = null;
             s_PendingName = null;
-            foreach (GameObject go in GameObject.s_All.ToArray())
-                if (!go.m_Destroyed && go.transform.parent == null && go.m_Scene != DontDestroyScene) go.EngineDestroy();
+            GameObject.EngineDestroyRoots(true);
             EngineCreateScene(sceneName);
             op.m_Progress = 1f;
             op.m_Done = true;

@@ -30,17 +30,9 @@ namespace TMPro
         }
 
         // No font here: about half an em per character, 1.2 em per line.
-        public float preferredWidth
-        {
-            get
-            {
-                int longest = 0;
-                foreach (string line in (text ?? "").Split('\n')) longest = Math.Max(longest, line.Length);
-                return longest * fontSize * 0.5f;
-            }
-        }
+        public float preferredWidth => GUIStyle.MeasureText(text).longest * fontSize * 0.5f;
 
-        public float preferredHeight => (text ?? "").Split('\n').Length * fontSize * 1.2f;
+        public float preferredHeight => GUIStyle.MeasureText(text).lines * fontSize * 1.2f;
 
         public void ForceMeshUpdate() { }
     }

@@ -36,8 +36,7 @@ namespace UnityEngine
         {
             get
             {
-                Vector2 parentSize = parent is RectTransform p ? p.rect.size : new Vector2(1920f, 1080f);
-                Vector2 size = parent is RectTransform ? sizeDelta + Vector2.Scale(anchorMax - anchorMin, parentSize) : parentSize;
+                Vector2 size = parent is RectTransform p ? sizeDelta + Vector2.Scale(anchorMax - anchorMin, p.rect.size) : new Vector2(1920f, 1080f);
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }

@@ -24,7 +24,7 @@ namespace UnityEngine.UI
         {
             var candidates = new List<Selectable>();
             foreach (Selectable s in Selectable.allSelectablesArray)
-                if (s.IsInteractable() && Shown(s.transform) && BlocksRaycasts(s.transform)) candidates.Add(s);
+                if (s.IsInteractableAndShown() && BlocksRaycasts(s.transform)) candidates.Add(s);
             candidates.Sort((a, b) => -Compare(a.transform, b.transform));
             for (int pass = 0; pass < 2; pass++)
                 foreach (Selectable s in candidates)
@@ -32,8 +32,8 @@ namespace UnityEngine.UI
                     {
                         string label = (t.text ?? "").Trim();
                         if (!t.isActiveAndEnabled || label.Length == 0 || !(pass == 0 ? label == text : label.Contains(text))) continue;
+                        s.Select();
                         EventSystem es = EventSystem.current;
-                        es?.SetSelectedGameObject(s.gameObject);
                         var rt = s.transform as RectTransform;
                         Rect r = rt != null ? rt.rect : default;
                         Vector3 p = s.transform.TransformPoint(new Vector3(r.x + r.width * 0.5f, r.y + r.height * 0.5f, 0f));
@@ -43,31 +43,39 @@ namespace UnityEngine.UI
             return false;
         }
 
+        // The enabled CanvasGroups on t and its parents.
+        internal static IEnumerable<CanvasGroup> Groups(Transform t)
+        {
+            for (; t != null; t = t.parent)
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>()) if (g.enabled) yield return g;
+        }
+
+        // The Canvas (the first one) on t and on each of its parents, nearest first.
+        static IEnumerable<Canvas> Canvases(Transform t)
+        {
+            for (; t != null; t = t.parent) { Canvas c = t.GetComponent<Canvas>(); if (c != null) yield return c; }
+        }
+
         // Under an enabled Canvas (every Canvas above enabled) with a CanvasGroup alpha product above zero.
         internal static bool Shown(Transform t)
         {
-            float alpha = 1f;
             bool canvas = false;
-            for (; t != null; t = t.parent)
-            {
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>()) if (g.enabled) alpha *= g.alpha;
-                Canvas c = t.GetComponent<Canvas>();
-                if (c != null) { if (!c.enabled) return false; canvas = true; }
-            }
+            foreach (Canvas c in Canvases(t)) { if (!c.enabled) return false; canvas = true; }
+            float alpha = 1f;
+            foreach (CanvasGroup g in Groups(t)) alpha *= g.alpha;
             return canvas && alpha > 0f;
         }
 
         static bool BlocksRaycasts(Transform t)
         {
-            for (; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>()) if (g.enabled && !g.blocksRaycasts) return false;
+            foreach (CanvasGroup g in Groups(t)) if (!g.blocksRaycasts) return false;
             return true;
         }
 
         static int SortingOrder(Transform t)
         {
             int order = 0;
-            for (; t != null; t = t.parent) { Canvas c = t.GetComponent<Canvas>(); if (c != null) order = c.sortingOrder; }
+            foreach (Canvas c in Canvases(t)) order = c.sortingOrder;
             return order;
         }
 

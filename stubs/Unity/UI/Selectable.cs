@@ -29,11 +29,11 @@ namespace UnityEngine.UI
         public virtual bool IsInteractable()
         {
             if (!interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                    if (g.enabled && !g.interactable) return false;
+            foreach (CanvasGroup g in ScreenReader.Groups(transform)) if (!g.interactable) return false;
             return true;
         }
+
+        internal bool IsInteractableAndShown() => IsInteractable() && ScreenReader.Shown(transform);
 
         public virtual void Select()
         {
@@ -52,7 +52,7 @@ namespace UnityEngine.UI
         Selectable Neighbour(int step)
         {
             var list = new List<Selectable>();
-            foreach (Selectable s in allSelectablesArray) if (s == this || (s.IsInteractable() && ScreenReader.Shown(s.transform))) list.Add(s);
+            foreach (Selectable s in allSelectablesArray) if (s == this || s.IsInteractableAndShown()) list.Add(s);
             list.Sort((a, b) => ScreenReader.CompareHierarchy(a.transform, b.transform));
             int i = list.IndexOf(this) + step;
             return i >= 0 && i < list.Count ? list[i] : null;

@@ -15,11 +15,11 @@ namespace UnityEngine.Video
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
         static readonly List<VideoPlayer> _active = new List<VideoPlayer>();
-        bool _preparing, _announced, _startPending;
+        // _preparing: Prepare() has run and its outcome is not yet reported.
+        bool _preparing, _startPending;
         string _error;
-        readonly Dictionary<ushort, AudioSource> _audio = new Dictionary<ushort, AudioSource>();
 
-        public event EventHandler prepareCompleted, started, loopPointReached;
+        public event EventHandler loopPointReached;
         public event ErrorEventHandler errorReceived;
 
         public bool playOnAwake { get; set; } = true;
@@ -39,14 +39,13 @@ namespace UnityEngine.Video
         public uint height { get; private set; }
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => _audio[trackIndex] = source;
+        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
 
         // Preparation reads the file at once; the outcome is reported on the next frame, as Unity prepares asynchronously.
         public void Prepare()
         {
             if (isPrepared || _preparing) return;
             _preparing = true;
-            _announced = false;
             _error = null;
             try
             {
@@ -83,14 +82,14 @@ namespace UnityEngine.Video
 
         void Advance(float dt)
         {
-            if (_preparing && !_announced)
+            if (_preparing)
             {
-                _announced = true;
-                if (_error != null) { isPlaying = false; _preparing = false; _active.Remove(this); errorReceived?.Invoke(this, _error); return; }
-                prepareCompleted?.Invoke(this);
+                _preparing = false;
+                if (_error != null) { isPlaying = false; _active.Remove(this); errorReceived?.Invoke(this, _error); return; }
             }
             if (!isPlaying || isPaused || !isPrepared || !isActiveAndEnabled) return;
-            if (_startPending) { _startPending = false; started?.Invoke(this); return; }
+            // Playback starts advancing one frame after it begins, as Unity's start is asynchronous.
+            if (_startPending) { _startPending = false; return; }
             time += dt;
             if (time < length) return;
             if (isLooping) time %= length;
@@ -101,10 +100,11 @@ namespace UnityEngine.Video
         internal static void EngineAdvance(float dt)
         {
             foreach (var v in _active.ToArray()) if (v != null) v.Advance(dt);
-            _active.RemoveAll(v => v == null);
         }
 
         internal static void EngineReset() => _active.Clear();
+
+        internal override void EngineDetach() { _active.Remove(this); base.EngineDetach(); }
     }
 
     // Reads the movie duration ('moov'/'mvhd') and the largest track size ('trak'/'tkhd') from an MP4/MOV file.
