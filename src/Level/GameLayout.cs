@@ -5,7 +5,8 @@ namespace LastRide.Level
     /// <summary>
     /// What stands along the road of the Game scene, in metres from the start of Resources/RoadPath
     /// (markers Act2Start 1400, Act3Start 3205, Summit 3690). The breakdown lies past the perf
-    /// run's drive (10-3181 m) and before its walk (3226-3675 m).
+    /// run's drive (10-3181 m) and before its walk (3226-3675 m), on a 2% landing (3140-3240 m)
+    /// where the dead van stands.
     /// </summary>
     public static class GameLayout
     {

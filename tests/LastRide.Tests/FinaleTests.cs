@@ -43,6 +43,7 @@ namespace LastRide.Tests
         {
             using var h = ToBreakdown();
             var van = Object.FindAnyObjectByType<VanController>();
+            Vector3 stopped = van.transform.position;
             Assert.True(Gm.AudioLogs.HasPlayed(BreakdownDirector.LogId));
             Assert.False(van.CanDrive);
             Assert.True(van.Speed < 0.3f);
@@ -64,6 +65,10 @@ namespace LastRide.Tests
             h.Seconds(1f);
             Assert.Equal(PlayerMode.OnFootWithLamp, Gm.PlayerMode);
             Assert.False(RobotController.Active.Seated);
+
+            // The dead van stands where it stopped.
+            h.Seconds(60f);
+            Assert.True(Vector3.Distance(stopped, van.transform.position) < 10f);
         }
 
         [Fact]

@@ -132,7 +132,7 @@ namespace UnityEngine
                     float tt = -h / dn;
                     if (h < 0f || tt > best) continue;
                     Vector3 p = o + d * tt;
-                    if ((PhysicsGeometry.ClosestOnTriangle(p, a, b, c) - p).sqrMagnitude > 1e-10f) continue;
+                    if (!InFace(o - a + d * tt, b - a, c - a)) continue;
                     best = tt; hit.point = p; hit.normal = n; found = true;
                     continue;
                 }
@@ -140,10 +140,9 @@ namespace UnityEngine
                 float tp = (h - r) / -dn;
                 if (h >= r && tp <= best)
                 {
-                    Vector3 q = o + d * tp - n * r;
-                    if ((PhysicsGeometry.ClosestOnTriangle(q, a, b, c) - q).sqrMagnitude < 1e-10f)
+                    if (InFace(o - a + d * tp - n * r, b - a, c - a))
                     {
-                        best = tp; hit.point = q; hit.normal = n; found = true;
+                        best = tp; hit.point = o + d * tp - n * r; hit.normal = n; found = true;
                         continue;
                     }
                 }
@@ -158,6 +157,17 @@ namespace UnityEngine
             }
             if (found) hit.distance = best;
             return found;
+        }
+
+        // Whether p, a point of the triangle's plane taken from its first corner, lies in the triangle whose other corners
+        // are e1 and e2 from it. Barycentric and relative, so far from the origin float error does not open cracks
+        // in a face; a hair of slack closes the shared edges.
+        static bool InFace(Vector3 p, Vector3 e1, Vector3 e2)
+        {
+            float d11 = Vector3.Dot(e1, e1), d12 = Vector3.Dot(e1, e2), d22 = Vector3.Dot(e2, e2);
+            float p1 = Vector3.Dot(p, e1), p2 = Vector3.Dot(p, e2), den = d11 * d22 - d12 * d12;
+            float u = (d22 * p1 - d12 * p2) / den, v = (d11 * p2 - d12 * p1) / den;
+            return u >= -1e-5f && v >= -1e-5f && u + v <= 1f + 1e-5f;
         }
 
         internal override void CapsuleContacts(Vector3 a, Vector3 b, float r, List<PhysicsContact> list)
