@@ -21,7 +21,7 @@ namespace LastRide.DebugTools
             // Without a GameManager the scene is left untouched.
             if (gm == null) return;
             gm.SetPlayerMode(startMode);
-            // Only a dark spark is lit; the burn time falls back to 120 s without Balance.
+            // Only an Unlit spark is lit; the burn time falls back to 120 s without Balance.
             if (lightSparkOnStart && gm.Spark.State == Fire.SparkState.Unlit)
                 gm.Spark.PlaceSpark(FireSourceKind.Stove,
                     gm.Balance != null ? gm.Balance.fire.startBurnSeconds : 120f);

@@ -193,7 +193,7 @@ namespace LastRide.Narrative
         // ─── слушатели ────────────────────────────────────────────────────────────────
         private void OnModeChanged(PlayerModeChanged e)
         {
-            // Only entering Driving after the spark is placed matters here. It cancels the sit
+            // Only entering InVan after the spark is placed matters here. It cancels the sit
             // hint and arms the driving hint.
             if (e.Current != PlayerMode.InVan) return;
             if (State != PrologueState.SparkPlaced) return;

@@ -173,7 +173,7 @@ namespace LastRide.Save
             // The last argument is true when "A1_02" is among the played logs.
             gm.Tutorial.Restore(d.prologue, d.shownHints, System.Array.IndexOf(d.playedLogs, "A1_02") >= 0);
             // Inactive jars are included, and every jar counts as taken once the prologue has left
-            // Idle.
+            // FindJar.
             foreach (var jar in Object.FindObjectsByType<SparkJarPickup>(FindObjectsInactive.Include))
                 jar.SetTaken(d.prologue != PrologueState.FindJar);
 

@@ -63,7 +63,7 @@ namespace LastRide.UI
             bool embers = spark.State == SparkState.Embers;
             float flameTarget = gateOpen ? spark.Fraction : 0f;
             _flameShown = Mathf.MoveTowards(_flameShown, flameTarget, speed);
-            // Out is left out so a dead fire shows a dim icon instead of an alarm. Embers blink
+            // Extinguished is left out so a dead fire shows a dim icon instead of an alarm. Embers blink
             // twice as fast.
             bool flameCritical = spark.State != SparkState.Extinguished && flameTarget < P.hudCriticalFraction;
             float blink = flameCritical ? Blink(P.hudBlinkHz * (embers ? 2f : 1f)) : 1f;
@@ -79,7 +79,7 @@ namespace LastRide.UI
             _flameFill.color = flameCol;
             _flameIcon.color = spark.State == SparkState.Extinguished ? new Color(1f, 1f, 1f, 0.25f) : flameCol;
             // SetAlpha overwrites the alpha of the colour set just above, so it must come after
-            // it. An Out fire ends at 0.25 alpha.
+            // it. An Extinguished fire ends at 0.25 alpha.
             SetAlpha(_flameIcon, flameCritical ? 0.4f + 0.6f * blink : 1f, spark.State == SparkState.Extinguished ? 0.25f : 1f);
 
             // warmth

@@ -27,7 +27,7 @@ namespace LastRide.Host
                 }
             }
 
-            EngineHost.Boot(typeof(LastRide.Core.GameManager).Assembly, scene, data, args);
+            EngineHost.Boot(typeof(LastRide.Core.GameManager).Assembly, scene, data);
             if (wav != null) AudioEngine.OpenWav(wav);
             try
             {

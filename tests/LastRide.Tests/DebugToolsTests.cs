@@ -16,14 +16,6 @@ namespace LastRide.Tests
     {
         static GameManager Gm => GameManager.Instance;
 
-        static void NewGame(GameHarness h)
-        {
-            Assert.True(h.Click("Новая игра"));
-            Assert.True(h.Click("Обычная"));
-            h.Seconds(3);
-            Assert.Equal(GameState.Playing, Gm.State);
-        }
-
         static bool Overlay(GameHarness h) => h.Screen().Any(l => l.StartsWith("FPS:") && l.Contains("Состояние: Playing"));
 
         static void Keys(GameHarness h, params Key[] keys) { foreach (Key k in keys) h.Press(k); }
@@ -31,8 +23,7 @@ namespace LastRide.Tests
         [Fact]
         public void Job25_DeveloperKeysWorkOnlyInDeveloperMode()
         {
-            using var h = GameHarness.Boot();
-            NewGame(h);
+            using var h = GameHarness.Boot().NewGame();
             Keys(h, Key.F1, Key.F2, Key.F3, Key.F4, Key.F5);
             Assert.False(Overlay(h));
             Assert.Equal((0, 1f, false, "NEW_GAME"), (Gm.Inventory.Total, Gm.DebugTimeMultiplier, Gm.Warmth.Invulnerable, Gm.Checkpoints.LastId));
@@ -95,8 +86,7 @@ namespace LastRide.Tests
             // check cannot start where an earlier one left the robot high up the road.
             string Run(System.Action<PacingBot> start, string ok)
             {
-                using var h = GameHarness.Boot();
-                NewGame(h);
+                using var h = GameHarness.Boot().NewGame();
                 var bot = Gm.gameObject.AddComponent<PacingBot>();
                 h.Frame();
                 int pickups = Object.FindObjectsByType<FuelPickup>(FindObjectsInactive.Exclude).Count(p => !p.Suppressed && !p.Collected);

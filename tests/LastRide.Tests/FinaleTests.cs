@@ -1,6 +1,6 @@
 namespace LastRide.Tests
 {
-    /// <summary>Jobs 21, 10, 13 (lamp), 22, 23 (JOBS.md): New Game, the prologue, developer mode and F2 to the breakdown, then on foot.</summary>
+    /// <summary>Jobs 21, 10, 13 (lamp), 22, 23: New Game, the prologue, developer mode and F2 to the breakdown, then on foot.</summary>
     public class FinaleTests
     {
         static GameManager Gm => GameManager.Instance;
@@ -109,7 +109,8 @@ namespace LastRide.Tests
             Assert.True(walked < 97f);
             Assert.True(Gm.Warmth.LastRate < 0f);
             h.Seconds(4f);
-            Assert.True(Gm.Warmth.LastRate > 0f);
+            var cfg = Gm.Balance.warmth;
+            Assert.Equal(cfg.max / cfg.lampWarmSeconds, Gm.Warmth.LastRate, 3);
             Assert.True(Gm.Warmth.Value > walked + 5f);
         }
 

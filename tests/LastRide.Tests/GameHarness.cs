@@ -159,8 +159,6 @@ namespace LastRide.Tests
 
         public List<string> Screen() => ScreenReader.Lines();
 
-        public string ScreenText() => string.Join("\n", Screen());
-
         public void Dispose()
         {
             EngineHost.Shutdown();

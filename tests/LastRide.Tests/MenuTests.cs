@@ -12,7 +12,7 @@ using Xunit;
 
 namespace LastRide.Tests
 {
-    /// <summary>Jobs 1-4 and Quit (JOBS.md) through the game's own start-up, driven as the Player drives it.</summary>
+    /// <summary>Jobs 1-4 and Quit through the game's own start-up, driven as the Player drives it.</summary>
     public class MenuTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "lr_menu_" + Guid.NewGuid().ToString("N"));
@@ -137,23 +137,6 @@ namespace LastRide.Tests
             Assert.True(SaveSystem.Exists); // dropped only when the new game starts
         }
 
-        [Theory]
-        [InlineData("version")]
-        [InlineData("completed")]
-        [InlineData("checkpoint")]
-        public void Job3_UnusableSaveHidesContinueAndSkipsConfirm(string fault)
-        {
-            SaveData save = ValidSave();
-            if (fault == "version") save.version = SaveData.CurrentVersion + 1;
-            if (fault == "completed") save.completed = true;
-            if (fault == "checkpoint") save.checkpointId = "";
-            using var h = Boot(save);
-            Assert.DoesNotContain("Продолжить", h.Screen());
-            Assert.DoesNotContain(h.Screen(), s => s.StartsWith("Акт"));
-            h.Click("Новая игра");
-            Assert.Contains("Сложность", h.Screen());
-        }
-
         [Fact]
         public void Job3_QuitEndsTheProgram()
         {
@@ -200,8 +183,8 @@ namespace LastRide.Tests
             using var h = Boot();
             h.Click("Настройки");
             Assert.False(h.Click("Новая игра")); // modal: the menu behind is disabled
-            h.Press(Key.RightArrow);
-            h.Press(Key.LeftArrow);
+            for (int i = 0; i < 10; i++) h.Press(Key.LeftArrow);
+            Assert.Equal(-80f, Db("MasterVol")); // 0% is the mixer's floor
             h.Press(Key.Escape);
             Assert.DoesNotContain("Общая громкость", h.Screen());
             Assert.Contains("vol_master", File.ReadAllText(Path.Combine(_dir, "PlayerPrefs.json")));

@@ -2,7 +2,7 @@ using LastRide.Level;
 
 namespace LastRide.Tests
 {
-    /// <summary>Jobs 5-9, 11 (JOBS.md): a new game from the main menu, then a player's keys and mouse.</summary>
+    /// <summary>Jobs 5-9, 11: a new game from the main menu, then a player's keys and mouse.</summary>
     public class PlayTests
     {
         static GameManager Gm => GameManager.Instance;
@@ -231,14 +231,14 @@ namespace LastRide.Tests
         [Fact]
         public void FuelPickups_AimTakeRemember_DifficultyThins()
         {
-            int Left() => Object.FindObjectsByType<FuelPickup>(FindObjectsSortMode.None).Count(p => !p.Suppressed);
+            int Left() => Object.FindObjectsByType<FuelPickup>().Count(p => !p.Suppressed);
             int easy, hard;
             using (GameHarness.Boot().NewGame("Лёгкая")) easy = Left();
             using var h = GameHarness.Boot().NewGame("Суровая");
             hard = Left();
             Assert.True(hard < easy, $"hard {hard} easy {easy}");
 
-            FuelPickup target = Object.FindObjectsByType<FuelPickup>(FindObjectsSortMode.None)
+            FuelPickup target = Object.FindObjectsByType<FuelPickup>()
                 .Where(p => !p.Suppressed).OrderBy(p => p.pickupId).First();
             Vector3 at = target.transform.position;
             Vector3 toRoad = Vector3.ProjectOnPlane(Gm.Progress.Path.Project(at).axisPoint - at, Vector3.up).normalized;

@@ -48,20 +48,22 @@ namespace LastRide.Tests
         {
             using var h = Start();
             var alarms = Record<FireEmbersStarted>();
+            var rekindled = Record<FireRekindled>();
             Fast(10f);
             h.Until(() => G.Spark.State != SparkState.Burning, 15f);
-            Assert.Equal((SparkState.Embers, 1), (G.Spark.State, alarms.Count));
+            Assert.Equal((SparkState.Embers, 1, true), (G.Spark.State, alarms.Count, G.Spark.IsLit));
             Fast(1f);
             h.Press(Key.Tab);
             Assert.Contains("Тлеет!", h.Screen());
             FuelType kindling = G.Config.fuelTypes[0];
             int n = G.Inventory.Count(kindling);
             h.Press(Key.Digit1);
-            Assert.Equal((SparkState.Burning, n - 1), (G.Spark.State, G.Inventory.Count(kindling)));
+            Assert.Equal((SparkState.Burning, n - 1, 1), (G.Spark.State, G.Inventory.Count(kindling), rekindled.Count));
             h.Press(Key.Tab);
             Fast(10f);
             h.Until(() => G.State == GameState.Dying, 5f);
-            Assert.Equal((SparkState.Extinguished, 2), (G.Spark.State, alarms.Count));
+            Assert.Equal((SparkState.Extinguished, 2, false), (G.Spark.State, alarms.Count, G.Spark.IsLit));
+            Assert.Equal(0f, G.Spark.AddBurnSeconds(20f)); // an extinguished fire takes no fuel
         }
 
         [Fact]
@@ -69,6 +71,11 @@ namespace LastRide.Tests
         {
             using var h = Start(onFoot: true);
             var crit = Record<WarmthCritical>();
+            var freezing = Record<PlayerFreezing>();
+            var died = Record<PlayerDied>();
+            float w0 = G.Warmth.Value;
+            h.Seconds(1f);
+            Assert.Equal(w0 - 100f / 90f, G.Warmth.Value, 1); // act 1 freezes in 90 s
             Fast(10f);
             h.Until(() => G.Warmth.IsCritical, 10f);
             Assert.True(crit.Count == 1 && crit[0].Entered);
@@ -83,10 +90,12 @@ namespace LastRide.Tests
             h.Press(Key.Tab);
             h.Seconds(8f);
             Assert.False(G.Warmth.IsCritical);
+            Assert.Equal(new[] { true, false }, crit.ConvertAll(e => e.Entered));
             h.Press(Key.E);
             Fast(10f);
             h.Until(() => G.State == GameState.Dying, 15f);
             Assert.True(G.Warmth.IsFrozenDead && G.Spark.State == SparkState.Burning);
+            Assert.Equal((1, DeathCause.Frozen), (freezing.Count, died.Single().Cause));
         }
 
         [Fact]
@@ -168,6 +177,7 @@ namespace LastRide.Tests
             h.Seconds(2f);
             var mixer = AudioManager.Instance.Mixer;
             mixer.GetFloat("MusicVol", out float music);
+            mixer.GetFloat("AmbienceVol", out float ambience);
             var lines = Record<AudioLogLineChanged>();
             h.Press(Key.F2);
             h.Press(Key.F2); // the story trigger A1_03 on the way
@@ -177,8 +187,9 @@ namespace LastRide.Tests
             h.Seconds(1.5f); // past the static glitch
             Assert.Contains(log.lines[0].text, h.Screen());
             mixer.GetFloat("MusicVol", out float ducked);
-            Assert.True(ducked < music - 3f);
-            Assert.Contains(O.FindObjectsByType<AudioSource>(FindObjectsSortMode.None),
+            mixer.GetFloat("AmbienceVol", out float ambienceDucked);
+            Assert.True(ducked < music - 3f && ambienceDucked < ambience - 3f);
+            Assert.Contains(O.FindObjectsByType<AudioSource>(),
                 a => a.isPlaying && a.outputAudioMixerGroup == AudioManager.Instance.Group(AudioBus.Voice));
             h.Until(() => lines.Count >= 2, 15f);
             h.Seconds(1.5f);

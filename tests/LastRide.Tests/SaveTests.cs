@@ -36,6 +36,8 @@ namespace LastRide.Tests
             Assert.False(SaveSystem.TryLoad(out _));
             SaveSystem.Save(new SaveData { checkpointId = "CP_1", version = SaveData.CurrentVersion + 1 });
             Assert.False(SaveSystem.TryLoad(out _));
+            SaveSystem.Save(new SaveData { checkpointId = "CP_1", completed = true });
+            Assert.True(SaveSystem.TryLoad(out _) && !SaveSystem.HasContinue);
             SaveSystem.Save(new SaveData { checkpointId = "" });
             Assert.False(SaveSystem.TryLoad(out var d));
             Assert.Null(d);

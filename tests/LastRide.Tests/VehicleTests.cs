@@ -12,7 +12,7 @@ using R = LastRide.DebugTools.RobotTestDriver.Scenario;
 
 namespace LastRide.Tests
 {
-    /// <summary>Issue 5: the game's own robot and van test drivers on the test track; each report is held to
+    /// <summary>Job 28: the game's own robot and van test drivers on the test track; each report is held to
     /// what the drivers' texts and comments and GameBalance's documentation say.</summary>
     public class VehicleTests
     {

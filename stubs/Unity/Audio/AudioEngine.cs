@@ -50,7 +50,6 @@ namespace UnityEngine
             sources.Clear();
             listeners.Clear();
             _acc = 0;
-            AudioListener.volume = 1f;
         }
 
         internal static void EngineMixFrame(float unscaledDelta)
@@ -86,7 +85,7 @@ namespace UnityEngine
             if (_pcm.Length != _mix.Length * 2) _pcm = new byte[_mix.Length * 2];
             for (int i = 0; i < _mix.Length; i++)
             {
-                short v = (short)Math.Round(Math.Clamp(_mix[i] * AudioListener.volume, -1f, 1f) * 32767f);
+                short v = (short)Math.Round(Math.Clamp(_mix[i], -1f, 1f) * 32767f);
                 _pcm[2 * i] = (byte)v;
                 _pcm[2 * i + 1] = (byte)(v >> 8);
             }

@@ -40,8 +40,6 @@ namespace UnityEngine
 
     public sealed class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-
         internal override void EngineAttach() { base.EngineAttach(); AudioEngine.listeners.Add(this); }
         internal override void EngineDetach() { AudioEngine.listeners.Remove(this); base.EngineDetach(); }
     }

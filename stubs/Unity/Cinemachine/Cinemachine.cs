@@ -15,8 +15,8 @@ namespace Unity.Cinemachine
 
     public struct LensSettings
     {
-        public float FieldOfView, NearClipPlane, FarClipPlane;
-        public static LensSettings Default => new LensSettings { FieldOfView = 40f, NearClipPlane = 0.1f, FarClipPlane = 5000f };
+        public float FieldOfView;
+        public static LensSettings Default => new LensSettings { FieldOfView = 40f };
     }
 
     public struct CinemachineBlendDefinition
@@ -97,7 +97,7 @@ namespace Unity.Cinemachine
                 lens.FieldOfView = Mathf.Lerp(_fromFov, lens.FieldOfView, k);
             }
             t.SetPositionAndRotation(pos, rot);
-            if (cam != null) { cam.fieldOfView = lens.FieldOfView; cam.nearClipPlane = lens.NearClipPlane; cam.farClipPlane = lens.FarClipPlane; }
+            if (cam != null) cam.fieldOfView = lens.FieldOfView;
         }
 
         // Normalised lerp along the shorter arc.

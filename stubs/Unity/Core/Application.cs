@@ -8,11 +8,12 @@ namespace UnityEngine
     {
         internal static string s_PersistentDataPath;
         internal static string s_Version = "";
+        static string s_Product = "";
 
         public static string persistentDataPath => s_PersistentDataPath;
         public static string streamingAssetsPath => Path.Combine(EngineHost.ContentRoot, "StreamingAssets");
-        // A player's data folder sits beside the program: <root>/LastRide_Data.
-        public static string dataPath => Path.Combine(EngineHost.ContentRoot.TrimEnd('/', '\\'), "LastRide_Data");
+        // A player's data folder sits beside the program: <root>/<game>_Data.
+        public static string dataPath => Path.Combine(EngineHost.ContentRoot.TrimEnd('/', '\\'), s_Product + "_Data");
         public static bool isEditor => false;
         public static string version => s_Version;
         public static string unityVersion => "6000.0 (stand-in)";
@@ -21,12 +22,11 @@ namespace UnityEngine
 
         public static void Quit() => EngineHost.QuitRequested = true;
 
-        internal static void Reset(string dataDir, string[] args)
+        // The game's assembly names its data folders.
+        internal static void Reset(string dataDir, string product)
         {
-            args ??= Environment.GetCommandLineArgs();
-            int i = Array.IndexOf(args, "--data");
-            if (dataDir == null && i >= 0 && i + 1 < args.Length) dataDir = args[i + 1];
-            s_PersistentDataPath = Path.GetFullPath(dataDir ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LastRide"));
+            s_Product = product;
+            s_PersistentDataPath = Path.GetFullPath(dataDir ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), product));
             Directory.CreateDirectory(s_PersistentDataPath);
             targetFrameRate = -1;
             runInBackground = false;

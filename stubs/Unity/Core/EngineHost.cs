@@ -32,12 +32,13 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj, float t) =>
             s_DestroyQueue.Add((obj, t > 0f ? Time.s_Time + t : double.MinValue));
 
-        public static void Boot(Assembly game, string firstScene = "MainMenu", string dataDir = null, string[] args = null)
+        public static void Boot(Assembly game, string firstScene, string dataDir = null)
         {
             DestroyAll();
             ResetStatics();
-            Application.Reset(dataDir, args);
-            Application.s_Version = game.GetName().Version?.ToString() ?? "";
+            AssemblyName name = game.GetName();
+            Application.Reset(dataDir, name.Name);
+            Application.s_Version = name.Version?.ToString() ?? "";
             var methods = game.GetTypes()
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
@@ -54,12 +55,6 @@ namespace UnityEngine
             RunInit(RuntimeInitializeLoadType.BeforeSceneLoad);
             SceneManager.EngineRaiseLoaded();
             RunInit(RuntimeInitializeLoadType.AfterSceneLoad);
-        }
-
-        public static void RunSeconds(float s)
-        {
-            int frames = (int)Math.Round(s / Time.FrameSeconds);
-            for (int i = 0; i < frames && !QuitRequested; i++) Frame();
         }
 
         public static void Frame()

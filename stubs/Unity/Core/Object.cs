@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
 
     public class Object
     {
@@ -58,15 +57,9 @@ namespace UnityEngine
             return null;
         }
 
-        public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => FindObjectsByType<T>(findObjectsInactive, FindObjectsSortMode.None);
-        static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            var list = new List<T>(Enumerate<T>(findObjectsInactive == FindObjectsInactive.Include));
-            if (sortMode == FindObjectsSortMode.InstanceID) list.Sort((a, b) => a.m_InstanceID.CompareTo(b.m_InstanceID));
-            return list.ToArray();
-        }
+        public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude);
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object =>
+            new List<T>(Enumerate<T>(findObjectsInactive == FindObjectsInactive.Include)).ToArray();
 
         static IEnumerable<T> Enumerate<T>(bool includeInactive) where T : Object
         {

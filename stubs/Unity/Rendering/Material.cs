@@ -63,8 +63,7 @@ namespace UnityEngine
         public void Clear() => _v.Clear();
         public void SetFloat(int nameID, float value) => _v[nameID] = value;
         public void SetColor(int nameID, Color value) => _v[nameID] = value;
-        public float GetFloat(int nameID) => _v.TryGetValue(nameID, out var o) && o is float f ? f : 0f;
-        public Color GetColor(int nameID) => _v.TryGetValue(nameID, out var o) && o is Color c ? c : default;
+        internal Color GetColor(int nameID) => _v.TryGetValue(nameID, out var o) && o is Color c ? c : default;
         internal void CopyFrom(MaterialPropertyBlock o) { _v.Clear(); foreach (var kv in o._v) _v[kv.Key] = kv.Value; }
     }
 
@@ -74,7 +73,7 @@ namespace UnityEngine
         readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = (int)RenderQueue.Geometry;
+        public int renderQueue { get; set; } = 2000; // Geometry
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
 
@@ -89,7 +88,7 @@ namespace UnityEngine
 
         // URP shaders name their main colour and texture _BaseColor/_BaseMap; other shaders _Color/_MainTex.
         bool Urp => shader != null && shader.name.StartsWith("Universal Render Pipeline");
-        public Color color { get => GetColor(Urp ? "_BaseColor" : "_Color"); set => SetColor(Urp ? "_BaseColor" : "_Color", value); }
+        public Color color { get => _props.GetColor(Shader.PropertyToID(Urp ? "_BaseColor" : "_Color")); set => SetColor(Urp ? "_BaseColor" : "_Color", value); }
         public Texture mainTexture
         {
             get => _props._v.TryGetValue(Shader.PropertyToID(Urp ? "_BaseMap" : "_MainTex"), out var o) ? o as Texture : null;
@@ -98,12 +97,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _props.SetFloat(nameID, value);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => _props.GetFloat(nameID);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => _props.SetColor(nameID, value);
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => _props.GetColor(nameID);
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
     }
 
@@ -138,8 +133,8 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided = 4 }
     public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
     public enum GraphicsDeviceType { Null = 4 }
 }

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum RenderTextureFormat { Default = 7 }
 
     public class Texture : Object
     {
@@ -19,8 +19,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         readonly Color[] _px;
-        public TextureFormat format { get; }
-        public bool isReadable { get; private set; } = true;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -28,21 +26,18 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             _px = new Color[Math.Max(0, width * height)];
         }
 
-        void Readable() { if (!isReadable) throw new InvalidOperationException($"Texture '{name}' is not readable."); }
-        public void SetPixel(int x, int y, Color color) { Readable(); _px[Index(x, y)] = color; }
+        public void SetPixel(int x, int y, Color color) => _px[Index(x, y)] = color;
 
         public void SetPixels32(Color32[] colors)
         {
-            Readable();
             if (colors == null || colors.Length != _px.Length) throw new ArgumentException("SetPixels32 needs width*height colours");
             for (int i = 0; i < _px.Length; i++) _px[i] = colors[i];
         }
 
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         // Coordinates clamp or repeat by wrapMode, as Unity's SetPixel does.
         int Index(int x, int y)
@@ -55,9 +50,7 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; }
-        public RenderTextureFormat format { get; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
         public void Release() { }
     }
 

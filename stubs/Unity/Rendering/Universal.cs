@@ -2,7 +2,7 @@
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum FilmGrainLookup { Thin1, Thin2, Medium1, Medium2, Medium3, Medium4, Medium5, Medium6, Large01, Large02, Custom }
+    public enum FilmGrainLookup { Thin1 }
     public enum DepthOfFieldMode { Off, Gaussian, Bokeh }
 
     public sealed class Bloom : VolumeComponent

@@ -11,7 +11,7 @@ namespace UnityEngine.UI
         public static List<string> Lines()
         {
             var texts = new List<TMP_Text>();
-            foreach (TMP_Text t in Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
+            foreach (TMP_Text t in Object.FindObjectsByType<TMP_Text>())
                 if (t.isActiveAndEnabled && !string.IsNullOrWhiteSpace(t.text) && t.color.a > 0f && Shown(t.transform)) texts.Add(t);
             texts.Sort((a, b) => Compare(a.transform, b.transform));
             var lines = texts.ConvertAll(t => t.text);

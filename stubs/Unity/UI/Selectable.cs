@@ -23,7 +23,7 @@ namespace UnityEngine.UI
 
         // Active and enabled Selectables.
         public static Selectable[] allSelectablesArray
-            => System.Array.FindAll(FindObjectsByType<Selectable>(FindObjectsSortMode.None), s => s.isActiveAndEnabled);
+            => System.Array.FindAll(FindObjectsByType<Selectable>(), s => s.isActiveAndEnabled);
 
         // interactable, and no enclosing CanvasGroup turns interaction off.
         public virtual bool IsInteractable()

@@ -6,7 +6,7 @@ using System.IO;
 namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip, Url }
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
+    public enum VideoRenderMode { RenderTexture = 2 }
     public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
 
     public sealed class VideoPlayer : Behaviour
