@@ -140,9 +140,10 @@ namespace UnityEngine
                 float tp = (h - r) / -dn;
                 if (h >= r && tp <= best)
                 {
+                    Vector3 q = o + d * tp - n * r;
                     if (InFace(o - a + d * tp - n * r, b - a, c - a))
                     {
-                        best = tp; hit.point = o + d * tp - n * r; hit.normal = n; found = true;
+                        best = tp; hit.point = q; hit.normal = n; found = true;
                         continue;
                     }
                 }
