@@ -20,6 +20,9 @@ namespace LastRide.Audio
         // 삐걱임 — 느리게 흘러가는 난수 게이팅
         float _creakPhase, _creakLfo, _creakGate;
 
+        // 그라인드 흔들림 위상 — 버퍼를 넘어 이어짐
+        float _grindSway;
+
         float _a = 1f;
         volatile float _rate = 2.5f;   // 틱/초
         volatile float _pitch = 1f;
@@ -110,7 +113,8 @@ namespace LastRide.Audio
                 }
 
                 // 그라인드 — 막힌 기계가 갈리는 소리(노이즈 + 밴드패스)
-                float grind = _j > 0.01f ? _grind.Process(_rng.Next()) * _j * 1.4f * (0.6f + 0.4f * Mathf.Sin(i * 0.004f)) : 0f;
+                _grindSway = (_grindSway + 0.004f) % 6.28318530718f;
+                float grind = _j > 0.01f ? _grind.Process(_rng.Next()) * _j * 1.4f * (0.6f + 0.4f * Mathf.Sin(_grindSway)) : 0f;
 
                 mono[i] = (tick + creak + grind) * _a;
             }

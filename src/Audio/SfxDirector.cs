@@ -202,7 +202,7 @@ namespace LastRide.Audio
             if (gm == null || gm.PlayerMode != PlayerMode.InVan) return;
             // With windFullAt 20 a thump is full at force magnitude 24; magnitude 12 gives 0.5 and
             // gain 0.7 × vanGain. The divisor is floored at 1.
-            float force = Mathf.Clamp01(e.Force.magnitude / Mathf.Max(1f, gm.Balance.audio.windFullAt * 1.2f));
+            float force = Mathf.Clamp01(e.Force.magnitude / Mathf.Max(1f, Cfg.windFullAt * 1.2f));
             Play(_bank.GustThump, Cfg.vanGain * Mathf.Lerp(0.4f, 1f, force), Jitter());
         }
 

@@ -189,8 +189,10 @@ namespace LastRide.DebugTools
             var robot = Player.RobotController.Active;
             bool onFoot = gm.PlayerMode != PlayerMode.InVan;
 
-            // The van stays put while the player is on foot with the lamp.
-            if (van != null && gm.PlayerMode != PlayerMode.OnFootWithLamp)
+            // The van stays put while the player is on foot with the lamp, unless the jump goes to
+            // the unplayed breakdown, which seats the player in it.
+            bool toBreakdown = target.kind == Level.LevelTriggerKind.Breakdown && bd != null && !bd.Done;
+            if (van != null && (gm.PlayerMode != PlayerMode.OnFootWithLamp || toBreakdown))
                 van.ResetTo(s.position + Vector3.up * 0.6f,
                             Quaternion.LookRotation(s.flatTangent, Vector3.up));
             if (robot != null && onFoot)
@@ -208,7 +210,7 @@ namespace LastRide.DebugTools
             gm.Progress.ResetHint();
             // Progress is refreshed at the new position before the target trigger fires.
             gm.Progress.Tick(gm);
-            if (target.kind == Level.LevelTriggerKind.Breakdown && bd != null && !bd.Done)
+            if (toBreakdown)
             {
                 gm.SetPlayerMode(PlayerMode.InVan);
                 // The player is put back in the van first. If the trigger does not fire, the

@@ -59,7 +59,8 @@ namespace LastRide.DebugTools
             RoadPath       path = RoadPath.Load();
 
             // Fire and warmth cannot run out during the drive, so the report measures only pace
-            // and stalls.
+            // and stalls. Both are given back as they were when the drive ends.
+            bool prevSpark = gm.Spark.Invulnerable, prevWarmth = gm.Warmth.Invulnerable;
             gm.Spark.Invulnerable   = true;
             gm.Warmth.Invulnerable  = true;
             gm.SetPlayerMode(PlayerMode.InVan);
@@ -145,6 +146,8 @@ namespace LastRide.DebugTools
 
             van.InputOverride     = null;
             van.HandbrakeOverride = null;
+            gm.Spark.Invulnerable  = prevSpark;
+            gm.Warmth.Invulnerable = prevWarmth;
             Finish(t0, "DRIVE");
         }
 
@@ -260,6 +263,7 @@ namespace LastRide.DebugTools
             // from FindJar finishes both steps.
             if (gm.Tutorial.State == Narrative.PrologueState.JarTaken) { gm.Tutorial.PlaceSparkInStove(); }
 
+            bool prevSpark = gm.Spark.Invulnerable, prevWarmth = gm.Warmth.Invulnerable;
             gm.Warmth.Invulnerable = true;
             gm.Spark.Invulnerable  = true;
 
@@ -376,6 +380,8 @@ namespace LastRide.DebugTools
             Failed = failed > 0;
             _log.AppendLine($"SWEEP: ок {passed}, сбоев {failed}, {Time.time - t0:0} с игрового времени");
             Report = _log.ToString();
+            gm.Warmth.Invulnerable = prevWarmth;
+            gm.Spark.Invulnerable  = prevSpark;
             Running = false;
             gm.DebugTimeMultiplier = 1f;
         }
@@ -397,6 +403,7 @@ namespace LastRide.DebugTools
             RobotController robot = RobotController.Active;
             RoadPath path = RoadPath.Load();
 
+            bool prevSpark = gm.Spark.Invulnerable, prevWarmth = gm.Warmth.Invulnerable;
             gm.Warmth.Invulnerable = true;
             gm.Spark.Invulnerable  = true;
             gm.SetPlayerMode(PlayerMode.OnFoot);
@@ -458,6 +465,8 @@ namespace LastRide.DebugTools
             Failed = bad > 0;
             _log.AppendLine($"REACH: дотянулся {ok}, недоступно {bad}");
             Report = _log.ToString();
+            gm.Warmth.Invulnerable = prevWarmth;
+            gm.Spark.Invulnerable  = prevSpark;
             Running = false;
             gm.DebugTimeMultiplier = 1f;
         }
@@ -477,6 +486,7 @@ namespace LastRide.DebugTools
             GameManager gm = GameManager.Instance;
             RobotController robot = RobotController.Active;
 
+            bool prevSpark = gm.Spark.Invulnerable, prevWarmth = gm.Warmth.Invulnerable;
             gm.Warmth.Invulnerable = true;
             gm.Spark.Invulnerable  = true;
             gm.SetPlayerMode(PlayerMode.OnFoot);
@@ -535,6 +545,8 @@ namespace LastRide.DebugTools
             Failed = bad > 0;
             _log.AppendLine($"REACH-RING: достижимо {ok}, недоступно {bad}");
             Report = _log.ToString();
+            gm.Warmth.Invulnerable = prevWarmth;
+            gm.Spark.Invulnerable  = prevSpark;
             Running = false;
             gm.DebugTimeMultiplier = 1f;
         }

@@ -25,12 +25,13 @@ namespace LastRide.DebugTools
         public RobotController robot;
 
         /// <summary>
-        /// Finds the robot in the scene when none is assigned.
+        /// Finds the robot in the scene when none is assigned; with none there, nothing runs.
         /// </summary>
         public void Run(Scenario s)
         {
             if (IsRunning) return;
             if (robot == null) robot = FindAnyObjectByType<RobotController>();
+            if (robot == null) { LastReport = s + ": нет робота"; return; }
             StartCoroutine(RunRoutine(s));
         }
 
@@ -49,6 +50,7 @@ namespace LastRide.DebugTools
 
             // Keeps the heading set by Teleport; it is turned back on at the end.
             robot.mouseLookEnabled = false;
+            bool prevInvulnerable = gm != null && gm.Warmth.Invulnerable;
             if (gm != null) gm.Warmth.Invulnerable = true; // холод от кода теста не выкидывает в окно замерзания
 
             Unity.Cinemachine.CinemachineBrain brain = null;
@@ -138,6 +140,7 @@ namespace LastRide.DebugTools
                     brain = Camera.main != null ? Camera.main.GetComponent<Unity.Cinemachine.CinemachineBrain>() : null;
                     // break leaves only the switch; the teardown below still runs.
                     if (brain == null) { sb.Append("нет CinemachineBrain"); break; }
+                    if (gm == null) { sb.Append("нет GameManager"); break; }
                     robot.Teleport(new Vector3(0, 0.5f, -60f), 0f);
                     yield return new WaitForSeconds(0.5f);
                     gm.SetPlayerMode(PlayerMode.InVan);
@@ -156,6 +159,7 @@ namespace LastRide.DebugTools
 
             robot.MoveOverride = null;
             robot.mouseLookEnabled = true;
+            if (gm != null) gm.Warmth.Invulnerable = prevInvulnerable;
             LastReport = sb.ToString();
             Debug.Log("[RobotTest] " + LastReport);
             IsRunning = false;

@@ -21,6 +21,7 @@ namespace LastRide.Narrative
         public GameObject cageLamp;
 
         private GameBalance.FinaleSettings _fallback;
+        private System.Action<AudioLogFinished> _onFinal;
 
         public const string FinalLogId = "A3_FINAL";
 
@@ -64,6 +65,11 @@ namespace LastRide.Narrative
             {
                 cageLamp.SetActive(false);
             }
+        }
+
+        private void OnDestroy()
+        {
+            EventBus<AudioLogFinished>.Unsubscribe(_onFinal);
         }
 
         /// <summary>Старт финала. false — уже идёт.</summary>
@@ -133,7 +139,8 @@ namespace LastRide.Narrative
                 LiftProgress01 = u;
                 cage.position = Vector3.Lerp(liftBottom.position, liftTop.position, u);
                 // The robot backs up only during the first retreatSeconds of the lift. If that
-                // equals or exceeds liftSeconds, it backs up for the whole lift.
+                // equals or exceeds liftSeconds, it backs up for the whole lift and stops at its
+                // end.
                 robot.MoveOverride = t < cfg.retreatSeconds ? new Vector2(0f, -1f) : Vector2.zero;
                 Follow(robot, cage.position, cfg.cameraFollow);
                 yield return null;
@@ -141,6 +148,7 @@ namespace LastRide.Narrative
             }
             LiftProgress01 = 1f;
             cage.position = liftTop.position;
+            robot.MoveOverride = Vector2.zero;
             Arrived = true;
             EventBus<FinaleLiftArrived>.Publish(default);
 
@@ -155,7 +163,9 @@ namespace LastRide.Narrative
                 }
             }
             // The subscription comes before Play, so the finish of this log cannot be missed.
-            EventBus<AudioLogFinished>.Subscribe(OnFinal);
+            // OnDestroy releases it if the object goes before the log ends.
+            _onFinal = OnFinal;
+            EventBus<AudioLogFinished>.Subscribe(_onFinal);
             // Play returns false when the log is missing or already played, and then there is
             // nothing to wait for.
             if (!gm.AudioLogs.Play(FinalLogId))
@@ -170,7 +180,7 @@ namespace LastRide.Narrative
                 waited += Time.deltaTime;
                 yield return null;
             }
-            EventBus<AudioLogFinished>.Unsubscribe(OnFinal);
+            EventBus<AudioLogFinished>.Unsubscribe(_onFinal);
 
             yield return new WaitForSeconds(cfg.afterLogSeconds);
             Completed = true;

@@ -30,6 +30,7 @@ namespace LastRide.Narrative
         private bool _pending;
         private bool _running;
         private BreakdownSettings _fallback;
+        private System.Action<AudioLogFinished> _onLogFinished;
 
         public bool Done { get; private set; }
         public bool Running => _running;
@@ -63,6 +64,11 @@ namespace LastRide.Narrative
             EventBus<VanBrokeDown>.Unsubscribe(OnBrokeDown);
         }
 
+        private void OnDestroy()
+        {
+            EventBus<AudioLogFinished>.Unsubscribe(_onLogFinished);
+        }
+
         private void OnBrokeDown(VanBrokeDown e)
         {
             if (Done || _running) return;
@@ -94,6 +100,7 @@ namespace LastRide.Narrative
                 // Undoes what a scene in progress had changed. Invulnerability is set to false,
                 // not to the value saved when the scene started.
                 StopAllCoroutines();
+                EventBus<AudioLogFinished>.Unsubscribe(_onLogFinished);
                 if (gm != null) gm.Warmth.Invulnerable = false;
                 if (robot != null)
                 {
@@ -139,7 +146,7 @@ namespace LastRide.Narrative
             // The log end is matched by LogId. The wait also needs the van below 0.3 speed, and it
             // is capped by maxWaitSeconds counted from logDelaySeconds.
             bool logDone = false;
-            var onFinished = new System.Action<AudioLogFinished>(
+            var onFinished = _onLogFinished = new System.Action<AudioLogFinished>(
                 e => { if (e.Log != null && e.Log.id == LogId) logDone = true; });
             EventBus<AudioLogFinished>.Subscribe(onFinished);
             gm.AudioLogs.Play(LogId);

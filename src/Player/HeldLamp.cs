@@ -55,8 +55,8 @@ namespace LastRide.Player
         {
             _robot = GetComponent<RobotController>();
             CaptureRest();
-            // The lamp stays hidden until SetHeld(true).
-            if (lamp != null) lamp.gameObject.SetActive(false);
+            // The lamp stays hidden until SetHeld(true), which may already have come.
+            if (lamp != null) lamp.gameObject.SetActive(Held);
         }
 
         /// <summary>Rest pose of the arm — as imported (hand on the thigh).</summary>

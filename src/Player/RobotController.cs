@@ -224,6 +224,7 @@ namespace LastRide.Player
             {
                 // Keeps the world position so leaving the seat does not move the body.
                 transform.SetParent(null, true);
+                _cc.enabled = true;
             }
         }
 

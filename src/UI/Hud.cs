@@ -28,6 +28,7 @@ namespace LastRide.UI
         private readonly RectTransform[] _strips = new RectTransform[6];
 
         private float _flameShown, _gearShown;
+        private float _gearAngle;
         private float _alpha;
         private GameBalance.PresentationSettings _fallback;
         private GameBalance.PresentationSettings P => GameManager.Instance != null &&
@@ -95,7 +96,8 @@ namespace LastRide.UI
             _gearIcon.color = gearCol;
             SetAlpha(_gearIcon, coldCritical ? 0.4f + 0.6f * blink2 : 1f, 1f);
             // the gear turns faster as the engine warms
-            _gearIcon.rectTransform.localRotation = Quaternion.Euler(0f, 0f, -Time.unscaledTime * 20f * gearTarget);
+            _gearAngle = Mathf.Repeat(_gearAngle - dt * 20f * gearTarget, 360f);
+            _gearIcon.rectTransform.localRotation = Quaternion.Euler(0f, 0f, _gearAngle);
 
             // wind: a flag (pole + waving streamers), shown only when the weather says the
             // indicator is visible.

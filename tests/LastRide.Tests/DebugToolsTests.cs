@@ -11,7 +11,7 @@ using Xunit;
 
 namespace LastRide.Tests
 {
-    /// <summary>Jobs 25-27: the developer overlay and keys, the perf run, the pacing bot's checks.</summary>
+    /// <summary>Jobs 25-27: the developer overlay and keys, the perf run, the pacing bot's drive and checks.</summary>
     public class DebugToolsTests
     {
         static GameManager Gm => GameManager.Instance;
@@ -95,8 +95,11 @@ namespace LastRide.Tests
                 Assert.False(bot.Running);
                 Assert.False(bot.Failed, bot.Report);
                 Assert.Contains(string.Format(ok, pickups), bot.Report);
+                Assert.False(Gm.Warmth.Invulnerable || Gm.Spark.Invulnerable); // play goes on as before the run
                 return bot.Report;
             }
+
+            Run(b => b.DriveVan(10f, 110f), "DRIVE: итого");
 
             string sweep = Run(b => b.CheckpointSweep(), "SWEEP: ок 8, сбоев 0");
             foreach (string cp in new[] { "CP_A1_1", "CP_A1_2", "CP_A2_1", "CP_A2_2", "CP_A2_3", "CP_A2_4", "CP_A3_1", "CP_A3_2" })

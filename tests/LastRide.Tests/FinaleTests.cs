@@ -181,6 +181,41 @@ namespace LastRide.Tests
         }
 
         [Fact]
+        public void Job22_RobotStandsAfterALiftItBacksUpThroughoutAndTheFinaleLeavesNoListener()
+        {
+            using var h = GameHarness.Boot().NewGame();
+            var cfg = Gm.Balance.finale;
+            cfg.lookSeconds = cfg.lowerSeconds = cfg.preLiftSeconds = cfg.finalLogDelaySeconds = 0.1f;
+            cfg.liftSeconds = cfg.retreatSeconds = 1f;
+            var finale = Object.FindAnyObjectByType<BeaconFinale>();
+            int listeners = EventBus<AudioLogFinished>.SubscriberCount;
+            Assert.True(finale.Begin());
+            h.Until(() => finale.Arrived, 5f);
+            Assert.Equal(Vector2.zero, RobotController.Active.MoveOverride);
+            // Gone while the final log plays (the scene is left): the finale's listener goes too.
+            h.Until(() => EventBus<AudioLogFinished>.SubscriberCount > listeners, 2f);
+            Object.Destroy(finale.gameObject);
+            h.Frame();
+            Assert.Equal(listeners, EventBus<AudioLogFinished>.SubscriberCount);
+        }
+
+        [Fact]
+        public void Job10_LampHeldBeforeItWakesStaysInHand()
+        {
+            using var h = GameHarness.Boot(skipIntro: false);
+            var robot = new GameObject("Robot");
+            robot.SetActive(false);
+            var lamp = new GameObject("Lamp");
+            lamp.transform.SetParent(robot.transform);
+            var held = robot.AddComponent<HeldLamp>();
+            held.lamp = lamp.transform;
+            held.SetHeld(true, 1f);
+            robot.SetActive(true);
+            h.Frame();
+            Assert.True(held.Held && lamp.activeSelf);
+        }
+
+        [Fact]
         public void Job22_SocketRefusesWhileTheSparkIsNotInTheLamp()
         {
             using var h = GameHarness.Boot().NewGame();

@@ -141,6 +141,18 @@ namespace LastRide.Tests
             Assert.False(robot.Seated);
             Vector3 exit = Van.transform.Find("ExitPoint").position;
             Assert.True(Vector3.Distance(robot.transform.position, exit) < 0.6f);
+
+            // Seated again, then a restore on foot with no robot pose saved: the robot walks from the seat.
+            h.Board();
+            Assert.True(robot.Seated);
+            SaveData d = Gm.Checkpoints.Capture("ON_FOOT");
+            d.playerMode = PlayerMode.OnFoot;
+            d.hasRobot = false;
+            Gm.Checkpoints.Restore(d);
+            Vector3 seat = robot.transform.position;
+            h.Hold(Key.W, 1.5f);
+            Assert.False(robot.Seated);
+            Assert.True(Vector3.Distance(seat, robot.transform.position) > 0.3f);
         }
 
         [Fact]

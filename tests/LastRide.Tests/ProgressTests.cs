@@ -147,6 +147,15 @@ namespace LastRide.Tests
             Assert.True(G.Progress.ActByPosition == ActId.Act2 && hud.Find("Wind").gameObject.activeSelf);
             h.Press(Key.F1);
             Assert.Contains("Act2 ", string.Join("\n", h.Screen()));
+            // The gear's turn follows warmth from frame to frame, without jumps when warmth changes.
+            Transform gear = hud.Find("Gear/Icon");
+            foreach (float warmth in new[] { 50f, 20f, 45f })
+            {
+                Quaternion before = gear.localRotation;
+                G.Warmth.SetValue(warmth);
+                h.Frame();
+                Assert.True(Quaternion.Angle(before, gear.localRotation) < 1f);
+            }
         }
 
         [Fact]
@@ -165,8 +174,14 @@ namespace LastRide.Tests
             h.Press(Key.F2); // passes the story trigger A1_03 at 850 m
             Assert.True(G.AudioLogs.HasPlayed("A1_03"));
             var bd = O.FindAnyObjectByType<BreakdownDirector>();
+            int listeners = EventBus<AudioLogFinished>.SubscriberCount;
             for (int i = 0; i < 8 && !bd.Running; i++) h.Press(Key.F2);
             Assert.True(bd.Running && LevelTrigger.HasFired("BREAKDOWN") && G.AudioLogs.HasPlayed("A2_02"));
+            // Back to the checkpoint while the scene waits for A3_01: the scene's listener goes with it.
+            h.Until(() => EventBus<AudioLogFinished>.SubscriberCount > listeners, 10f);
+            G.Checkpoints.Restore(G.Checkpoints.Last);
+            Assert.False(bd.Running);
+            Assert.Equal(listeners, EventBus<AudioLogFinished>.SubscriberCount);
         }
 
         [Fact]

@@ -99,7 +99,7 @@ namespace LastRide.ProcGen.Models
                         0.4f, Sides, steel);
                     band.Rotate(new Vector3(0, 22.5f, 0));
                     parts.Append(band,
-                        Matrix4x4.Translate(new Vector3(0, baseY + TierHeight[i] - 0.4f, 0)));
+                        Matrix4x4.Translate(new Vector3(0, baseY - 0.2f, 0)));
                 }
             }
             float top = TowerTop;

@@ -107,7 +107,7 @@ namespace LastRide.ProcGen.Models
         {
             Color wood = PaletteAsset.Get(PaletteColor.WoodDark);
             Color plank = PaletteAsset.Get(PaletteColor.WoodLight);
-            Color rust = PaletteAsset.Get(PaletteColor.RockDark);
+            Color rust = PaletteAsset.Get(PaletteColor.Rust);
             Surface s = Surface.NoSnow;
             float w = ShedSize.x, h = ShedSize.y, d = ShedSize.z;
             // The back wall stops at the eaves, 0.5 below the 2.5 ridge, so the roof slopes down
