@@ -75,7 +75,7 @@ namespace LastRide.Core
             [Tooltip("Размер пула AudioSource для коротких звуков.")]
             [Range(4, 32)] public int sfxPoolSize = 12;
 
-            [Header("Слои (10.2): общая громкость слоя 0…1")]
+            [Header("Слои: общая громкость слоя 0…1")]
             [Range(0f, 1f)] public float windGain = 0.55f;
             [Range(0f, 1f)] public float fireGain = 0.5f;
             [Range(0f, 1f)] public float mechanismGain = 0.24f;
@@ -134,7 +134,7 @@ namespace LastRide.Core
             [Tooltip("Громкость шума колёс по снегу (доля).")]
             [Range(0f, 1f)] public float wheelNoiseGain = 0.5f;
 
-            [Header("SFX (10.3): громкости по группам 0…1")]
+            [Header("SFX: громкости по группам 0…1")]
             [Range(0f, 1f)] public float footstepGain = 0.5f;
             [Range(0f, 1f)] public float interactGain = 0.7f;
             [Range(0f, 1f)] public float vanGain = 0.9f;
@@ -150,7 +150,7 @@ namespace LastRide.Core
             [Tooltip("Интервал сигнала тления, с: при полном запасе тления … перед угасанием.")]
             public Vector2 embersAlarmInterval = new Vector2(1.4f, 0.55f);
 
-            [Header("Музыка (10.4)")]
+            [Header("Музыка")]
             [Range(0f, 1f)] public float musicGain = 0.55f;
             [Tooltip("Скорость смены настроения (сглаживание), 1/с.")]
             [Min(0.01f)] public float musicMoodSpeed = 0.12f;
@@ -185,7 +185,7 @@ namespace LastRide.Core
             [Range(0f, 1f)] public float tensionSqueeze = 0.75f;
             [Range(0f, 1f)] public float tensionDrone = 0.35f;
 
-            [Header("Гул Маяка (10.5)")]
+            [Header("Гул Маяка")]
             [Range(0f, 1f)] public float beaconGain = 0.5f;
             /// <summary>
             /// The beacon hum is silent before 45% of the act 3 climb and stands at
@@ -210,7 +210,7 @@ namespace LastRide.Core
             /// subtitles.duckingDb has the same −9 default but is a separate field, so changing one
             /// leaves the other as it is.
             /// </summary>
-            [Header("Ducking (10.5)")]
+            [Header("Ducking")]
             [Tooltip("На сколько дБ приглушается музыка во время аудиозаписи.")]
             public float duckDb = -9f;
             [Tooltip("На сколько дБ приглушаются ветер/огонь/двигатель (Ambience) во время аудиозаписи.")]
@@ -247,7 +247,7 @@ namespace LastRide.Core
             /// Keep this at or below warmth.max; Min only rules out negatives. The default 100
             /// matches the default warmth.max, which means a full bar.
             /// </summary>
-            [Tooltip("Тепло после восстановления с чекпоинта, 0..max (защита от тупика, ТЗ 4.7: полное).")]
+            [Tooltip("Тепло после восстановления с чекпоинта, 0..max (защита от тупика: полное).")]
             [Min(0f)] public float restoreWarmth = 100f;
         }
 
@@ -319,7 +319,7 @@ namespace LastRide.Core
             [Header("Реплика A3_FINAL")]
             [Tooltip("Пауза после прибытия кабинки до реплики A3_FINAL.")]
             [Min(0f)] public float finalLogDelaySeconds = 1.5f;
-            [Tooltip("Пауза после конца реплики до события FinaleCompleted (начало белого фейда, 12.3).")]
+            [Tooltip("Пауза после конца реплики до события FinaleCompleted (начало белого фейда).")]
             [Min(0f)] public float afterLogSeconds = 2f;
 
             [Header("Белый фейд и титры")]
@@ -522,7 +522,7 @@ namespace LastRide.Core
             /// </summary>
             [Tooltip("За сколько секунд тепло восстанавливается от 0 до max в фургоне при горящей печке.")]
             [Min(0.1f)] public float vanRecoverSeconds = 8f;
-            [Tooltip("Время от полного тепла до 0 снаружи по умолчанию (акт 1), с. Погода/акт переопределяют (ТЗ 4.3).")]
+            [Tooltip("Время от полного тепла до 0 снаружи по умолчанию (акт 1), с. Погода/акт переопределяют.")]
             [Min(0.1f)] public float defaultFreezeSeconds = 90f;
             [Tooltip("Акт 3: время замерзания с погасшей лампой, с (по умолчанию; акт может переопределить).")]
             [Min(0.1f)] public float lampOutFreezeSeconds = 20f;
@@ -538,7 +538,7 @@ namespace LastRide.Core
             /// </summary>
             [Tooltip("Доля шкалы, ниже которой HUD мигает.")]
             [Range(0f, 1f)] public float criticalFraction = 0.2f;
-            [Tooltip("Заводной механизм: тиков в секунду при полном тепле (для звука 10.3; темп падает с холодом).")]
+            [Tooltip("Заводной механизм: тиков в секунду при полном тепле (для звука; темп падает с холодом).")]
             [Min(0.1f)] public float tickRateWarm = 2.5f;
             [Tooltip("Тиков в секунду при тепле 0.")]
             [Min(0.1f)] public float tickRateCold = 0.8f;
@@ -839,7 +839,7 @@ namespace LastRide.Core
         [System.Serializable]
         public sealed class WeatherSettings
         {
-            [Tooltip("Акт 2 начинается со шторма (ТЗ: «начинается сильная пурга»); иначе — с затишья.")]
+            [Tooltip("Акт 2 начинается со шторма («начинается сильная пурга»); иначе — с затишья.")]
             public bool stormCycleStartsWithStorm = true;
             [Tooltip("Плавный бленд параметров при смене фазы шторм ↔ затишье, с.")]
             [Min(0.1f)] public float phaseBlendSeconds = 4f;
