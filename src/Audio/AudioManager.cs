@@ -18,7 +18,7 @@ namespace LastRide.Audio
     }
 
     /// <summary>
-    /// 사운드 모터: 버스 볼륨·덕킹, 절차 레이어 host, 원샷 풀.
+    /// 사운드 매니저: 버스 볼륨·덕킹, 절차 레이어 host, 원샷 풀.
     /// 볼륨은 메인 스레드에서 노출 파라미터로 적용:
     ///   user(PlayerPrefs 슬라이더) + Settings(볼륨, dB) + Duck(dB) → exposed param.
     /// </summary>
