@@ -31,12 +31,8 @@ namespace LastRide.Audio
         AudioMixer _mixer;
         readonly AudioMixerGroup[] _groups = new AudioMixerGroup[AudioBusInfo.Count];
         readonly float[] _userVolume = { 1f, 1f, 1f, 1f, 1f };
-        /// <summary>
-        /// Sized by a literal 5, which must stay equal to AudioBusInfo.Count or the loops will go
-        /// out of range.
-        /// </summary>
-        readonly float[] _duckDb = new float[5];
-        readonly float[] _duckTarget = new float[5];
+        readonly float[] _duckDb = new float[AudioBusInfo.Count];
+        readonly float[] _duckTarget = new float[AudioBusInfo.Count];
 
         AudioSource[] _pool;
         int _poolNext;
