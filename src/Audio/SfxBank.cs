@@ -312,21 +312,20 @@ namespace LastRide.Audio
         private static AudioClip MakeStaticBurst()
         {
             var rng = new ProcAudio.Rng(121);
-            var bp = new ProcAudio.Biquad(); var lp = new ProcAudio.Biquad();
+            var hp = new ProcAudio.Biquad(); var lp = new ProcAudio.Biquad();
             int n = 0; float gate = 1f;
             return ProcAudio.Render("sfx_staticburst", 0.45f, (i, sr) =>
             {
                 float t = i / (float)sr;
                 if ((n++ & 31) == 0)
                 {
-                    // Despite its name, bp is a high-pass. Chained with lp, it passes roughly 500
-                    // to 4200 Hz.
-                    bp.Set(ProcAudio.BiquadType.HighPass, 500f, 0.7f, sr);
+                    // Chained with lp, hp passes roughly 500 to 4200 Hz.
+                    hp.Set(ProcAudio.BiquadType.HighPass, 500f, 0.7f, sr);
                     lp.Set(ProcAudio.BiquadType.LowPass, 4200f, 0.7f, sr);
                 }
                 // Amplitude switching noise (not AM of a carrier - that would be a fuzz hum).
                 gate += ((rng.Next01() > 0.5f ? 1f : 0.3f) - gate) * 0.003f;
-                return lp.Process(bp.Process(rng.Next())) * ProcAudio.AttackDecay(t, 0.004f, 0.16f) * gate * 2f;
+                return lp.Process(hp.Process(rng.Next())) * ProcAudio.AttackDecay(t, 0.004f, 0.16f) * gate * 2f;
             }, 0.7f, 3f);
         }
 
