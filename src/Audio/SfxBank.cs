@@ -277,11 +277,11 @@ namespace LastRide.Audio
                 float t = i / (float)sr;
                 float u = Mathf.Clamp01(t / 2.4f);
                 // The rate falls from 240 Hz at u = 0 to 28.8 Hz at u = 1.
-                float prevRate = 240f * Mathf.Pow(0.12f, u); // slows turn->tick like a real escapement
+                float rate = 240f * Mathf.Pow(0.12f, u); // slows turn->tick like a real escapement
                 // The phase is accumulated rather than computed from t, so the falling rate does
                 // not fold the waveform. The step is at most 240 / sr, which is below 1, so one
                 // subtraction is enough to wrap it.
-                phase += prevRate / sr;
+                phase += rate / sr;
                 if (phase >= 1f) phase -= 1f;
                 if ((n++ & 63) == 0) lp.Set(ProcAudio.BiquadType.LowPass, Mathf.Lerp(1800f, 200f, u), 0.8f, sr);
                 float saw = phase * 2f - 1f;
