@@ -80,7 +80,7 @@ namespace LastRide.Audio
             // inVanCutoff.
             _mufflef.Set(ProcAudio.BiquadType.LowPass, Mathf.Lerp(8000f, inVanCutoff, _m), 0.7f, sr);
 
-            float lowAmp = Mathf.Lerp(0.20f, 1.10f, wind) * (0.55f + 0.45f * lfoAval) * (1f + 0.7f * _g);
+            float howlAmp = Mathf.Lerp(0.20f, 1.10f, wind) * (0.55f + 0.45f * lfoAval) * (1f + 0.7f * _g);
 
             // Drift LFOs once per block (modulating the filter coefficients per sample would thrash biquads).
             float lowMod = 1f;
@@ -91,7 +91,7 @@ namespace LastRide.Audio
             for (int i = 0; i < frames; i++)
             {
                 float low = _low.Process(_n1.Next()) * lowMod;
-                float howl = _howl.Process(_n2.Next()) * lowAmp * 2.2f;
+                float howl = _howl.Process(_n2.Next()) * howlAmp * 2.2f;
                 mono[i] = _mufflef.Process((low * 2.6f + howl) * laneGain) * 0.8f;
             }
         }
