@@ -61,9 +61,9 @@ namespace LastRide.Level
             _bias   = ComputeBias(n, path.Step);
             _noise  = new Noise3(settings.seed);
             _end    = _p[n - 1];
-            // Holds one distance per Stride-th point, at most (n + 1) / 2. That fits n / 2 + 2
-            // only while Stride is 2.
-            _sq     = new float[n / 2 + 2];
+            // Holds one distance per Stride-th point, at most (n + Stride - 1) / Stride, which
+            // n / Stride + 2 always covers.
+            _sq     = new float[n / Stride + 2];
         }
 
         public void SetPads(System.Collections.Generic.IEnumerable<TerrainPad> pads)
