@@ -25,7 +25,7 @@ namespace LastRide.UI
         private Image _windPole;
         private RectTransform _windRoot; // the pole and the cloth strips of the wind flag
         private Image[] _stripImages;
-        private readonly RectTransform[] _strips = new RectTransform[6];
+        private readonly RectTransform[] _strips = new RectTransform[FlagStrips];
 
         private float _flameShown, _gearShown;
         private float _gearAngle;
@@ -146,7 +146,7 @@ namespace LastRide.UI
         }
 
         /// <summary>
-        /// Must equal the length of _strips; a larger value indexes past that array.
+        /// The number of cloth strips in the wind flag; it sizes _strips and _stripImages.
         /// </summary>
         private const int FlagStrips = 6;
 
