@@ -39,8 +39,8 @@ namespace LastRide.UI
         private Button _back;
         private int _openedFrame = -1;
 
-        private readonly Slider[] _volumeSliders = new Slider[4];
-        private readonly TextMeshProUGUI[] _volumeTexts = new TextMeshProUGUI[4];
+        private readonly Slider[] _volumeSliders = new Slider[VolumeBuses.Length];
+        private readonly TextMeshProUGUI[] _volumeTexts = new TextMeshProUGUI[VolumeBuses.Length];
         private Slider _mouse;
         private TextMeshProUGUI _mouseText;
         private TextMeshProUGUI _quality;
@@ -183,7 +183,7 @@ namespace LastRide.UI
             colLayout.childControlWidth = colLayout.childControlHeight = false;
             colLayout.childForceExpandWidth = colLayout.childForceExpandHeight = false;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < VolumeBuses.Length; i++)
             {
                 // A copy per iteration: the lambda would otherwise capture the shared loop
                 // variable and see 4 after the loop, which is out of range.
@@ -277,7 +277,7 @@ namespace LastRide.UI
         private void Refresh()
         {
             var am = AudioManager.Instance;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < VolumeBuses.Length; i++)
             {
                 // Without an AudioManager, the value comes from PlayerPrefs, defaulting to 1 (full
                 // volume).
