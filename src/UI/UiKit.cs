@@ -245,9 +245,9 @@ namespace LastRide.UI
             lr.anchorMin = Vector2.zero; lr.anchorMax = Vector2.one;
             lr.offsetMin = new Vector2(14f, 0f); lr.offsetMax = Vector2.zero;
             var rArrow = Label(rt, "►", 28f, DimColor, TextAlignmentOptions.MidlineRight);
-            var rr2 = rArrow.rectTransform;
-            rr2.anchorMin = Vector2.zero; rr2.anchorMax = Vector2.one;
-            rr2.offsetMin = Vector2.zero; rr2.offsetMax = new Vector2(-14f, 0f);
+            var rr = rArrow.rectTransform;
+            rr.anchorMin = Vector2.zero; rr.anchorMax = Vector2.one;
+            rr.offsetMin = Vector2.zero; rr.offsetMax = new Vector2(-14f, 0f);
             return cycle;
         }
 
