@@ -7,18 +7,18 @@ namespace LastRide.Level
     /// </summary>
     public struct RoadProjection
     {
-        /// <summary>World XZ distance from probe point to nearest axis sample.</summary>
+        /// <summary>Arc-length distance along the spine at this sample point.</summary>
         public float distance;
 
         /// <summary>Signed lateral offset from axis centre (positive = right).</summary>
         public float lateral;
 
         /// <summary>
-        /// World Y of the axis surface at the sampled point.
+        /// Vertical offset of the probe point from the axis at the sampled point.
         /// </summary>
         public float height;
 
-        /// <summary>Arc-length distance along the spine at this sample point.</summary>
+        /// <summary>World XZ distance from probe point to nearest axis sample.</summary>
         public float axisDistance;
 
         /// <summary>World-space position of the sampled axis point.</summary>
