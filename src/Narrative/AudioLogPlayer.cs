@@ -28,7 +28,7 @@ namespace LastRide.Narrative
 
         public ActId act = ActId.Act1;
 
-        [Tooltip("Обязательная реплика (★ в ТЗ).")]
+        [Tooltip("Обязательная реплика.")]
         public bool required;
 
         public SubtitleLine[] lines = System.Array.Empty<SubtitleLine>();

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace LastRide.Narrative
 {
     /// <summary>
-    /// Гнездо на основании маяка — ключ «вставить искру» (MVP §32.1). Тонкая обёртка: вся логика —
+    /// Гнездо на основании маяка — ключ «вставить искру». Тонкая обёртка: вся логика —
     /// в <see cref="BeaconFinale"/>.
     /// </summary>
     public sealed class BeaconSocket : MonoBehaviour, IInteractable

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace LastRide.Narrative
 {
     /// <summary>
-    /// Финальная сцена — титры (MVP §32.6–32.7): растущий цветок <see cref="FlowerGrowth"/>,
+    /// Финальная сцена — титры: растущий цветок <see cref="FlowerGrowth"/>,
     /// камера титров между двумя точками и цель взгляда.
     /// </summary>
     public sealed class CreditsStage : MonoBehaviour

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace LastRide.Narrative
 {
     /// <summary>
-    /// Растущий цветок (MVP §32.7): меш перестраивается от степени роста 0..1 через
+    /// Растущий цветок: меш перестраивается от степени роста 0..1 через
     /// <see cref="FlowerModel.BuildFlower"/>, эмиссия материала берётся из
     /// <see cref="FinaleSettings.flowerEmission"/> — баланс меняется без третьего материала.
     /// </summary>

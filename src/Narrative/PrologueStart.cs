@@ -7,7 +7,7 @@ using UnityEngine;
 namespace LastRide.Narrative
 {
     /// <summary>
-    /// Старт пролога «Печная Искра» (MVP §13.1–13.4): либо восстановление из ожидающего сохранения,
+    /// Старт пролога «Печная Искра»: либо восстановление из ожидающего сохранения,
     /// либо новая игра — режим «пешком», начало обучения и контрольная точка NEW_GAME.
     /// </summary>
     public sealed class PrologueStart : MonoBehaviour

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace LastRide.Narrative
 {
     /// <summary>
-    /// Баночка со Искрой — взлетает к игроку и исчезает при взятии (MVP §13.3).
+    /// Баночка со Искрой — взлетает к игроку и исчезает при взятии.
     /// </summary>
     public sealed class SparkJarPickup : MonoBehaviour, IInteractable
     {

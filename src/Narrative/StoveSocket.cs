@@ -5,7 +5,7 @@ using UnityEngine;
 namespace LastRide.Narrative
 {
     /// <summary>
-    /// Отверстие печи — в него игрок ставит взятую лампу с Искрой (MVP §13.3).
+    /// Отверстие печи — в него игрок ставит взятую лампу с Искрой.
     /// </summary>
     public sealed class StoveSocket : MonoBehaviour, IInteractable
     {
