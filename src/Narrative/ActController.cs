@@ -19,7 +19,7 @@ namespace LastRide.Narrative
         public ActController(GameManager gm)
         {
             _gm = gm;
-            Current = (ActId)(gm.Weather != null ? (int)gm.Weather.Act : (int)ActId.Act1);
+            Current = gm.Weather != null ? gm.Weather.Act : ActId.Act1;
             // Current also follows ActChanged raised elsewhere, which can move it backwards
             // without touching the weather.
             EventBus<ActChanged>.Subscribe(e => Current = e.Current);
