@@ -129,10 +129,10 @@ namespace LastRide.Narrative
             float startBurn = _gm.Balance != null ? _gm.Balance.fire.startBurnSeconds : 120f;
             _gm.Spark.PlaceSpark(FireSourceKind.Stove, startBurn);
             // стартовые щепки на первую растопку
-            var brick = _gm.Config != null ? _gm.Config.GetFuel("kindling") : null;
+            var kindling = _gm.Config != null ? _gm.Config.GetFuel("kindling") : null;
             // Kindling is added only when the config has a "kindling" fuel and startKindling is
             // above zero.
-            if (brick != null && Cfg.startKindling > 0) _gm.Inventory.Add(brick, Cfg.startKindling);
+            if (kindling != null && Cfg.startKindling > 0) _gm.Inventory.Add(kindling, Cfg.startKindling);
             Hide();
             _gm.AudioLogs.Play("A1_01"); // голос первой печки
             // потом — про сиденье: сначала дать осмотреться возле печки
