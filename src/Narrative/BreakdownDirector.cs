@@ -181,8 +181,8 @@ namespace LastRide.Narrative
             else Debug.LogWarning("[BreakdownDirector] У робота нет HeldLamp — пересобери геймплейные префабы (Setup/Build Gameplay Prefabs).");
 
             // 3. Взгляд на окно фургона, лампа поднимается — Искра переходит в неё.
-            Vector3 stove = StovePoint();
-            yield return LookAt(stove, cfg.lookAtVanSeconds, cfg.stepBackSeconds);
+            Vector3 window = WindowPoint();
+            yield return LookAt(window, cfg.lookAtVanSeconds, cfg.stepBackSeconds);
             bool moved = false;
             // The spark moves once, when the raise passes halfway.
             for (float e = 0f; e < cfg.raiseSeconds; e += Time.deltaTime)
@@ -223,7 +223,7 @@ namespace LastRide.Narrative
         }
 
         /// <summary>Точка окна фургона (дочерний объект «Window»), иначе — над фургоном.</summary>
-        private Vector3 StovePoint()
+        private Vector3 WindowPoint()
         {
             // Takes the first descendant named exactly "Window", inactive ones included. Without
             // one, it uses 1.3 m above the van origin.
