@@ -5,7 +5,7 @@ using LastRide.Fire;
 namespace LastRide.Save
 {
     /// <summary>
-    /// Полный снимок прогресса (ТЗ §20.1). Один файл на один игровой слот. Пишется на чекпоинтах.
+    /// Полный снимок прогресса. Один файл на один игровой слот. Пишется на чекпоинтах.
     /// </summary>
     [Serializable]
     public sealed class SaveData
@@ -44,7 +44,7 @@ namespace LastRide.Save
         /// </summary>
         public FuelStack[] inventory = Array.Empty<FuelStack>();
 
-        // уже произошедшее (строками id, §19.1 — человекочитаемо и устойчиво к добавлению)
+        // уже произошедшее (строками id — человекочитаемо и устойчиво к добавлению)
         public string[] playedLogs = Array.Empty<string>();
         public string[] shownHints = Array.Empty<string>();
         public string[] firedTriggers = Array.Empty<string>();

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace LastRide.Save
 {
     /// <summary>
-    /// Чтение/запись единственного слота (ТЗ §20) в
+    /// Чтение/запись единственного слота в
     /// <c>persistentDataPath/save.json</c>. На вебе <c>persistentDataPath</c> смонтирован в IndexedDB,
     /// так что это реальный персист в браузере, переживающий перезапуск.
     /// </summary>
@@ -20,12 +20,12 @@ namespace LastRide.Save
         /// </summary>
         public static string FilePath => PathOverride ?? Path.Combine(Application.persistentDataPath, FileName);
 
-        /// <summary>Есть прогресс и финал ещё не пройден — только тогда «Продолжить» имеет смысл (§20.5).</summary>
+        /// <summary>Есть прогресс и финал ещё не пройден — только тогда «Продолжить» имеет смысл.</summary>
         public static bool HasContinue => TryLoad(out var d) && !d.completed;
 
         public static bool Exists => File.Exists(FilePath);
 
-        /// <summary>Сохранить на диск (§20.4): сначала во временный файл, потом атомарно заменить. Не бросает. false — не вышло.</summary>
+        /// <summary>Сохранить на диск: сначала во временный файл, потом атомарно заменить. Не бросает. false — не вышло.</summary>
         public static bool Save(SaveData data)
         {
             if (data == null) return false;
