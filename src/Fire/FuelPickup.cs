@@ -22,7 +22,7 @@ namespace LastRide.Fire
                  "(возвращается при перезагрузке сцены).")]
         public string pickupId = "";
 
-        [Tooltip("Необязательный предмет: профиль сложности может его убрать (ТЗ 9).")]
+        [Tooltip("Необязательный предмет: профиль сложности может его убрать.")]
         public bool optional = true;
 
         Vector3 _homePos;
