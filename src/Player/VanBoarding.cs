@@ -136,7 +136,7 @@ namespace LastRide.Player
                 }
                 if (VanSlowEnough)
                 {
-                    InteractionPrompt.Show(this, InteractionPrompt.Key("E", "Выйти"), 5, 0f);
+                    InteractionPrompt.Show(this, InteractionPrompt.Key("E", "Выйти"), DoorPromptPriority, 0f);
                     if (exitPressed)
                     {
                         _cooldown = Settings.boardingCooldown;
