@@ -184,12 +184,12 @@ namespace LastRide.Vehicle
             float driving = Mathf.Clamp01(van.Speed / Mathf.Max(0.1f, maxSpeed));
             // Squaring the trauma keeps small hits subtle. For example, trauma 0.5 gives a quarter
             // of maxShakeAngle.
-            float trauma2 = s.rumbleAtMaxSpeed * driving + s.maxShakeAngle * _trauma * _trauma;
+            float shakeAngle = s.rumbleAtMaxSpeed * driving + s.maxShakeAngle * _trauma * _trauma;
             if (gm != null && gm.Weather != null && gm.Balance != null)
             {
                 var wv = gm.Balance.weather;
-                trauma2 += wv.vanCameraStormRumbleDeg * gm.Weather.StormMix
-                           + wv.vanCameraGustRumbleDeg * gm.Weather.GustStrength01 * gm.Weather.GustPower;
+                shakeAngle += wv.vanCameraStormRumbleDeg * gm.Weather.StormMix
+                              + wv.vanCameraGustRumbleDeg * gm.Weather.GustStrength01 * gm.Weather.GustPower;
             }
             // Decay is applied after this frame's shake is computed.
             _trauma = Mathf.Max(0f, _trauma - s.traumaDecay * dt);
@@ -197,9 +197,9 @@ namespace LastRide.Vehicle
             float u = Time.unscaledTime * s.shakeFrequency;
             // Roll uses 60% of the pitch and yaw amplitude.
             var shake = Quaternion.Euler(
-                (Mathf.PerlinNoise(u, 0.30f) - 0.5f) * 2f * trauma2,
-                (Mathf.PerlinNoise(0.70f, u) - 0.5f) * 2f * trauma2,
-                (Mathf.PerlinNoise(u, 5.10f) - 0.5f) * 1.2f * trauma2);
+                (Mathf.PerlinNoise(u, 0.30f) - 0.5f) * 2f * shakeAngle,
+                (Mathf.PerlinNoise(0.70f, u) - 0.5f) * 2f * shakeAngle,
+                (Mathf.PerlinNoise(u, 5.10f) - 0.5f) * 1.2f * shakeAngle);
 
             transform.SetPositionAndRotation(_pivot + rot * Vector3.back * _distanceCurrent, rot * shake);
 
