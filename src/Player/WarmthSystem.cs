@@ -47,13 +47,13 @@ namespace LastRide.Player
         public float TickRate => Mathf.Lerp(Settings.tickRateCold, Settings.tickRateWarm, Fraction);
         /// <summary>Питч щелчка: ниже, когда тепла мало.</summary>
         public float TickPitch => Mathf.Lerp(Settings.tickPitchCold, 1f, Fraction);
-        /// <summary>Скрип: растёт, когда тепла мало.</summary>
-        public float Creak { get { return Settings.jamThreshold > 0f ? Mathf.Clamp01(1f - Value / Settings.jamThreshold) : 0f; } }
-
         /// <summary>
+        /// Скрип: растёт, когда тепла мало.
         /// For example, with jamThreshold 20 and Value 5, Creak is 0.75. At or above the threshold
         /// it is 0.
         /// </summary>
+        public float Creak { get { return Settings.jamThreshold > 0f ? Mathf.Clamp01(1f - Value / Settings.jamThreshold) : 0f; } }
+
         public bool IsCritical => Fraction < Settings.criticalFraction;
 
         public float FreezeProgress { get; private set; }
