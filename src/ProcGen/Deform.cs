@@ -5,7 +5,7 @@ using UnityEngine;
 namespace LastRide.ProcGen
 {
     /// <summary>
-    /// Поверхностные и объёмные искажения (§15.2). Это и есть сердце «органичности»: берут
+    /// Поверхностные и объёмные искажения. Это и есть сердце «органичности»: берут
     /// примитив и сминают его шумом, стягивают, изгибают, выбивают и перекрашивают грани.
     /// </summary>
     public static class Deform
@@ -95,7 +95,7 @@ namespace LastRide.ProcGen
             return s;
         }
 
-        /// <summary>Вырывает случайные целые группы треугольников с вероятностью <paramref name="fraction"/> (§15.2). <paramref name="filter"/> ограничивает по нормали (например, убрать только верхнюю грань).</summary>
+        /// <summary>Вырывает случайные целые группы треугольников с вероятностью <paramref name="fraction"/>. <paramref name="filter"/> ограничивает по нормали (например, убрать только верхнюю грань).</summary>
         public static Shape PunchFaces(Shape s, Rng rng, float fraction, Func<Vector3, bool> filter = null)
         {
             // A group's normal is taken from its first triangle, and the filter sees only that
@@ -125,7 +125,7 @@ namespace LastRide.ProcGen
             return s.RemoveTriangles(t => removed.Contains(s.TriGroups[t]));
         }
 
-        /// <summary>Перекрашивает треугольники, нормаль которых подпадает под <paramref name="byNormal"/> (§15.2: снег на верху через нормали, ржавчина в нужных пятнах). Поскольку вершины копируются на каждую грань, цвет получается блочным — как в <see cref="MeshBuilder"/>.</summary>
+        /// <summary>Перекрашивает треугольники, нормаль которых подпадает под <paramref name="byNormal"/> (снег на верху через нормали, ржавчина в нужных пятнах). Поскольку вершины копируются на каждую грань, цвет получается блочным — как в <see cref="MeshBuilder"/>.</summary>
         public static Shape PaintWhere(Shape s, Func<Vector3, bool> byNormal, Color color)
         {
             for (int t = 0; t < s.TriangleCount; t++)

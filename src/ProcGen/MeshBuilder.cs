@@ -5,7 +5,7 @@ using UnityEngine.Rendering; // IndexFormat
 namespace LastRide.ProcGen
 {
     /// <summary>
-    /// Сборщик мешей (§15.1): объединяет <see cref="Shape"/> в один <see cref="Mesh"/>
+    /// Сборщик мешей: объединяет <see cref="Shape"/> в один <see cref="Mesh"/>
     /// с плоскими нормалями граней и цветом на вершину. Вершины не разделяются между гранями.
     /// UV0 хранит поверхность грани.
     /// </summary>

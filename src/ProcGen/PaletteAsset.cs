@@ -4,7 +4,7 @@ using UnityEngine;
 namespace LastRide.ProcGen
 {
     /// <summary>
-    /// Палитра ТЗ §15.3: «сильно приглушённая снежно-ледяная».
+    /// Палитра: «сильно приглушённая снежно-ледяная».
     /// Персистится ScriptableObject по пути <c>Resources/Palette</c>, чтобы перекладку можно было
     /// сделать без перекомпиляции — а отсутствие ассета не роняет сборку (встроенные дефолты).
     /// </summary>
@@ -61,7 +61,7 @@ namespace LastRide.ProcGen
             return arr;
         }
 
-        /// <summary>Встроенные цвета по ТЗ §15.3; неизвестный ключ — пурпурный, чтобы сразу бросался в глаза.</summary>
+        /// <summary>Встроенные цвета; неизвестный ключ — пурпурный, чтобы сразу бросался в глаза.</summary>
         public static Color DefaultColor(PaletteColor key) => key switch
         {
             PaletteColor.Snow        => Hex(0xEEF3FA),
