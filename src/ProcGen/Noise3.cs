@@ -10,7 +10,7 @@ namespace LastRide.ProcGen
     public sealed class Noise3
     {
         /// <summary>
-        /// The table is doubled to 512 entries, so lookups such as _p[bbb + 1] (at most 511) need
+        /// The table is doubled to 512 entries, so lookups such as _p[bb + 1] (at most 511) need
         /// no wrap.
         /// </summary>
         readonly int[] _p = new int[512];
@@ -55,20 +55,20 @@ namespace LastRide.ProcGen
             float v = Fade(yf);
             float w = Fade(zf);
 
-            int aaa = _p[X] + Y;
-            int aa  = _p[aaa] + Z;
-            int ba  = _p[aaa + 1] + Z;
-            int ab  = _p[X + 1] + Y;
-            int bb  = _p[ab] + Z;
-            int bbb = _p[ab + 1] + Z;
+            int a  = _p[X] + Y;
+            int aa = _p[a] + Z;
+            int ab = _p[a + 1] + Z;
+            int b  = _p[X + 1] + Y;
+            int ba = _p[b] + Z;
+            int bb = _p[b + 1] + Z;
 
             float l1 = Lerp(v,
-                Lerp(u, Grad(_p[aa],  xf,     yf,     zf),     Grad(_p[bb],  xf - 1, yf,     zf)),
-                Lerp(u, Grad(_p[ba],  xf,     yf - 1, zf),     Grad(_p[bbb], xf - 1, yf - 1, zf)));
+                Lerp(u, Grad(_p[aa], xf,     yf,     zf),     Grad(_p[ba], xf - 1, yf,     zf)),
+                Lerp(u, Grad(_p[ab], xf,     yf - 1, zf),     Grad(_p[bb], xf - 1, yf - 1, zf)));
 
             float h1 = Lerp(v,
-                Lerp(u, Grad(_p[aa + 1],  xf,     yf,     zf - 1),     Grad(_p[bb + 1],  xf - 1, yf,     zf - 1)),
-                Lerp(u, Grad(_p[ba + 1],  xf,     yf - 1, zf - 1),     Grad(_p[bbb + 1], xf - 1, yf - 1, zf - 1)));
+                Lerp(u, Grad(_p[aa + 1], xf,     yf,     zf - 1),     Grad(_p[ba + 1], xf - 1, yf,     zf - 1)),
+                Lerp(u, Grad(_p[ab + 1], xf,     yf - 1, zf - 1),     Grad(_p[bb + 1], xf - 1, yf - 1, zf - 1)));
 
             return Lerp(w, l1, h1);
         }
