@@ -55,7 +55,7 @@ namespace LastRide.ProcGen.Models
             Shape cap = Primitives.Wedge(new Vector3(1.86f, 0.6f, 0.9f), rust, plain)
                 .Translate(new Vector3(0f, 1.45f, 1.15f));
             // Frost tint on the forward-up and side faces of the slope.
-            Deform.PaintWhere(cap, n => n.z > WheelWidth && n.y > WheelWidth, frost);
+            Deform.PaintWhere(cap, n => n.z > 0.3f && n.y > 0.3f, frost);
             Deform.PaintWhere(cap, n => Mathf.Abs(n.x) > 0.9f, frost);
             b.Add(cap);
 
