@@ -102,7 +102,7 @@ namespace LastRide.ProcGen.Models
         /// <summary>Flame center in local space, where the spark spawns.</summary>
         public static readonly Vector3 FlamePoint = new Vector3(0f, 0.12f, 0f);
         /// <summary>Handle top, where the key's wick receives the spark.</summary>
-        public static readonly Vector3 HandleTop = new Vector3(0f, 0.36f, 0f);
+        public static readonly Vector3 HandleTop = new Vector3(0f, Height, 0f);
     }
 
     public static class NatureModels
@@ -228,9 +228,9 @@ namespace LastRide.ProcGen.Models
         public const float HipHeight = 0.36f;
         public const float TotalHeight = 1.72f;
 
-        public static readonly Vector3 HipLeft = new Vector3(-0.13f, 0.36f, 0f);
-        public static readonly Vector3 HipRight = new Vector3(0.13f, 0.36f, 0f);
-        public static readonly Vector3 TorsoPivot = new Vector3(0f, 0.36f, 0f);
+        public static readonly Vector3 HipLeft = new Vector3(-0.13f, HipHeight, 0f);
+        public static readonly Vector3 HipRight = new Vector3(0.13f, HipHeight, 0f);
+        public static readonly Vector3 TorsoPivot = new Vector3(0f, HipHeight, 0f);
         public static readonly Vector3 ShoulderLeft = new Vector3(-0.33f, 0.88f, 0f);
         public static readonly Vector3 ShoulderRight = new Vector3(0.33f, 0.88f, 0f);
         public static readonly Vector3 Neck = new Vector3(0f, 1.1f, 0f);
