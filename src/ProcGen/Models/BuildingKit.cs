@@ -82,10 +82,10 @@ namespace LastRide.ProcGen.Models
                     // fades near its ends.
                     float raw = 0.5f + 0.5f * noise.Fbm(new Vector3(mid * 0.55f + seed, 0f, 0f),
                         2, 2f, 0.5f);
-                    float favorRight = Mathf.Sin(Mathf.Clamp01(mid / length) * Mathf.PI);
+                    float favorMiddle = Mathf.Sin(Mathf.Clamp01(mid / length) * Mathf.PI);
                     // The top never drops below 0.3, whatever jaggedDepth is.
                     top = Mathf.Max(0.3f, height - Mathf.Clamp01(raw * 1.3f) * jaggedDepth *
-                        Mathf.Lerp(0.15f, 1f, favorRight));
+                        Mathf.Lerp(0.15f, 1f, favorMiddle));
                 }
                 // Subtract opening rects from the column's y range.
                 var segs = new List<Vector2> { new Vector2(0f, top) }; // (y0, y1)
