@@ -234,9 +234,9 @@ namespace LastRide.ProcGen.Models
             var rng = new Rng(404);
             Color rust = PaletteAsset.Get(PaletteColor.Rust);
             // Multiplying a Color scales its alpha too, so alpha is set back to 1.
-            Color metalLight = rust * 0.7f; metalLight.a = 1f;
+            Color rustDark = rust * 0.7f; rustDark.a = 1f;
             Color chrome = PaletteAsset.Get(PaletteColor.MetalDark);
-            Color fabric = PaletteAsset.Get(PaletteColor.WoodDark);
+            Color wood = PaletteAsset.Get(PaletteColor.WoodDark);
             var shape = new Shape();
 
             foreach (var x in new[] { -0.55f, 0.55f })
@@ -246,7 +246,7 @@ namespace LastRide.ProcGen.Models
             // cargo: sides and back take the darker shade, the rest keeps the base colour
             var body = Primitives.BeveledBox(new Vector3(2.1f, 1.6f, 1.7f), 0.12f, rust);
             // A normal component over 0.7 picks out faces within about 45° of +z or ±x.
-            Deform.PaintWhere(body, n => n.z > 0.7f || Mathf.Abs(n.x) > 0.7f, metalLight);
+            Deform.PaintWhere(body, n => n.z > 0.7f || Mathf.Abs(n.x) > 0.7f, rustDark);
             // The 0.9 threshold is stricter than the paint's 0.7, so only faces nearly flat on
             // that side are punched.
             Deform.PunchFaces(body, rng.Fork(1), 1.0f, n => n.z > 0.9f); // split the back (rust panel falling away)
@@ -260,11 +260,11 @@ namespace LastRide.ProcGen.Models
             shape.Append(cab, Matrix4x4.Translate(new Vector3(0f, 1.1f, 3.3f)));
 
             // flatbed floor, still in one piece
-            shape.Append(Primitives.Box(new Vector3(2.2f, 0.1f, 3.8f), fabric), Matrix4x4.Translate(new Vector3(0f, 0.78f, -1f)));
+            shape.Append(Primitives.Box(new Vector3(2.2f, 0.1f, 3.8f), wood), Matrix4x4.Translate(new Vector3(0f, 0.78f, -1f)));
             foreach (var x in new[] { -1.08f, 1.08f })
                 for (int i = 0; i < 3; i++)
                     if (!rng.Chance(0.3f)) // a plank missing or flung aside
-                        shape.Append(Primitives.Box(new Vector3(0.06f, 0.18f, 3.8f * rng.Range(0.5f, 1f)), fabric),
+                        shape.Append(Primitives.Box(new Vector3(0.06f, 0.18f, 3.8f * rng.Range(0.5f, 1f)), wood),
                             Matrix4x4.TRS(new Vector3(x, 1.0f + i * 0.22f, -1f + rng.Range(-0.4f, 0.4f)),
                                 Quaternion.Euler(rng.Range(-3f, 3f), 0, 0), Vector3.one));
 
