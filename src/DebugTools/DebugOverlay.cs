@@ -73,7 +73,7 @@ namespace LastRide.DebugTools
                 // 6.5% toward the new reading (1 − e^(−4/60)).
                 _fpsSmoothed = _fpsSmoothed <= 0f
                     ? fps
-                    : Mathf.Lerp(_fpsSmoothed, fps, 1f - Mathf.Exp(-dt * FastTimeMultiplier));
+                    : Mathf.Lerp(_fpsSmoothed, fps, 1f - Mathf.Exp(-dt * 4f));
             }
 
             // FPS keeps updating while developer mode is off, so the reading is current when the
