@@ -188,10 +188,10 @@ namespace LastRide.DebugTools
                     if (sawBlend && !brain.IsBlending) break;
                     yield return null;
                 }
-                float bz = Time.unscaledTime - t0;
+                float blendTime = Time.unscaledTime - t0;
                 // Reports which input maps are active after the switch.
                 bool van = GameInput.IsMapEnabled("Van"), foot = GameInput.IsMapEnabled("OnFoot");
-                sb.Append($"{label}: бленд {(sawBlend ? bz.ToString("0.00") + " с" : "НЕ БЫЛО")}, макс. скачок за кадр {maxMove:0.00} м / {maxTurn:0.0}°, карты Van={van} OnFoot={foot}; ");
+                sb.Append($"{label}: бленд {(sawBlend ? blendTime.ToString("0.00") + " с" : "НЕ БЫЛО")}, макс. скачок за кадр {maxMove:0.00} м / {maxTurn:0.0}°, карты Van={van} OnFoot={foot}; ");
             }
 
             // The override stays set after the wait ends.
