@@ -98,7 +98,7 @@ namespace LastRide.DebugTools
                 float steer = Mathf.Clamp(Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg / 22f, -1f, 1f);
 
                 // Кривизна впереди ограничивает целевую скорость: v = √(6 / кривизна), не выше 14.
-                float horizon = 14f;
+                float targetSpeed = 14f;
                 Vector3 here = path.Evaluate(hint).flatTangent;
                 // Tangents are sampled 15, 30, 45 and 60 m ahead. Turn is radians per metre, and
                 // the tightest sample sets the limit, so v²·turn stays near 6. A 90° bend within
@@ -110,13 +110,13 @@ namespace LastRide.DebugTools
                         path.Evaluate(Mathf.Min(path.Length, hint + d)).flatTangent) * Mathf.Deg2Rad / d;
                     // On near-straight stretches the sample is skipped, which avoids dividing by
                     // almost zero.
-                    if (turn > 1e-4f) { horizon = Mathf.Min(horizon, Mathf.Sqrt(6f / turn)); }
+                    if (turn > 1e-4f) { targetSpeed = Mathf.Min(targetSpeed, Mathf.Sqrt(6f / turn)); }
                 }
                 // Even the sharpest bend still leaves 4 m/s, so the van never plans to stop.
-                horizon = Mathf.Max(horizon, 4f);   // скорость не ниже вялого хода
+                targetSpeed = Mathf.Max(targetSpeed, 4f);   // скорость не ниже вялого хода
 
                 // Газ: по разнице целевой и текущей скорости.
-                float throttle = Mathf.Clamp((horizon - v) * 0.6f, -1f, 1f);
+                float throttle = Mathf.Clamp((targetSpeed - v) * 0.6f, -1f, 1f);
 
                 // The overrides are rewritten every frame and cleared to null after the loop,
                 // which gives control back.
