@@ -193,17 +193,17 @@ namespace LastRide.DebugTools
                     yield return Drive(10f, 1f, 0f, false);
                     float fromSpeed = van.ForwardSpeed;
                     Vector3 bp0 = van.transform.position;
-                    float stoppingDist = 0f;
-                    // Full reverse throttle acts as the brake. stoppingDist counts seconds, capped
+                    float stoppingTime = 0f;
+                    // Full reverse throttle acts as the brake. stoppingTime counts seconds, capped
                     // at 10, and the loop ends at the first sample below 0.3 m/s.
                     van.InputOverride = new Vector2(0f, -1f);
                     // держим газ назад: машина тормозит и встаёт — измеряем, где встала в первый раз
-                    while (van.ForwardSpeed > 0.3f && stoppingDist < 10f)
+                    while (van.ForwardSpeed > 0.3f && stoppingTime < 10f)
                     {
-                        stoppingDist += Time.fixedDeltaTime;
+                        stoppingTime += Time.fixedDeltaTime;
                         yield return wait;
                     }
-                    sb.Append($"from {fromSpeed:0.0} m/s: {(van.transform.position - bp0).magnitude:0.0} m in {stoppingDist:0.0} s");
+                    sb.Append($"from {fromSpeed:0.0} m/s: {(van.transform.position - bp0).magnitude:0.0} m in {stoppingTime:0.0} s");
                     break;
 
                 case Scenario.Turn:
@@ -249,10 +249,10 @@ namespace LastRide.DebugTools
                     Place(new Vector3(0f, 0.5f, 15f), 0f);
                     yield return Drive(0.5f, 0f, 0f, false);
                     float maxPitch = 0f, maxVz = 0f;
-                    int breach = 0;
+                    int airborneSteps = 0;
                     van.InputOverride = new Vector2(0f, 1f);
-                    float el6 = 0f;
-                    while (el6 < 7f)
+                    float bumpEl = 0f;
+                    while (bumpEl < 7f)
                     {
                         // DeltaAngle maps eulerAngles.x from 0..360 to -180..180. For example,
                         // 350° becomes -10°, which reads as 10° after Abs.
@@ -261,12 +261,12 @@ namespace LastRide.DebugTools
                         maxVz = Mathf.Max(maxVz, van.Body.linearVelocity.y);
                         // Counts fixed steps with no wheel on the ground. Multiply by
                         // fixedDeltaTime to get airborne time.
-                        if (van.GroundedWheels == 0) breach++;
+                        if (van.GroundedWheels == 0) airborneSteps++;
                         yield return wait;
-                        el6 += Time.fixedDeltaTime;
+                        bumpEl += Time.fixedDeltaTime;
                     }
                     sb.Append($"max pitch {maxPitch:0.0}°, max vertical speed {maxVz:0.00} m/s, " +
-                              $"airborne steps {breach}, end speed {van.Speed:0.0}");
+                              $"airborne steps {airborneSteps}, end speed {van.Speed:0.0}");
                     break;
 
                 case Scenario.CameraFollow:
@@ -278,9 +278,9 @@ namespace LastRide.DebugTools
                     Place(new Vector3(0f, 0.5f, -88f), 0f);
                     van.InputOverride = new Vector2(0f, 1f);
                     // camMin starts at 99 so the first sample replaces it. If the van never
-                    // exceeds 13 m/s, the report shows 99.00..0.00. camBias and camPan keep only
+                    // exceeds 13 m/s, the report shows 99.00..0.00. camHeight and camPitch keep only
                     // the last sample.
-                    float camMin = 99f, camMax = 0f, camBias = 0f, camPan = 0f;
+                    float camMin = 99f, camMax = 0f, camHeight = 0f, camPitch = 0f;
                     float camEl = 0f;
                     while (camEl < 9f)
                     {
@@ -290,8 +290,8 @@ namespace LastRide.DebugTools
                             Vector2 h = new Vector2(o.x, o.z);
                             camMin = Mathf.Min(camMin, h.magnitude);
                             camMax = Mathf.Max(camMax, h.magnitude);
-                            camBias = cam.transform.position.y - van.transform.position.y;
-                            camPan = cam.transform.eulerAngles.x;
+                            camHeight = cam.transform.position.y - van.transform.position.y;
+                            camPitch = cam.transform.eulerAngles.x;
                         }
                         yield return wait;
                         camEl += Time.fixedDeltaTime;
@@ -299,7 +299,7 @@ namespace LastRide.DebugTools
                     // Mouse look is always switched back on here, whatever it was before the run.
                     cam.mouseLookEnabled = true;
                     sb.Append($"at >13 m/s horizontal distance {camMin:0.00}..{camMax:0.00} m, " +
-                              $"height {camBias:0.00} m, pitch {camPan:0.0}°");
+                              $"height {camHeight:0.00} m, pitch {camPitch:0.0}°");
                     break;
                 }
 
